@@ -1,0 +1,12 @@
+namespace Models.Enums
+{
+    /// <summary>
+    /// Sync modes; numbering follows declaration order.
+    /// </summary>
+    public enum SyncType
+    {
+        normal,
+        resync,
+        hardResync
+    }
+}

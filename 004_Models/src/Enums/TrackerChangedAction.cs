@@ -1,0 +1,8 @@
+namespace Models.Enums
+{
+    public enum TrackerChangedAction
+    {
+        added,
+        updated
+    }
+}

@@ -1,0 +1,13 @@
+namespace Models
+{
+    /// <summary>
+    /// Category, tournament and season numbers for one subcategory.
+    /// </summary>
+    public class SofaSubcategoryDetail
+    {
+        public string country { get; set; }
+        public int oracleCategory { get; set; }
+        public int tournament { get; set; }
+        public int season { get; set; }
+    }
+}
