@@ -447,7 +447,7 @@ namespace Galdevex
                         // A stored reorg marker restarts the network from startSyncBlock. All bets
                         // and bet transactions are deleted, and cached house and vote entries are
                         // dropped, because the data no longer matches the chain.
-                        if (lastSyncedBlock.syncType == SyncType.reorg)
+                        if (lastSyncedBlock.syncType == SyncType.resync)
                         {
                             _cache.Remove($"SelectedHouse_{net.network}");
                             if (selectedHouse != null)
@@ -466,7 +466,7 @@ namespace Galdevex
                             }
 
                             net.lastSyncedBlock = net.startSyncBlock;
-                            net.syncType = SyncType.regular;
+                            net.syncType = SyncType.normal;
                             _ethLib.setWallet(_walletsRepository.getWallet(null, false));
                             walletAddress = _ethLib.wallet.address.ToLower();
                             walletAddressAsTopic = walletAddress.toTopic();
@@ -504,12 +504,12 @@ namespace Galdevex
 
                             // Tracker, house and oracle scanning runs only when the stored sync
                             // type is regular. Otherwise progress jumps straight to 40%.
-                            if (lastSyncedBlock.syncType == SyncType.regular)
+                            if (lastSyncedBlock.syncType == SyncType.normal)
                             {
                                 // net.syncType is checked between steps. When it reads reorg, the
                                 // pass is abandoned before the block is stored, so the range is
                                 // rescanned next pass.
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
                                 // On an initial sync with a configured known-tracker list, those
                                 // trackers are used with block 0 and no tracker scan is done. The
@@ -541,7 +541,7 @@ namespace Galdevex
                                     net.syncPercent = 2;
                                     pushNetworkChange(net);
 
-                                    if (net.syncType == SyncType.reorg)
+                                    if (net.syncType == SyncType.resync)
                                         continue;
 
                                     // Per tracker address, as for oracles: the earliest block is
@@ -574,7 +574,7 @@ namespace Galdevex
                                         u.blockUpdated = trackersBlocks.Where(i => i.address == u.trackerAddress).Select(o => o.blockUpdated).FirstOrDefault();
                                     });
 
-                                    if (net.syncType == SyncType.reorg)
+                                    if (net.syncType == SyncType.resync)
                                         continue;
                                 }
 
@@ -583,7 +583,7 @@ namespace Galdevex
                                 net.syncPercent = 10;
                                 pushNetworkChange(net);
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
                                 // This runs after updateTrackersFromBlockchain so that
                                 // obsoleteVersion flags set there are seen. Links to obsolete
@@ -592,17 +592,17 @@ namespace Galdevex
                                     trackers.Where(o => o.obsoleteVersion)
                                     .Select(i => i.address).ToList().IndexOf(u.trackerAddress) > -1);
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
                                 _trackersRepository.updateTrackers(trackers);
                                 net.syncPercent = 12;
                                 pushNetworkChange(net);
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
                                 var houseTasks = new List<Task<ScanHousesOutput>>();
@@ -615,14 +615,14 @@ namespace Galdevex
                                     houseTasks.Add(housesTask);
                                 }
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
                                 _logger.LogInformation((int)LoggingEvents.SyncBlockchain, "Syncing Houses");
                                 await Task.WhenAll(houseTasks.ToArray());
                                 net.syncPercent = 30;
                                 pushNetworkChange(net);
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
                                 var housesBlocks =
@@ -643,7 +643,7 @@ namespace Galdevex
                                      u.block = housesBlocks.Where(i => i.address == u.address).Select(o => o.blockCreated).FirstOrDefault();
                                      u.blockUpdated = housesBlocks.Where(i => i.address == u.address).Select(o => o.blockUpdated).FirstOrDefault();
                                  });
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
                                 // Store houses
@@ -657,7 +657,7 @@ namespace Galdevex
                                 pushNetworkChange(net);
 
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
                                 // On an initial sync, or with no house selected, every oracle used
@@ -672,7 +672,7 @@ namespace Galdevex
                                     await syncOracles(numberOfTasks, net, toBlock, new List<string> {selectedHouse.oracle.address}, 34);
                                 }
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
 
@@ -693,7 +693,7 @@ namespace Galdevex
                                 }
 
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
                                 net.syncPercent = 35;
                                 pushNetworkChange(net);
@@ -710,14 +710,14 @@ namespace Galdevex
 
                                     _housesRepository.updateHousesLastUpdate(hs.Where(u => u.lastUpdateModified)
                                         .ToList());
-                                    if (net.syncType == SyncType.reorg)
+                                    if (net.syncType == SyncType.resync)
                                         continue;
                                     net.syncPercent = 36;
                                     pushNetworkChange(net);
                                 }
                                 // Trackers
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
                                 // This filter reads houses after obsolete ones were removed, so
                                 // the Where matches nothing here.
@@ -754,7 +754,7 @@ namespace Galdevex
 
                                 net.syncPercent = 38;
 
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
 
 
@@ -767,7 +767,7 @@ namespace Galdevex
                                 }
 
                                 _trackersRepository.updateTrackerHouses(trackerHouses);
-                                if (net.syncType == SyncType.reorg)
+                                if (net.syncType == SyncType.resync)
                                     continue;
                                 net.syncPercent = 40;
                                 pushNetworkChange(net);
@@ -797,7 +797,7 @@ namespace Galdevex
                             {
                                 int syncShift = 0;
                                 // Scan Events
-                                if (initialSync && net.syncType != SyncType.reorg)
+                                if (initialSync && net.syncType != SyncType.resync)
                                 {
                                     await SyncEvents(net, net.lastSyncedBlock, toBlock,
                                         new List<Tuple<string, uint>>(), 40, selectedHouse);
@@ -958,43 +958,43 @@ namespace Galdevex
                                     });
                                     // Store Bet Created
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.betCreation).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.placeBet).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 59 + syncShift;
                                     pushNetworkChange(net);
                                     // Store Increase Rate
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.increaseRate).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.callBet).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 60 + syncShift;
                                     pushNetworkChange(net);
                                     // Store Player Cancel Bet
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.playerCancelBet).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.removeBet).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 61 + syncShift;
                                     pushNetworkChange(net);
                                     // Store Provisional Winning
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.provisionalWinning).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.refuteBet).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 62 + syncShift;
                                     pushNetworkChange(net);
                                     // Store Player Win Bet
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.playerWinBet).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.settleWinnedBet).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 63 + syncShift;
                                     pushNetworkChange(net);
                                     // Store Player Win Claimed
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.winClaimed).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.settleCancelledBet).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 64 + syncShift;
                                     pushNetworkChange(net);
                                     _housesRepository.updateBets(
-                                        betTransactions.Where(u => u.betEvent == BetEvent.winBetAdmin ||
-                                                                   u.betEvent == BetEvent.winClaimedAdmin).ToList(),
+                                        betTransactions.Where(u => u.betEvent == BetEvent.increaseWager ||
+                                                                   u.betEvent == BetEvent.cancelledByHouse).ToList(),
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 65 + syncShift;
                                     pushNetworkChange(net);
@@ -1054,10 +1054,10 @@ namespace Galdevex
                             {
                                 var blockFromHistory = ctx.Blocks.Where(u => u.network == net.network)
                                     .FirstOrDefault();
-                                if (lastSyncedBlock.syncType == SyncType.reorg ||
-                                    blockFromHistory.syncType == SyncType.regular)
+                                if (lastSyncedBlock.syncType == SyncType.resync ||
+                                    blockFromHistory.syncType == SyncType.normal)
                                 {
-                                    blockFromHistory.syncType = SyncType.regular;
+                                    blockFromHistory.syncType = SyncType.normal;
                                     blockFromHistory.block = toBlock;
                                     blockFromHistory.networkLastSync = DateTime.UtcNow;
                                     ctx.Blocks.Update(blockFromHistory);

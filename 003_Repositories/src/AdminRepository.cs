@@ -5,8 +5,6 @@ using Framework.Sofascore;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using Models;
-using Models.Constants;
-using Models.Db;
 using Models.Enums;
 using Models.ViewModels;
 using Nethereum.RPC.Eth.DTOs;
@@ -214,7 +212,7 @@ namespace Repositories
                                     // Outside soccer the event has two possible results, home at 0
                                     // and away at 1, so the current score decides. For example,
                                     // 101-98 gives 0, and 98-101 gives 1.
-                                    if (oracleEvent.oracleCategory != OracleCategory.Soccer)
+                                    if (oracleEvent.oracleCategory != OracleCategory.FootballSoccer)
                                     {
                                         homeTeamValue = match.homeScore.current;
                                         awayTeamValue = match.awayScore.current;
@@ -345,7 +343,7 @@ namespace Repositories
                             {
                                 // Fixed window: the event is assumed to end 150 minutes after
                                 // kick-off; for a 20:00 UTC start that is 22:30 UTC.
-                                addUpcomingEvent(new AddUpcomingEventInput { address = oracle.address, categoryId = OracleCategory.Soccer, decimals = 0, endDateTime = match.utcDate.AddMinutes(150), eventOutputType = EventOutputType.FixedList, id = (uint)match.id, outputCaption = "Winner", startDateTime = match.utcDate, subcategoryId = (uint)match.competition.id, title = $"{match.homeTeam.name} - {match.awayTeam.name}", _possibleResults = new List<string> { match.homeTeam.name, "Draw", match.awayTeam.name } }, wallet, oracle);
+                                addUpcomingEvent(new AddUpcomingEventInput { address = oracle.address, categoryId = OracleCategory.FootballSoccer, decimals = 0, endDateTime = match.utcDate.AddMinutes(150), eventOutputType = EventOutputType.stringarray, id = (uint)match.id, outputCaption = "Winner", startDateTime = match.utcDate, subcategoryId = (uint)match.competition.id, title = $"{match.homeTeam.name} - {match.awayTeam.name}", _possibleResults = new List<string> { match.homeTeam.name, "Draw", match.awayTeam.name } }, wallet, oracle);
                                 await Task.Delay(TimeSpan.FromSeconds(2));
                             }
                         }
@@ -380,7 +378,7 @@ namespace Repositories
                                 List<string> possibleResults = new List<string>();
                                 // Non-soccer events get two possible results with no draw. This is
                                 // the order the Sofascore result sync relies on.
-                                if (oracleCategory != OracleCategory.Soccer)
+                                if (oracleCategory != OracleCategory.FootballSoccer)
                                 {
                                     possibleResults.Add(match.homeTeam.name);
                                     possibleResults.Add(match.awayTeam.name);
@@ -394,7 +392,7 @@ namespace Repositories
                                 // Sofascore events use the same 150-minute end window, except
                                 // American football, which gets 200 minutes; a 19:00 UTC start
                                 // ends at 21:20 UTC for soccer or 22:20 UTC for American football.
-                                addUpcomingEvent(new AddUpcomingEventInput { address = oracle.address, categoryId = oracleCategory, decimals = 0, endDateTime = Framework.Utils.convertFromEpoch(match.startTimestamp).AddMinutes(oracleCategory == OracleCategory.AmericanFootball ? 200 : 150), eventOutputType = EventOutputType.FixedList, id = (uint)match.id, outputCaption = "Winner", startDateTime = Framework.Utils.convertFromEpoch(match.startTimestamp), subcategoryId = (uint)match.uniqueTournamentId, title = $"{match.homeTeam.name} - {match.awayTeam.name}", _possibleResults = possibleResults }, wallet, oracle);
+                                addUpcomingEvent(new AddUpcomingEventInput { address = oracle.address, categoryId = oracleCategory, decimals = 0, endDateTime = Framework.Utils.convertFromEpoch(match.startTimestamp).AddMinutes(oracleCategory == OracleCategory.AmericanFootball ? 200 : 150), eventOutputType = EventOutputType.stringarray, id = (uint)match.id, outputCaption = "Winner", startDateTime = Framework.Utils.convertFromEpoch(match.startTimestamp), subcategoryId = (uint)match.uniqueTournamentId, title = $"{match.homeTeam.name} - {match.awayTeam.name}", _possibleResults = possibleResults }, wallet, oracle);
                                 await Task.Delay(TimeSpan.FromSeconds(2));
                             }
                         }
@@ -425,7 +423,7 @@ namespace Repositories
                 // Only fixed-list outputs can receive an outcome. The bound check uses less-than,
                 // so an outcome equal to the number of results, such as 3 for three results, still
                 // passes.
-                if (oracleEventOutput.eventOutputType != EventOutputType.FixedList || oracleEventOutput.possibleResults.Count() < setEventOutcomeInput.eventOutcome)
+                if (oracleEventOutput.eventOutputType != EventOutputType.stringarray || oracleEventOutput.possibleResults.Count() < setEventOutcomeInput.eventOutcome)
                 {
                     throw new Exception("Invalid arguments");
                 }

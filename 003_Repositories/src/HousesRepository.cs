@@ -117,7 +117,7 @@ namespace Repositories
                                 && u.network == _ethLib.blockchainNetwork.network
                                 && u.houseAddress == houseData.address
                                 && u.transactions.Any(i => i.address == _ethLib.wallet.address)
-                                && !u.transactions.Any(i => i.address == _ethLib.wallet.address && (i.betEvent == BetEvent.Settled || i.betEvent == BetEvent.Removed || i.betEvent == BetEvent.RefundProcessed))
+                                && !u.transactions.Any(i => i.address == _ethLib.wallet.address && (i.betEvent == BetEvent.settleWinnedBet || i.betEvent == BetEvent.removeBet || i.betEvent == BetEvent.settleCancelledBet))
                                 )
                                 .ToList();
                 // updateCalculatedValues fills uiBetState, which the filter below reads, so it
@@ -129,16 +129,16 @@ namespace Repositories
                 // Bets in accepted, raising, settling, refuting, cancelling, partial-win or
                 // cancelled UI states are excluded, so only their transactions are left out of the
                 // pending and mined sums.
-                var transactions = bets.Where(u => u.uiBetState != UIBetState.Accepted && u.uiBetState != UIBetState.RaisePending && u.uiBetState != UIBetState.WaitingSettling
-                                                    && u.uiBetState != UIBetState.Refuting && u.uiBetState != UIBetState.Cancelling
-                                                    && u.uiBetState != UIBetState.PartialWin && u.uiBetState != UIBetState.Settling && u.uiBetState != UIBetState.BetCancelled).SelectMany(tr => tr.transactions);
+                var transactions = bets.Where(u => u.uiBetState != UIBetState.nonpoolbetclosed && u.uiBetState != UIBetState.openpendingraisebet && u.uiBetState != UIBetState.payableplayedwon
+                                                    && u.uiBetState != UIBetState.pendingplayedoutcomerefuted && u.uiBetState != UIBetState.pendingsettledcancelbetcancelledfromplayer
+                                                    && u.uiBetState != UIBetState.playedwon && u.uiBetState != UIBetState.pendingsettledwon && u.uiBetState != UIBetState.closedeventcancelled).SelectMany(tr => tr.transactions);
                 // Pending amounts are stakes this wallet sent (Created, Called, RaisePending) that
                 // are not yet mined, so they are subtracted from the spendable balance.
-                var pendingBalance = transactions.Where(u => u.transactionState == TransactionState.Pending && u.address == _ethLib.wallet.address 
-                                                        && (u.betEvent == BetEvent.Called || u.betEvent == BetEvent.Created || u.betEvent == BetEvent.RaisePending)).Select(u => u.amount)
+                var pendingBalance = transactions.Where(u => u.transactionState == TransactionState.pending && u.address == _ethLib.wallet.address 
+                                                        && (u.betEvent == BetEvent.callBet || u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.increaseWager)).Select(u => u.amount)
                 .Sum();
-                var mined = transactions.Where(u => u.transactionState == TransactionState.Mined && u.address == _ethLib.wallet.address 
-                                                && (u.betEvent == BetEvent.Called || u.betEvent == BetEvent.Created || u.betEvent == BetEvent.RaisePending)).Select(u => u.amount)
+                var mined = transactions.Where(u => u.transactionState == TransactionState.succeeded && u.address == _ethLib.wallet.address 
+                                                && (u.betEvent == BetEvent.callBet || u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.increaseWager)).Select(u => u.amount)
                 .Sum();
                 // This is the balance read from the contract for this wallet on this House
                 // address.
@@ -213,7 +213,7 @@ namespace Repositories
             {
                 var betTransactions = c.BetTransactions.Include(b => b.bet).Include(b => b.bet.output).Include(b => b.bet.output.oracleEvent).Where(u =>
                 u.network == _ethLib.blockchainNetwork.network
-                && u.transactionState != TransactionState.Pending
+                && u.transactionState != TransactionState.pending
                 && (string.IsNullOrEmpty(houseAddress) || u.houseAddress == houseAddress)
                 && (string.IsNullOrEmpty(walletAddress) || u.address == walletAddress)
                 && (!betId.HasValue || u.bet.id == betId)
@@ -276,16 +276,16 @@ namespace Repositories
                                 && (betIds.Count == 0 || betIds.IndexOf(u.id) > -1)
                                 && (remoteIds.Count == 0 || remoteIds.IndexOf(u.remoteId) > -1)
                                 && (eventIds == null || eventIds.IndexOf(u.eventId) > -1)
-                                && (!isRemoved.HasValue || (u.transactions.Any(k => k.betEvent == BetEvent.Removed) == isRemoved.Value))
-                                && (!isCreatedByUser.HasValue || (u.transactions.Any(k => k.betEvent == BetEvent.Created && k.address == walletAddress) == isCreatedByUser.Value))
-                                && (!isRefuted.HasValue || (u.transactions.Any(k => k.betEvent == BetEvent.Refuted) == isRefuted.Value))
-                                && (!playerHasBet.HasValue || (u.transactions.Any(k => k.address == walletAddress && (k.betEvent == BetEvent.Created || k.betEvent == BetEvent.Called)) == playerHasBet.Value))
-                                && (!isSettled.HasValue || (u.transactions.Any(k => k.address == walletAddress && (k.betEvent == BetEvent.Settled || k.betEvent == BetEvent.RefundProcessed)) == isSettled.Value))
-                                && (!hasOutput.HasValue || (((!u.isCancelled && !u.output.oracleEvent.isCancelled && (u.output.oracleEvent.freezeDateTime >= DateTime.UtcNow || u.output.eventOutcome.HasValue)) && (!u.output.eventOutcome.HasValue || u.transactions.Any(k => (k.betEvent == BetEvent.Called || k.betEvent == BetEvent.Created) && k.forecast == u.output.eventOutcome.Value)))
-                                    ? (u.output.eventOutcome.HasValue && u.transactions.Any(k => (k.betEvent == BetEvent.Called || k.betEvent == BetEvent.Created) && k.address == walletAddress && k.forecast == u.output.eventOutcome.Value))
+                                && (!isRemoved.HasValue || (u.transactions.Any(k => k.betEvent == BetEvent.removeBet) == isRemoved.Value))
+                                && (!isCreatedByUser.HasValue || (u.transactions.Any(k => k.betEvent == BetEvent.placeBet && k.address == walletAddress) == isCreatedByUser.Value))
+                                && (!isRefuted.HasValue || (u.transactions.Any(k => k.betEvent == BetEvent.refuteBet) == isRefuted.Value))
+                                && (!playerHasBet.HasValue || (u.transactions.Any(k => k.address == walletAddress && (k.betEvent == BetEvent.placeBet || k.betEvent == BetEvent.callBet)) == playerHasBet.Value))
+                                && (!isSettled.HasValue || (u.transactions.Any(k => k.address == walletAddress && (k.betEvent == BetEvent.settleWinnedBet || k.betEvent == BetEvent.settleCancelledBet)) == isSettled.Value))
+                                && (!hasOutput.HasValue || (((!u.isCancelled && !u.output.oracleEvent.isCancelled && (u.output.oracleEvent.freezeDateTime >= DateTime.UtcNow || u.output.eventOutcome.HasValue)) && (!u.output.eventOutcome.HasValue || u.transactions.Any(k => (k.betEvent == BetEvent.callBet || k.betEvent == BetEvent.placeBet) && k.forecast == u.output.eventOutcome.Value)))
+                                    ? (u.output.eventOutcome.HasValue && u.transactions.Any(k => (k.betEvent == BetEvent.callBet || k.betEvent == BetEvent.placeBet) && k.address == walletAddress && k.forecast == u.output.eventOutcome.Value))
                                     : true) == hasOutput.Value)
                                 && (!isPayable.HasValue || (((u.output.oracleEvent.freezeDateTime <= DateTime.UtcNow && u.freezeDateTime <= DateTime.UtcNow)) == isPayable.Value))
-                                && (!isPending.HasValue || u.transactions.Any(k => k.transactionState == TransactionState.Pending))
+                                && (!isPending.HasValue || u.transactions.Any(k => k.transactionState == TransactionState.pending))
                                 ).ToList();
 
             // Bets the player holds are listed with the latest event start first; all others are
@@ -352,9 +352,9 @@ namespace Repositories
                     _ethLib.blockchainNetwork.lastSyncedBlock = _ethLib.blockchainNetwork.startSyncBlock;
                     _ethLib.blockchainNetwork.outOfSync = true;
                     _ethLib.blockchainNetwork.syncPercent = 0;
-                    _ethLib.blockchainNetwork.syncType = SyncType.Initial;
+                    _ethLib.blockchainNetwork.syncType = SyncType.resync;
                     lastBlock.block = _ethLib.blockchainNetwork.startSyncBlock;
-                    lastBlock.syncType = SyncType.Initial;
+                    lastBlock.syncType = SyncType.resync;
                     c.Blocks.Update(lastBlock);
                 }
                 c.SaveChanges();
@@ -395,9 +395,9 @@ namespace Repositories
                     _ethLib.blockchainNetwork.lastSyncedBlock = _ethLib.blockchainNetwork.startSyncBlock;
                     _ethLib.blockchainNetwork.outOfSync = true;
                     _ethLib.blockchainNetwork.syncPercent = 0;
-                    _ethLib.blockchainNetwork.syncType = SyncType.Initial;
+                    _ethLib.blockchainNetwork.syncType = SyncType.resync;
                     blocks.block = _ethLib.blockchainNetwork.startSyncBlock;
-                    blocks.syncType = SyncType.Initial;
+                    blocks.syncType = SyncType.resync;
                     c.Blocks.Update(blocks);
                 }
                 c.SaveChanges();
@@ -425,7 +425,7 @@ namespace Repositories
             using (var c = new StorageContext())
             {
 
-                var playerHasBetInHouse = c.BetTransactions.Where(u => u.houseAddress == houseData.address && u.address == walletAddress && (u.betEvent == BetEvent.Created || u.betEvent == BetEvent.Called)).Count() > 0;
+                var playerHasBetInHouse = c.BetTransactions.Where(u => u.houseAddress == houseData.address && u.address == walletAddress && (u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.callBet)).Count() > 0;
                 if (!playerHasBetInHouse)
                     return null;
 
@@ -553,11 +553,11 @@ namespace Repositories
             // The vote direction is taken from the method name, so only "upVoteHouse" means an
             // upvote; any other name looks for a tracker not yet downvoted.
             var tracker = getOptimalForVoteTracker(houseData, wallet.address.ToLower(), trackerMethod == "upVoteHouse");
-            var transactionType = TransactionType.None;
+            var transactionType = TransactionType.other;
             if (trackerMethod == "upVoteHouse")
-                transactionType = TransactionType.UpVote;
+                transactionType = TransactionType.upvote;
             else if (trackerMethod == "downVoteHouse")
-                transactionType = TransactionType.DownVote;
+                transactionType = TransactionType.downvote;
 
             if (tracker != null)
                 using (var db = new WalletContext())
@@ -655,11 +655,11 @@ namespace Repositories
                 throw new Exception("Cannot remove, bet has been called by other player");
 
             // .Result blocks until the send and local save are done.
-            var blockchainTransaction = executeHouseMethod(houseData, "removeBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.RemoveBet, null).Result;
+            var blockchainTransaction = executeHouseMethod(houseData, "removeBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.removeBet, null).Result;
             // A Pending Removed transaction is recorded locally; updateBets later marks it Mined
             // when the chain event with the same txid arrives.
             if (!betIdInput.calcNetFeeOnly)
-                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.Removed, 0, wallet.address.ToLower(), 0, placedByNickname);
+                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.removeBet, 0, wallet.address.ToLower(), 0, placedByNickname);
 
             return blockchainTransaction;
         }
@@ -706,9 +706,9 @@ namespace Repositories
                 throw new Exception("Player has already refuted Bet");
 
 
-            var blockchainTransaction = executeHouseMethod(houseData, "refuteBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.RefuteBet, null).Result;
+            var blockchainTransaction = executeHouseMethod(houseData, "refuteBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.refuteBet, null).Result;
             if (!betIdInput.calcNetFeeOnly)
-                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.Refuted, 0, wallet.address.ToLower(), 0, placedByNickname);
+                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.refuteBet, 0, wallet.address.ToLower(), 0, placedByNickname);
 
             return blockchainTransaction;
         }
@@ -755,9 +755,9 @@ namespace Repositories
                     throw new Exception("Bet payments are freezed");
             }
 
-            var blockchainTransaction = executeHouseMethod(houseData, "settleBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.SettleBet, null).Result;
+            var blockchainTransaction = executeHouseMethod(houseData, "settleBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.settleBet, null).Result;
             if (!betIdInput.calcNetFeeOnly)
-                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.Settled, 0, wallet.address.ToLower(), 0, placedByNickname);
+                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.settleWinnedBet, 0, wallet.address.ToLower(), 0, placedByNickname);
 
             return blockchainTransaction;
         }
@@ -782,7 +782,7 @@ namespace Repositories
             if (bet == null)
                 throw new Exception("No Bet found");
 
-            if (bet.bet.betType == BetType.PoolBet)
+            if (bet.bet.betType == BetType.poolbet)
             {
                 // A pool bet player may hold only one stake per forecast; more money on the same
                 // forecast goes through increaseWager. A minimum or maximum wager of 0 means no
@@ -793,10 +793,10 @@ namespace Repositories
                     throw new Exception($"Wager lower than minumum allowed");
                 if (bet.bet.maximumWager != 0 && callBetInput.wager > bet.bet.maximumWager)
                     throw new Exception($"Wager higher than maximum allowed");
-                if ((ulong)callBetInput.forcast >= bet.bet.output.possibleResults.Count)
+                if ((ulong)callBetInput.forcast >= (ulong)bet.bet.output.possibleResults.Count)
                     throw new Exception($"Forcast should be up to {bet.bet.output.possibleResults.Count}");
             }
-            else if (bet.bet.betType == BetType.HeadToHead)
+            else if (bet.bet.betType == BetType.headtohead)
             {
                 // A head-to-head bet allows only one caller besides the creator.
                 if (bet.bet.betTotalBets > 1)
@@ -811,7 +811,7 @@ namespace Repositories
                 // The caller must take the complement of the creator's forecast bitmask, limited
                 // to the outcome bits. For example, with 3 results the mask is 0b111, so a creator
                 // bitmask of 0b011 leaves 0b100 as the accepted forecast.
-                var acceptedForecast = Utils.toUint(Utils.ToNegativeBinary(bet.bet.transactions.Where(u => u.betEvent == BetEvent.Created).Select(i => i.forecast).FirstOrDefault())) & ((uint)Math.Pow(2, bet.bet.output.possibleResults.Count) - 1);
+                var acceptedForecast = Utils.toUint(Utils.ToNegativeBinary(bet.bet.transactions.Where(u => u.betEvent == BetEvent.placeBet).Select(i => i.forecast).FirstOrDefault())) & ((uint)Math.Pow(2, bet.bet.output.possibleResults.Count) - 1);
                 if (acceptedForecast != callBetInput.forcast)
                     throw new Exception($"Accepted forecast should be {acceptedForecast}");
 
@@ -825,21 +825,21 @@ namespace Repositories
                 throw new Exception("Event is closed");
             if (bet.bet.output.isEventOutcomeSet)
                 throw new Exception("Event output has already outcome");
-            if (bet.bet.output.eventOutputType != EventOutputType.OutputMap)
+            if (bet.bet.output.eventOutputType != EventOutputType.stringarray)
                 throw new Exception("Numeric outputs aren't supported yet");
 
             BlockchainTransaction blockchainTransaction;
             //Migration Version
             if (houseData.version < 104)
             {
-                blockchainTransaction = executeHouseMethod(houseData, "callBet", wallet, new object[] { bet.bet.remoteId, callBetInput.forcast, Web3.Convert.ToWei(callBetInput.wager, UnitConversion.EthUnit.Ether), placedByNickname }, callBetInput.calcNetFeeOnly, TransactionType.CallBet, null).Result;
+                blockchainTransaction = executeHouseMethod(houseData, "callBet", wallet, new object[] { bet.bet.remoteId, callBetInput.forcast, Web3.Convert.ToWei(callBetInput.wager, UnitConversion.EthUnit.Ether), placedByNickname }, callBetInput.calcNetFeeOnly, TransactionType.callBet, null).Result;
             }
             else
             {
-                blockchainTransaction = executeHouseMethod(houseData, "callBet", wallet, new object[] { bet.bet.remoteId, callBetInput.forcast, placedByNickname }, callBetInput.calcNetFeeOnly, TransactionType.CallBet, callBetInput.wager).Result;
+                blockchainTransaction = executeHouseMethod(houseData, "callBet", wallet, new object[] { bet.bet.remoteId, callBetInput.forcast, placedByNickname }, callBetInput.calcNetFeeOnly, TransactionType.callBet, callBetInput.wager).Result;
             }
             if (!callBetInput.calcNetFeeOnly)
-                updatePendingBets(callBetInput.betId, blockchainTransaction, BetEvent.Called, callBetInput.wager, wallet.address.ToLower(), callBetInput.forcast, placedByNickname);
+                updatePendingBets(callBetInput.betId, blockchainTransaction, BetEvent.callBet, callBetInput.wager, wallet.address.ToLower(), callBetInput.forcast, placedByNickname);
 
 
             return blockchainTransaction;
@@ -862,7 +862,7 @@ namespace Repositories
                 throw new Exception("Insufficient Balance on House");
             if (bet == null)
                 throw new Exception("No Bet found");
-            if (bet.bet.betType != BetType.PoolBet)
+            if (bet.bet.betType != BetType.poolbet)
                 throw new Exception("Only pool bet is supported");
             if (bet.playerForecasts.Where(u => u.forecast == increaseWagerInput.forcast).FirstOrDefault() == null)
                 throw new Exception("Haven't placed any bet for this forecast. Use callBet instead");
@@ -877,9 +877,9 @@ namespace Repositories
                 throw new Exception("Event is closed");
             if (bet.bet.output.isEventOutcomeSet)
                 throw new Exception("Event output has already outcome");
-            if (bet.bet.output.eventOutputType != EventOutputType.OutputMap)
+            if (bet.bet.output.eventOutputType != EventOutputType.stringarray)
                 throw new Exception("Numeric outputs aren't supported yet");
-            if ((ulong)increaseWagerInput.forcast >= bet.bet.output.possibleResults.Count)
+            if ((ulong)increaseWagerInput.forcast >= (ulong)bet.bet.output.possibleResults.Count)
                 throw new Exception($"Forcast should be up to {bet.bet.output.possibleResults.Count}");
 
 
@@ -887,14 +887,14 @@ namespace Repositories
             //Migration Version
             if (houseData.version < 104)
             {
-                blockchainTransaction = executeHouseMethod(houseData, "increaseWager", wallet, new object[] { bet.bet.remoteId, increaseWagerInput.forcast, Web3.Convert.ToWei(increaseWagerInput.wager, UnitConversion.EthUnit.Ether), placedByNickname }, increaseWagerInput.calcNetFeeOnly, TransactionType.IncreaseWager, null).Result;
+                blockchainTransaction = executeHouseMethod(houseData, "increaseWager", wallet, new object[] { bet.bet.remoteId, increaseWagerInput.forcast, Web3.Convert.ToWei(increaseWagerInput.wager, UnitConversion.EthUnit.Ether), placedByNickname }, increaseWagerInput.calcNetFeeOnly, TransactionType.increaseWager, null).Result;
             }
             else
             {
-                blockchainTransaction = executeHouseMethod(houseData, "increaseWager", wallet, new object[] { bet.bet.remoteId, increaseWagerInput.forcast, placedByNickname }, increaseWagerInput.calcNetFeeOnly, TransactionType.IncreaseWager, increaseWagerInput.wager).Result;
+                blockchainTransaction = executeHouseMethod(houseData, "increaseWager", wallet, new object[] { bet.bet.remoteId, increaseWagerInput.forcast, placedByNickname }, increaseWagerInput.calcNetFeeOnly, TransactionType.increaseWager, increaseWagerInput.wager).Result;
             }
             if (!increaseWagerInput.calcNetFeeOnly)
-                updatePendingBets(increaseWagerInput.betId, blockchainTransaction, BetEvent.RaisePending, increaseWagerInput.wager, wallet.address.ToLower(), increaseWagerInput.forcast, placedByNickname);
+                updatePendingBets(increaseWagerInput.betId, blockchainTransaction, BetEvent.increaseWager, increaseWagerInput.wager, wallet.address.ToLower(), increaseWagerInput.forcast, placedByNickname);
 
 
             return blockchainTransaction;
@@ -920,7 +920,7 @@ namespace Repositories
                     forecast = forecast,
                     obsoleteVersion = false,
                     network = _ethLib.blockchainNetwork.network,
-                    transactionState = TransactionState.Pending,
+                    transactionState = TransactionState.pending,
                     houseAddress = bet.houseAddress.ToLower(),
                     txid = blockchainTransaction.txId,
                     createdTimestamp = Utils.convertToEpoch(DateTime.UtcNow),
@@ -929,8 +929,8 @@ namespace Repositories
 
                 // A pool bet forecast is an index into possibleResults; any other forecast is a
                 // bitmask turned into text by Utils.ToString.
-                if (betEvent == BetEvent.Called || betEvent == BetEvent.RaisePending)
-                    transaction.forecastValue = bet.betType == BetType.PoolBet ? bet.output.possibleResults[(int)transaction.forecast] : Utils.ToString(transaction.forecast, bet.output.possibleResults);
+                if (betEvent == BetEvent.callBet || betEvent == BetEvent.increaseWager)
+                    transaction.forecastValue = bet.betType == BetType.poolbet ? bet.output.possibleResults[(int)transaction.forecast] : Utils.ToString(transaction.forecast, bet.output.possibleResults);
 
                 bet.transactions.Add(transaction);
                 try
@@ -993,7 +993,7 @@ namespace Repositories
                 var bet = db.Bets.Include(o => o.house).Include(o => o.transactions).Include(o => o.house).Include(o => o.output.oracleEvent).Include(o => o.output.oracleEvent.oracleSubcategory).Where(i => i.id == betId).FirstOrDefault();
                 bet.updateCalculatedValues(walletAddress, _ethLib.blockchainNetwork.crypto);
                 // Only open, unmatched or partly matched bets may be shared.
-                if (bet.uiBetState != UIBetState.Open && bet.uiBetState != UIBetState.NoMatch && bet.uiBetState != UIBetState.PartialMatch)
+                if (bet.uiBetState != UIBetState.open && bet.uiBetState != UIBetState.opencancelallowed && bet.uiBetState != UIBetState.openpendingraisebet)
                     throw new Exception("Sharing allowed on open bets");
                 return await _ipfsLib.publishBet(bet.output.oracleEvent.title, bet.houseAddress, bet.remoteId, nickName, bet.house.name, bet, _ethLib.blockchainNetwork, showogurl, SmartContracts.houseABI, SmartContracts.oracleABI);
             }
@@ -1017,7 +1017,7 @@ namespace Repositories
              var eventOutput = getEventOutput(placeBetInput.eventOutputId);
             if (eventOutput == null)
                 throw new Exception("No event output");
-            if (placeBetInput.betType == BetType.MultiWay)
+            if (placeBetInput.betType == BetType.multiuser)
                 throw new Exception("Multiuser bets aren't supported");
             if (eventOutput.oracleEvent.isCancelled == true)
                 throw new Exception("Event is cancelled");
@@ -1028,17 +1028,17 @@ namespace Repositories
                     throw new Exception($"closingDateTime should be greater than now");
             if (eventOutput.isEventOutcomeSet)
                 throw new Exception("Event output has already outcome");
-            if (eventOutput.eventOutputType != EventOutputType.OutputMap)
+            if (eventOutput.eventOutputType != EventOutputType.stringarray)
                 throw new Exception("Numeric outputs aren't supported yet");
-            if (placeBetInput.betType == BetType.PoolBet)
+            if (placeBetInput.betType == BetType.poolbet)
             {
 
-                if ((ulong)placeBetInput.forcast >= eventOutput.possibleResults.Count)
+                if ((ulong)placeBetInput.forcast >= (ulong)eventOutput.possibleResults.Count)
                     throw new Exception($"Forcast should be up to {eventOutput.possibleResults.Count}");
                 if (placeBetInput.minimumWager == 0)
                     placeBetInput.minimumWager = placeBetInput.wager;
             }
-            else if (placeBetInput.betType == BetType.HeadToHead)
+            else if (placeBetInput.betType == BetType.headtohead)
             {
                 // The payout rate is stored as a whole number times 100 with the fraction cut off,
                 // so 2.555 becomes 255.
@@ -1067,11 +1067,11 @@ namespace Repositories
             BlockchainTransaction result = null;
             //Migration Version
             if (houseData.version < 104)
-                result = executeHouseMethod(houseData, "placeBet", wallet, new object[] { eventOutput.oracleEvent.remoteId, (int)placeBetInput.betType, eventOutput.remoteId, placeBetInput.forcast, Web3.Convert.ToWei(placeBetInput.wager, UnitConversion.EthUnit.Ether), (placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : 0), Web3.Convert.ToWei(placeBetInput.minimumWager, UnitConversion.EthUnit.Ether), Web3.Convert.ToWei(placeBetInput.maximumWager, UnitConversion.EthUnit.Ether), (uint)placeBetInput.payoutRate, placedByNickname }, placeBetInput.calcNetFeeOnly, TransactionType.PlaceBet, null).Result;
-            else if (placeBetInput.betType == BetType.PoolBet)
-                result = executeHouseMethod(houseData, "placePoolBet", wallet, new object[] { eventOutput.oracleEvent.remoteId, eventOutput.remoteId, placeBetInput.forcast, (placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : 0), Web3.Convert.ToWei(placeBetInput.minimumWager, UnitConversion.EthUnit.Ether), Web3.Convert.ToWei(placeBetInput.maximumWager, UnitConversion.EthUnit.Ether), placedByNickname }, placeBetInput.calcNetFeeOnly, TransactionType.PlaceBet, placeBetInput.wager).Result;
-            else if (placeBetInput.betType == BetType.HeadToHead)
-                result = executeHouseMethod(houseData, "placeH2HBet", wallet, new object[] { eventOutput.oracleEvent.remoteId, eventOutput.remoteId, placeBetInput.forcast, (placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : 0), (uint)placeBetInput.payoutRate, placedByNickname }, placeBetInput.calcNetFeeOnly, TransactionType.PlaceBet, placeBetInput.wager).Result;
+                result = executeHouseMethod(houseData, "placeBet", wallet, new object[] { eventOutput.oracleEvent.remoteId, (int)placeBetInput.betType, eventOutput.remoteId, placeBetInput.forcast, Web3.Convert.ToWei(placeBetInput.wager, UnitConversion.EthUnit.Ether), (placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : 0), Web3.Convert.ToWei(placeBetInput.minimumWager, UnitConversion.EthUnit.Ether), Web3.Convert.ToWei(placeBetInput.maximumWager, UnitConversion.EthUnit.Ether), (uint)placeBetInput.payoutRate, placedByNickname }, placeBetInput.calcNetFeeOnly, TransactionType.placeBet, null).Result;
+            else if (placeBetInput.betType == BetType.poolbet)
+                result = executeHouseMethod(houseData, "placePoolBet", wallet, new object[] { eventOutput.oracleEvent.remoteId, eventOutput.remoteId, placeBetInput.forcast, (placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : 0), Web3.Convert.ToWei(placeBetInput.minimumWager, UnitConversion.EthUnit.Ether), Web3.Convert.ToWei(placeBetInput.maximumWager, UnitConversion.EthUnit.Ether), placedByNickname }, placeBetInput.calcNetFeeOnly, TransactionType.placeBet, placeBetInput.wager).Result;
+            else if (placeBetInput.betType == BetType.headtohead)
+                result = executeHouseMethod(houseData, "placeH2HBet", wallet, new object[] { eventOutput.oracleEvent.remoteId, eventOutput.remoteId, placeBetInput.forcast, (placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : 0), (uint)placeBetInput.payoutRate, placedByNickname }, placeBetInput.calcNetFeeOnly, TransactionType.placeBet, placeBetInput.wager).Result;
 
             if (!placeBetInput.calcNetFeeOnly)
             {
@@ -1105,20 +1105,20 @@ namespace Repositories
                     {
                         address = wallet.address,
                         amount = placeBetInput.wager,
-                        betEvent = BetEvent.Created,
+                        betEvent = BetEvent.placeBet,
                         betIdNotMapped = 0,
                         block = 0,
                         forecast = placeBetInput.forcast,
                         obsoleteVersion = false,
                         network = _ethLib.blockchainNetwork.network,
                         bet = bet,
-                        transactionState = TransactionState.Pending,
+                        transactionState = TransactionState.pending,
                         houseAddress = bet.houseAddress.ToLower(),
                         txid = result.txId,
                         createdTimestamp = Utils.convertToEpoch(DateTime.UtcNow),
                         CreatedByNickname = placedByNickname
                     };
-                    transaction.forecastValue = bet.betType == BetType.PoolBet ? bet.output.possibleResults[(int)transaction.forecast] : Utils.ToString(transaction.forecast, bet.output.possibleResults);
+                    transaction.forecastValue = bet.betType == BetType.poolbet ? bet.output.possibleResults[(int)transaction.forecast] : Utils.ToString(transaction.forecast, bet.output.possibleResults);
                     bet.transactions.Add(transaction);
                     db.Bets.Add(bet);
                     try
@@ -1270,7 +1270,7 @@ namespace Repositories
                     // A chain event whose txid matches a locally recorded Pending transaction
                     // promotes that row to Mined and copies in the chain values. The first block
                     // and timestamp it sees are kept.
-                    if (existingTx != null && existingTx.transactionState == TransactionState.Pending)
+                    if (existingTx != null && existingTx.transactionState == TransactionState.pending)
                     {
                         // Loads every transaction with its bet, output and event into the context
                         // so existingTx.bet and its output can be read below.
@@ -1282,13 +1282,13 @@ namespace Repositories
                         }
                         existingTx.blockUpdated = betTransaction.blockUpdated;
                         existingTx.lastUpdatedTimestamp = betTransaction.lastUpdatedTimestamp;
-                        existingTx.transactionState = TransactionState.Mined;
+                        existingTx.transactionState = TransactionState.succeeded;
                         existingTx.amount = betTransaction.amount;
                         existingTx.forecast = betTransaction.forecast;
                         existingTx.betEvent = betTransaction.betEvent;
-                        existingTx.forecastValue = existingTx.bet.betType == BetType.PoolBet ? existingTx.bet.output.possibleResults[(int)existingTx.forecast] : Utils.ToString(existingTx.forecast, existingTx.bet.output.possibleResults);
+                        existingTx.forecastValue = existingTx.bet.betType == BetType.poolbet ? existingTx.bet.output.possibleResults[(int)existingTx.forecast] : Utils.ToString(existingTx.forecast, existingTx.bet.output.possibleResults);
                         // The chain gives the bet its remote id only through the Created event.
-                        if (betTransaction.betEvent == BetEvent.Created)
+                        if (betTransaction.betEvent == BetEvent.placeBet)
                             existingTx.bet.remoteId = betTransaction.betIdNotMapped;
                         existingTx.bet.closeTime = bet.closeTime;
                         existingTx.bet.freezeTime = bet.freezeTime;
@@ -1334,7 +1334,7 @@ namespace Repositories
                                 bet.output = c.OracleEventsOutputs.Include(or => or.oracleEvent).Where(u => u.oracleEvent.oracleAddress == bet.oracleAddress && u.oracleEvent.network == _ethLib.blockchainNetwork.network && u.oracleEvent.remoteId == bet.remoteEventId && u.remoteId == bet.outputIdNotMapped).FirstOrDefault();
                             }
                         }
-                        betTransaction.forecastValue = bet.betType == BetType.PoolBet ? bet.output.possibleResults[(int)betTransaction.forecast] : Utils.ToString(betTransaction.forecast, bet.output.possibleResults);
+                        betTransaction.forecastValue = bet.betType == BetType.poolbet ? bet.output.possibleResults[(int)betTransaction.forecast] : Utils.ToString(betTransaction.forecast, bet.output.possibleResults);
                         // Bets are identified across syncs by network, remoteId and house address.
                         var existingBet = c.Bets.Where(u => u.network == bet.network && u.remoteId == bet.remoteId && u.houseAddress == bet.houseAddress).FirstOrDefault();
                         if (existingBet == null)
@@ -1485,9 +1485,9 @@ namespace Repositories
             {
                 //Vote Pending
 
-                var votes = db.BlockchainTransactions.Where(u => u.confirmed == false && (u.transactionType == TransactionType.UpVote || u.transactionType == TransactionType.DownVote)).GroupBy(x => x.transactionType);
-                selectedHouse.pendinglUpVotes = votes.Select(i => new { type = i.Key, pendingVotes = (uint)i.Count() }).Where(u => u.type == TransactionType.UpVote).Select(i => i.pendingVotes).FirstOrDefault();
-                selectedHouse.pendingDownVotes = votes.Select(i => new { type = i.Key, pendingVotes = (uint)i.Count() }).Where(u => u.type == TransactionType.DownVote).Select(i => i.pendingVotes).FirstOrDefault();
+                var votes = db.BlockchainTransactions.Where(u => u.confirmed == false && (u.transactionType == TransactionType.upvote || u.transactionType == TransactionType.downvote)).GroupBy(x => x.transactionType);
+                selectedHouse.pendinglUpVotes = votes.Select(i => new { type = i.Key, pendingVotes = (uint)i.Count() }).Where(u => u.type == TransactionType.upvote).Select(i => i.pendingVotes).FirstOrDefault();
+                selectedHouse.pendingDownVotes = votes.Select(i => new { type = i.Key, pendingVotes = (uint)i.Count() }).Where(u => u.type == TransactionType.downvote).Select(i => i.pendingVotes).FirstOrDefault();
 
 
             }

@@ -5,9 +5,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Models;
-using Models.Config;
 using Models.Enums;
-using Models.JsonModels;
 using Models.ViewModels;
 using SQLite;
 using System;
@@ -430,9 +428,9 @@ namespace Repositories
             // true requires a BetPosition or BetPositionMigration by walletAddress whose bet
             // timestamp is 0 or equals the event's timestamp. A winnings claim or refund on this
             // output by any address at this house forces false.
-            output.hasBet = existingBets.Any(u => (u.betEvent == BetEvent.BetPosition || u.betEvent == BetEvent.BetPositionMigration) && u.address == walletAddress &&
+            output.hasBet = existingBets.Any(u => (u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.callBet) && u.address == walletAddress &&
                                                         (u.bet == null || u.bet.eventTimeStamp == 0 || u.bet.eventTimeStamp == output.oracleEvent.timeStamp)) &&
-                            existingBets.Any(u => u.betEvent == BetEvent.BetClaimWinnings || u.betEvent == BetEvent.BetClaimRefund) == false;
+                            existingBets.Any(u => u.betEvent == BetEvent.settleWinnedBet || u.betEvent == BetEvent.settleCancelledBet) == false;
         }
 
 
@@ -490,12 +488,12 @@ namespace Repositories
             (countries.Count == 0 || countries.IndexOf(u.oracleSubcategory.country) > -1) &&
             (categories.Count == 0 || categories.IndexOf(u.oracleCategory) > -1) &&
             ((eventsFilter == EventsFilter.All) ||
-            (eventsFilter == EventsFilter.Closed && u.isCancelled == false && u.closeTimestamp > utcNowTimeStamp) ||
-            (eventsFilter == EventsFilter.Open && u.isCancelled == false && u.closeTimestamp > utcNowTimeStamp && u.startTimestamp < utcNowTimeStamp) ||
-            (eventsFilter == EventsFilter.EventEnded && u.isCancelled == false && u.endTimestamp < utcNowTimeStamp && u.eventOutputs.Any(i => i.isEventOutcomeSet) == false) ||
-            (eventsFilter == EventsFilter.WaitingOutcome && u.isCancelled == false && u.eventOutputs.Any(i => i.isEventOutcomeSet)) ||
-            (eventsFilter == EventsFilter.HasOutcome && u.isCancelled == false && u.freezeTimestamp < utcNowTimeStamp && u.eventOutputs.Any(i => i.isEventOutcomeSet)) ||
-            (eventsFilter == EventsFilter.InProgress && u.isCancelled == false && u.startTimestamp > utcNowTimeStamp && u.endTimestamp < utcNowTimeStamp) ||
+            (eventsFilter == EventsFilter.Upcoming && u.isCancelled == false && u.closeTimestamp > utcNowTimeStamp) ||
+            (eventsFilter == EventsFilter.LiveNow && u.isCancelled == false && u.closeTimestamp > utcNowTimeStamp && u.startTimestamp < utcNowTimeStamp) ||
+            (eventsFilter == EventsFilter.EndedNotEventOutcomeSet && u.isCancelled == false && u.endTimestamp < utcNowTimeStamp && u.eventOutputs.Any(i => i.isEventOutcomeSet) == false) ||
+            (eventsFilter == EventsFilter.EventOutcomeSet && u.isCancelled == false && u.eventOutputs.Any(i => i.isEventOutcomeSet)) ||
+            (eventsFilter == EventsFilter.Payable && u.isCancelled == false && u.freezeTimestamp < utcNowTimeStamp && u.eventOutputs.Any(i => i.isEventOutcomeSet)) ||
+            (eventsFilter == EventsFilter.StartedNotEnded && u.isCancelled == false && u.startTimestamp < utcNowTimeStamp && u.endTimestamp > utcNowTimeStamp) ||
             (eventsFilter == EventsFilter.Cancelled && u.isCancelled == true))
             ).
             OrderBy(u => u.closeDateTime).ThenBy(u => u.title).ThenBy(u => u.lastUpdatedTimestamp).ToList();

@@ -141,10 +141,10 @@ namespace Repositories
                         _ethLib.blockchainNetwork.lastSyncedBlock = _ethLib.blockchainNetwork.startSyncBlock;
                         _ethLib.blockchainNetwork.outOfSync = true;
                         _ethLib.blockchainNetwork.syncPercent = 0;
-                        _ethLib.blockchainNetwork.syncType = SyncType.Resync;
+                        _ethLib.blockchainNetwork.syncType = SyncType.resync;
 
                         currentBlock.block = _ethLib.blockchainNetwork.startSyncBlock;
-                        currentBlock.syncType = SyncType.Resync;
+                        currentBlock.syncType = SyncType.resync;
                         context.Blocks.Update(currentBlock);
                     }
 
@@ -244,7 +244,7 @@ namespace Repositories
 
                         if (bettingTransaction != null)
                         {
-                            if (bettingTransaction.betEvent == BetEvent.EventChallenge)
+                            if (bettingTransaction.betEvent == BetEvent.placeBet)
                             {
                                 // Loads the bet navigation for tracked bet transactions so
                                 // bettingTransaction.bet is filled in before its id is read.
@@ -255,7 +255,7 @@ namespace Repositories
                                 // being rejected.
                                 bet.isDeleted = true;
                             }
-                            bettingTransaction.transactionState = TransactionState.Rejected;
+                            bettingTransaction.transactionState = TransactionState.failed;
 
                             _logger.LogError($"Transaction {bettingTransaction.txid} deleted");
                             contextStorage.SaveChanges();
@@ -314,7 +314,7 @@ namespace Repositories
 
                     // Only a Rejected state reaches the bet update below.
                     if (newTransactionDetails.Item1 != null &&
-                        newTransactionDetails.Item1 == TransactionState.Rejected)
+                        newTransactionDetails.Item1 == TransactionState.failed)
                     {
                         using (var contextStorage = new StorageContext())
                         {
@@ -323,9 +323,9 @@ namespace Repositories
                                 .FirstOrDefault();
                             if (bettingTransaction != null)
                             {
-                                if (newTransactionDetails.Item1.Value == TransactionState.Rejected)
+                                if (newTransactionDetails.Item1.Value == TransactionState.failed)
                                 {
-                                    if (bettingTransaction.betEvent == BetEvent.EventChallenge)
+                                    if (bettingTransaction.betEvent == BetEvent.placeBet)
                                     {
                                         // Loads the bet navigation so the related bet id can be
                                         // read before the bet is marked deleted.
@@ -333,7 +333,7 @@ namespace Repositories
                                         var bet = contextStorage.Bets.Where(u => u.id == bettingTransaction.bet.id).FirstOrDefault();
                                         bet.isDeleted = true;
                                     }
-                                    bettingTransaction.transactionState = TransactionState.Rejected;
+                                    bettingTransaction.transactionState = TransactionState.failed;
                                     _logger.LogError($"Transaction {bettingTransaction.txid} rejected from Blockchain");
                                 }
                                 else
@@ -397,10 +397,10 @@ namespace Repositories
                     _ethLib.blockchainNetwork.lastSyncedBlock = _ethLib.blockchainNetwork.startSyncBlock;
                     _ethLib.blockchainNetwork.outOfSync = true;
                     _ethLib.blockchainNetwork.syncPercent = 0;
-                    _ethLib.blockchainNetwork.syncType = SyncType.Resync;
+                    _ethLib.blockchainNetwork.syncType = SyncType.resync;
 
                     currentBlock.block = _ethLib.blockchainNetwork.startSyncBlock;
-                    currentBlock.syncType = SyncType.Resync;
+                    currentBlock.syncType = SyncType.resync;
                     context.Blocks.Update(currentBlock);
                 }
 
@@ -484,7 +484,7 @@ namespace Repositories
                     from = wallet.address,
                     networkFee = outgoing.networkFee,
                     to = destinationAddress,
-                    transactionType = TransactionType.WithdrawFromWallet,
+                    transactionType = TransactionType.withdraw,
                     txId = outgoing.txId,
                     network = this._ethLib.blockchainNetwork.network,
                     crypto = this._ethLib.blockchainNetwork.crypto,
@@ -538,7 +538,7 @@ namespace Repositories
                     from = wallet.address,
                     networkFee = outgoing.networkFee,
                     to = houseData.address,
-                    transactionType = TransactionType.Deposit,
+                    transactionType = TransactionType.depositToHouse,
                     txId = outgoing.txId,
                     network = this._ethLib.blockchainNetwork.network,
                     crypto = this._ethLib.blockchainNetwork.crypto,
@@ -601,7 +601,7 @@ namespace Repositories
                     from = house.address,
                     networkFee = outgoing.networkFee,
                     to = wallet.address,
-                    transactionType = TransactionType.Withdraw,
+                    transactionType = TransactionType.withdrawFromHouse,
                     txId = outgoing.txId,
                     network = this._ethLib.blockchainNetwork.network,
                     crypto = this._ethLib.blockchainNetwork.crypto,
@@ -683,7 +683,7 @@ namespace Repositories
                     networkFee = outgoing.networkFee,
                     to = house.address,
                     externalWalletAddress = destinationAddress,
-                    transactionType = TransactionType.Withdraw,
+                    transactionType = TransactionType.withdrawFromHouse,
                     txId = outgoing.txId,
                     network = this._ethLib.blockchainNetwork.network,
                     crypto = this._ethLib.blockchainNetwork.crypto,

@@ -324,7 +324,7 @@ namespace Galdevex.Controllers
                 // isOpenForBet == true narrows events to canUSERbet; null or false use all.
                 if (eventIds.Count == 0 && (fromDate != null || toDate != null || !string.IsNullOrEmpty(matchText)) || subCategories.Count > 0 || countries.Count > 0 || categories.Count > 0)
                     eventIds = _oraclesRepository.filterEvents(new List<ulong>(), matchText, fromDate, toDate, subCategories, categories, countries,
-                        house.oracle, isOpenForBet.HasValue && isOpenForBet.Value ? EventsFilter.canUSERbet : EventsFilter.all, null, wallet.address.ToLower(),
+                        house.oracle, isOpenForBet.HasValue && isOpenForBet.Value ? EventsFilter.Upcoming : EventsFilter.All, null, wallet.address.ToLower(),
                         house.address, false).Select(i => i.id).ToList();
                 else if (eventIds.Count == 0)
                     eventIds = null;

@@ -191,7 +191,7 @@ namespace Galdevex.Controllers
         /// <returns>A list of all oracle Events</returns>
         [HttpGet("api/[controller]/filterEvents")]
         [ProducesResponseType(typeof(List<OracleEvent>), 200)]
-        public IActionResult filterEvents(List<ulong> eventIds, string matchText, DateTime? fromDate, DateTime? toDate, List<ulong> subCategories, List<OracleCategory> categories, List<string> countries, bool? hasBet, EventsFilter eventsFilter = EventsFilter.ByNoFilter)
+        public IActionResult filterEvents(List<ulong> eventIds, string matchText, DateTime? fromDate, DateTime? toDate, List<ulong> subCategories, List<OracleCategory> categories, List<string> countries, bool? hasBet, EventsFilter eventsFilter = EventsFilter.All)
         {
             if (!ModelState.IsValid)
             {

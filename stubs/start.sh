@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Starts the stand-ins (chain on 127.0.0.1:8545, outside APIs and IPFS on 127.0.0.1:8546) in the background.
+set -euo pipefail
+cd "$(dirname "$0")"
+[ -d chain/node_modules ] || (cd chain && npm ci --no-audit --no-fund)
+bash chain/start.sh
+bash apis/start.sh

@@ -1,0 +1,116 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Brivaro.Tests
+{
+    /// <summary>
+    /// Starts the program as the README starts it (on the running stand-ins), with its data in a fresh folder.
+    /// </summary>
+    public class ProgramFixture : IDisposable
+    {
+        public const string Url = "http://127.0.0.1:5055";
+        public const string ChainUrl = "http://127.0.0.1:8545";
+        public const string ApisUrl = "http://127.0.0.1:8546";
+        // accounts 0 and 1 of the stand-in chain's deterministic set
+        public const string Key0 = "0x4f3edf983ac636a65a842ce7c78d9aa706d3b113bce9c46f30d7d21715b23b1d";
+        public const string Key1 = "0x6cbed15c793ce57650b9877cf6fa156fbef513c4e6134f022a85b1ffdd59b2a1";
+
+        public static readonly string Root = FindRoot();
+        public readonly string Home = Path.Combine(Path.GetTempPath(), "brivaro-tests-" + Guid.NewGuid().ToString("N"));
+        public string DataPath => Path.Combine(Home, "Brivaro", "data");
+        public readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(3) };
+        readonly Process process;
+        public readonly StringBuilder Output = new StringBuilder();
+
+        public ProgramFixture()
+        {
+            Directory.CreateDirectory(Home);
+            var info = new ProcessStartInfo("dotnet", "run --no-build --project 002_Galdevex -- --urls " + Url + " --hideBrowsers")
+            {
+                WorkingDirectory = Root,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            info.Environment["XDG_CONFIG_HOME"] = Home;
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { lock (Output) Output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { lock (Output) Output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            Eventually(async () => (await Http.GetAsync("/api/Network/getNetworks")).IsSuccessStatusCode, 180).Wait();
+        }
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Brivaro.sln"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public async Task<HttpResponseMessage> Send(HttpMethod method, string path, object body = null)
+        {
+            var request = new HttpRequestMessage(method, path);
+            if (body != null) request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            return await Http.SendAsync(request);
+        }
+
+        /// <summary>Sends a request that must succeed and returns its JSON answer.</summary>
+        public async Task<JToken> Call(HttpMethod method, string path, object body = null)
+        {
+            var response = await Send(method, path, body);
+            string text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, method + " " + path + " -> " + (int)response.StatusCode + " " + text);
+            return text.Length == 0 ? null : JToken.Parse(text);
+        }
+
+        public Task<JToken> Get(string path) => Call(HttpMethod.Get, path);
+        public Task<JToken> Post(string path, object body = null) => Call(HttpMethod.Post, path, body);
+
+        /// <summary>A JSON-RPC call to the stand-in chain.</summary>
+        public static async Task<JToken> Rpc(string method, params object[] args)
+        {
+            using (var client = new HttpClient())
+            {
+                var body = JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = 1, method, @params = args });
+                var response = await client.PostAsync(ChainUrl, new StringContent(body, Encoding.UTF8, "application/json"));
+                return JToken.Parse(await response.Content.ReadAsStringAsync())["result"];
+            }
+        }
+
+        /// <summary>Moves the stand-in chain's clock on and mines a block.</summary>
+        public static async Task MoveTime(long seconds)
+        {
+            await Rpc("evm_increaseTime", seconds);
+            await Rpc("evm_mine");
+        }
+
+        public static async Task Eventually(Func<Task<bool>> condition, int seconds = 90)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                try { if (await condition()) return; }
+                catch (Exception) when (DateTime.UtcNow < end) { }
+                if (DateTime.UtcNow >= end) throw new TimeoutException("condition not met in " + seconds + " s");
+                await Task.Delay(500);
+            }
+        }
+
+        public void Dispose()
+        {
+            try { process.Kill(true); process.WaitForExit(10000); } catch (Exception) { }
+        }
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
+}
