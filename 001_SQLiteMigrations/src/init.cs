@@ -21,38 +21,33 @@ namespace SQLite.Migrations
                 name: "Blocks",
                 columns: table => new
                 {
-                    Time = table.Column<ulong>(nullable: false),
-                    Hash = table.Column<string>(nullable: true),
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    Height = table.Column<int>(nullable: false),
-                    Timestamp = table.Column<DateTime>(nullable: false)
+                    block = table.Column<ulong>(nullable: false),
+                    network = table.Column<string>(nullable: true),
+                    networkLastSync = table.Column<DateTime>(nullable: false),
+                    syncType = table.Column<int>(nullable: false)
                 },
                 constraints: table =>
                 {
-                    // Blocks is keyed by a surrogate autoincrement id, not by Hash or Height. Two
-                    // rows with the same Hash or Height are therefore not rejected, because no
-                    // unique index is created on either column.
                     table.PrimaryKey("PK_Blocks", x => x.id);
                 });
 
-            // Oracles stores isPaid and isSettled as int, while Houses uses bool for isSettled.
-            // Both end up as SQLite INTEGER, but the C# types differ between the two tables.
             migrationBuilder.CreateTable(
                 name: "Oracles",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createdTxId = table.Column<ulong>(nullable: true),
                     address = table.Column<string>(nullable: false),
-                    disputeTxId = table.Column<string>(nullable: true),
-                    graded = table.Column<string>(nullable: true),
-                    isPaid = table.Column<int>(nullable: false),
-                    isSettled = table.Column<int>(nullable: false),
-                    timestamp = table.Column<long>(nullable: false)
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    closeBeforeStartTime = table.Column<int>(nullable: false),
+                    closeEventOutcomeTime = table.Column<int>(nullable: false),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    creatorName = table.Column<string>(nullable: true),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
+                    name = table.Column<string>(nullable: true),
+                    network = table.Column<string>(nullable: true),
+                    version = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -66,17 +61,17 @@ namespace SQLite.Migrations
                 name: "Trackers",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createdTxId = table.Column<ulong>(nullable: true),
                     address = table.Column<string>(nullable: false),
-                    disputeTxId = table.Column<string>(nullable: true),
-                    graded = table.Column<string>(nullable: true),
-                    timestamp = table.Column<long>(nullable: false),
-                    trustedDispute = table.Column<bool>(nullable: false),
-                    trustlessDispute = table.Column<bool>(nullable: false)
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    creatorName = table.Column<string>(nullable: true),
+                    killed = table.Column<bool>(nullable: false),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
+                    managed = table.Column<bool>(nullable: false),
+                    name = table.Column<string>(nullable: true),
+                    network = table.Column<string>(nullable: true),
+                    version = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -89,30 +84,30 @@ namespace SQLite.Migrations
                 name: "Houses",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createTxId = table.Column<ulong>(nullable: true),
                     address = table.Column<string>(nullable: false),
-                    creatorFeeAddress = table.Column<string>(nullable: true),
-                    settlementHash = table.Column<string>(nullable: true),
-                    disputeFee = table.Column<bool>(nullable: false),
-                    timestamp = table.Column<long>(nullable: false),
-                    nosAddress = table.Column<string>(nullable: true),
-                    yesAddress = table.Column<string>(nullable: true),
+                    oracleaddress = table.Column<string>(nullable: true),
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    countryISO = table.Column<string>(nullable: true),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    creatorName = table.Column<string>(nullable: true),
+                    downVotes = table.Column<uint>(nullable: false),
+                    housePercentage = table.Column<uint>(nullable: false),
+                    isSelected = table.Column<bool>(nullable: false),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
+                    managed = table.Column<bool>(nullable: false),
                     name = table.Column<string>(nullable: true),
-                    category = table.Column<string>(nullable: true),
-                    isClosed = table.Column<bool>(nullable: false),
-                    subcategory = table.Column<string>(nullable: true),
-                    settledTxId = table.Column<string>(nullable: true),
-                    fee = table.Column<uint>(nullable: false),
-                    disputePercent = table.Column<uint>(nullable: false),
-                    isSettled = table.Column<bool>(nullable: false),
-                    maxFee = table.Column<uint>(nullable: false),
-                    minBetAmount = table.Column<uint>(nullable: false),
-                    maxBetAmount = table.Column<uint>(nullable: false),
-                    oracleaddress = table.Column<string>(nullable: true)
+                    network = table.Column<string>(nullable: true),
+                    newBetsPaused = table.Column<bool>(nullable: false),
+                    newHouseAddress = table.Column<string>(nullable: true),
+                    oldOracleAddress = table.Column<string>(nullable: true),
+                    oraclePercentage = table.Column<uint>(nullable: false),
+                    ownersAddressesInternal = table.Column<string>(nullable: true),
+                    ownersPercentageInternal = table.Column<string>(nullable: true),
+                    shortMessage = table.Column<string>(nullable: true),
+                    trackersNumber = table.Column<uint>(nullable: false),
+                    upVotes = table.Column<uint>(nullable: false),
+                    version = table.Column<long>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -133,19 +128,19 @@ namespace SQLite.Migrations
                 name: "OracleSubcategories",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createdTxId = table.Column<ulong>(nullable: true),
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    maxtimeout = table.Column<uint>(nullable: false),
-                    priority = table.Column<int>(nullable: false),
+                    oracleaddress = table.Column<string>(nullable: true),
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    country = table.Column<string>(nullable: true),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    hidden = table.Column<bool>(nullable: false),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
                     name = table.Column<string>(nullable: true),
-                    subcategory = table.Column<string>(nullable: true),
-                    stub = table.Column<bool>(nullable: false),
-                    oracleaddress = table.Column<string>(nullable: true)
+                    network = table.Column<string>(nullable: true),
+                    oracleCategory = table.Column<int>(nullable: false),
+                    remoteId = table.Column<uint>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -167,20 +162,20 @@ namespace SQLite.Migrations
                 name: "TrackerHouses",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createdTxId = table.Column<ulong>(nullable: true),
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    isPaid = table.Column<bool>(nullable: false),
-                    amount = table.Column<uint>(nullable: false),
-                    fee = table.Column<uint>(nullable: false),
-                    disputeTxId = table.Column<string>(nullable: true),
-                    graded = table.Column<string>(nullable: true),
                     houseAddress = table.Column<string>(nullable: true),
-                    trackerAddress = table.Column<string>(nullable: true)
+                    trackerAddress = table.Column<string>(nullable: true),
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    downVotes = table.Column<uint>(nullable: false),
+                    isActive = table.Column<bool>(nullable: false),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
+                    network = table.Column<string>(nullable: true),
+                    oldHouseAddress = table.Column<string>(nullable: true),
+                    owner = table.Column<string>(nullable: true),
+                    upVotes = table.Column<uint>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -207,25 +202,25 @@ namespace SQLite.Migrations
                 name: "OracleEvents",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createdTxId = table.Column<ulong>(nullable: true),
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    order = table.Column<uint>(nullable: false),
-                    header = table.Column<string>(nullable: true),
-                    tournament = table.Column<string>(nullable: true),
-                    bettingCutoffTimestamp = table.Column<long>(nullable: false),
-                    closeTimestamp = table.Column<long>(nullable: false),
-                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
-                    startTimestamp = table.Column<long>(nullable: false),
-                    outcome = table.Column<int>(nullable: false),
-                    graded = table.Column<bool>(nullable: false),
                     oracleAddress = table.Column<string>(nullable: true),
-                    season = table.Column<ulong>(nullable: false),
-                    oracleSubcategoryid = table.Column<ulong>(nullable: true)
+                    oracleSubcategoryid = table.Column<ulong>(nullable: true),
+                    announcement = table.Column<string>(nullable: true),
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    closeTimestamp = table.Column<long>(nullable: false),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    endTimestamp = table.Column<long>(nullable: false),
+                    freezeTimestamp = table.Column<long>(nullable: false),
+                    isCancelled = table.Column<bool>(nullable: false),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
+                    network = table.Column<string>(nullable: true),
+                    oracleCategory = table.Column<int>(nullable: false),
+                    remoteId = table.Column<uint>(nullable: false),
+                    startTimestamp = table.Column<long>(nullable: false),
+                    subcategoryId = table.Column<ulong>(nullable: false),
+                    title = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -249,26 +244,22 @@ namespace SQLite.Migrations
                         onDelete: ReferentialAction.Restrict);
                 });
 
-            // Several column types here do not match the same-named columns elsewhere: blockHeight
-            // is uint rather than long, blockTime is bool, createdTxId is a non-null uint, and
-            // time is a nullable uint. Code that copies values between this table and the
-            // block-stamped tables has to convert, not assume a shared type.
             migrationBuilder.CreateTable(
                 name: "OracleEventsOutputs",
                 columns: table => new
                 {
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    blockHeight = table.Column<uint>(nullable: false),
-                    blockHeightFinalized = table.Column<string>(nullable: true),
-                    blockParticipated = table.Column<int>(nullable: false),
-                    blockTime = table.Column<bool>(nullable: false),
-                    burnBlockHeight = table.Column<string>(nullable: true),
-                    burnPattern = table.Column<string>(nullable: true),
-                    createdTxId = table.Column<uint>(nullable: false),
-                    patternPubKey = table.Column<string>(nullable: true),
-                    time = table.Column<uint>(nullable: true),
-                    oracleEventid = table.Column<ulong>(nullable: true)
+                    oracleEventid = table.Column<ulong>(nullable: true),
+                    announcement = table.Column<string>(nullable: true),
+                    decimals = table.Column<uint>(nullable: false),
+                    eventOutcome = table.Column<uint>(nullable: true),
+                    eventOutputType = table.Column<int>(nullable: false),
+                    isEventOutcomeSet = table.Column<bool>(nullable: false),
+                    numericOutcomeJson = table.Column<string>(nullable: true),
+                    possibleResultsJson = table.Column<string>(nullable: true),
+                    remoteId = table.Column<uint>(nullable: false),
+                    title = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -283,30 +274,26 @@ namespace SQLite.Migrations
                         onDelete: ReferentialAction.Restrict);
                 });
 
-            // The Bets column types differ from their names and from other tables: address is
-            // uint, friendlyName, givebackAddress and height are decimal, and disputeReferenceHash
-            // is bool. The entity class must keep these exact CLR types, or the next migration
-            // will alter the columns.
             migrationBuilder.CreateTable(
                 name: "Bets",
                 columns: table => new
                 {
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    address = table.Column<uint>(nullable: false),
-                    burnBlockHight = table.Column<string>(nullable: true),
-                    createdTxId = table.Column<ulong>(nullable: false),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    disputeReferenceHash = table.Column<bool>(nullable: false),
-                    friendlyName = table.Column<decimal>(nullable: false),
-                    givebackAddress = table.Column<decimal>(nullable: false),
-                    height = table.Column<decimal>(nullable: false),
-                    optionalData = table.Column<string>(nullable: true),
-                    desiredResult = table.Column<int>(nullable: false),
-                    userAddress = table.Column<string>(nullable: true),
                     houseAddress = table.Column<string>(nullable: true),
-                    outputid = table.Column<ulong>(nullable: true)
+                    outputid = table.Column<ulong>(nullable: true),
+                    betType = table.Column<int>(nullable: false),
+                    closeTime = table.Column<long>(nullable: false),
+                    createdBy = table.Column<string>(nullable: true),
+                    eventId = table.Column<ulong>(nullable: false),
+                    freezeTime = table.Column<long>(nullable: false),
+                    isCancelled = table.Column<bool>(nullable: false),
+                    maximumWager = table.Column<decimal>(nullable: false),
+                    minimumWager = table.Column<decimal>(nullable: false),
+                    network = table.Column<string>(nullable: true),
+                    oracleAddress = table.Column<string>(nullable: true),
+                    payoutRate = table.Column<decimal>(nullable: false),
+                    remoteId = table.Column<uint>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -328,30 +315,27 @@ namespace SQLite.Migrations
                         onDelete: ReferentialAction.Restrict);
                 });
 
-            // BetTransactions keeps timestamp and burnBlockHeight as strings and isFinal as an
-            // int, so ordering or comparing them in SQL follows text or integer rules and not time
-            // or boolean rules.
             migrationBuilder.CreateTable(
                 name: "BetTransactions",
                 columns: table => new
                 {
-                    blockIndex = table.Column<ulong>(nullable: false),
-                    blockHash = table.Column<string>(nullable: true),
-                    blockHeight = table.Column<long>(nullable: false),
-                    blockTime = table.Column<long>(nullable: false),
-                    createdTxId = table.Column<ulong>(nullable: true),
                     id = table.Column<ulong>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
+                    betid = table.Column<ulong>(nullable: true),
+                    CreatedByNickname = table.Column<string>(nullable: true),
                     address = table.Column<string>(nullable: true),
-                    burnBlockHeight = table.Column<string>(nullable: true),
-                    timestamp = table.Column<string>(nullable: true),
-                    isFinal = table.Column<int>(nullable: false),
-                    value = table.Column<decimal>(nullable: false),
-                    blockHeightFinalized = table.Column<uint>(nullable: false),
-                    patternPubKey = table.Column<string>(nullable: true),
-                    originPattern = table.Column<int>(nullable: false),
-                    optionalMessage = table.Column<string>(nullable: true),
-                    betid = table.Column<ulong>(nullable: true)
+                    amount = table.Column<decimal>(nullable: false),
+                    betEvent = table.Column<int>(nullable: false),
+                    block = table.Column<ulong>(nullable: false),
+                    blockUpdated = table.Column<ulong>(nullable: true),
+                    createdTimestamp = table.Column<long>(nullable: false),
+                    forecast = table.Column<uint>(nullable: false),
+                    forecastValue = table.Column<string>(nullable: true),
+                    houseAddress = table.Column<string>(nullable: true),
+                    lastUpdatedTimestamp = table.Column<long>(nullable: false),
+                    network = table.Column<string>(nullable: true),
+                    transactionState = table.Column<int>(nullable: false),
+                    txid = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {

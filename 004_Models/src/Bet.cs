@@ -142,7 +142,7 @@ namespace Models
             var eventCancelled = oracleEvent.isCancelled || (eventTimeStamp > 0 && output.oracleEvent.timeStamp > 0 && eventTimeStamp != output.oracleEvent.timeStamp);
             // A fixed-odds bet stays open only until someone calls it, while betTotalBets is still
             // 1.
-            isOpenForBet = !isCancelled && !eventCancelled && !output.isEventOutcomeSet && output.oracleEvent.closeDateTime > DateTime.UtcNow && (betType != BetType.fixedodds || betTotalBets == 1);
+            isOpenForBet = !isCancelled && !eventCancelled && !output.isEventOutcomeSet && output.oracleEvent.closeDateTime > DateTime.UtcNow && (betType != BetType.headtohead || betTotalBets == 1);
 
             CreatedByNickname = transactions.Where(u => u.betEvent == BetEvent.placeBet).Select(p => p.CreatedByNickname).FirstOrDefault();
 
@@ -187,7 +187,7 @@ namespace Models
                 }
             }
 
-            if (betType == BetType.fixedodds)
+            if (betType == BetType.headtohead)
             {
                 // Assumes a fixed-odds bet always has a placeBet row. Without one, opening is null
                 // and the reads below throw.
@@ -230,7 +230,7 @@ namespace Models
             {
                 bool closed = closeDateTime < DateTime.UtcNow;
                 // Once a fixed-odds bet is called it is shown as closed, whatever closeTime says.
-                if (betType == BetType.fixedodds) closed |= transactions.Any(u => u.betEvent == BetEvent.callBet);//visual placeholder
+                if (betType == BetType.headtohead) closed |= transactions.Any(u => u.betEvent == BetEvent.callBet);//visual placeholder
                 bool freezePeriodOver = DateTime.UtcNow > freezeDateTime;
 
                 var anyIncreasePending = transactions.Any(u => u.transactionState == TransactionState.pending && u.betEvent == BetEvent.increaseWager);
@@ -238,7 +238,7 @@ namespace Models
                 // Pool bets match the outcome index exactly, while fixed odds test the outcome's
                 // bit in the mask. This is true only when an outcome exists and no forecast
                 // matching it has any stake.
-                var noOutcomeWinner = outcome != null ? forecasts.Where(u => (betType == BetType.poolbet && u.forecast == outcome.Value || (betType == BetType.fixedodds && ((u.forecast & (uint)Math.Pow(2, outcome.Value)) > 0))) && u.forecastWager > 0).Count() == 0 : false;
+                var noOutcomeWinner = outcome != null ? forecasts.Where(u => (betType == BetType.poolbet && u.forecast == outcome.Value || (betType == BetType.headtohead && ((u.forecast & (uint)Math.Pow(2, outcome.Value)) > 0))) && u.forecastWager > 0).Count() == 0 : false;
                 // Counts every address that has a row, including refuters and settlers, not only
                 // players.
                 var singleplayer = transactions.Select(u => u.address).Distinct().Count() == 1;
@@ -252,7 +252,7 @@ namespace Models
                 // When any of these holds, the bet can no longer be won on its outcome.
                 var tagsCheck = betCancelledFromHouse || disableClaimNoWinner || betCancelledFromPlayer || eventCancelled || allPlayersCancelled || betCancellednoWinnerb2b;
                 //all exclusive conditions that will remove the change to find a winner based on outcome
-                var changeToWin = !tagsCheck && outcome != null && forecasts.Where(u => (betType == BetType.poolbet && u.forecast == outcome.Value || (betType == BetType.fixedodds && ((u.forecast & (uint)Math.Pow(2, outcome.Value)) > 0))) && u.hasBet == true).Count() > 0;
+                var changeToWin = !tagsCheck && outcome != null && forecasts.Where(u => (betType == BetType.poolbet && u.forecast == outcome.Value || (betType == BetType.headtohead && ((u.forecast & (uint)Math.Pow(2, outcome.Value)) > 0))) && u.hasBet == true).Count() > 0;
 
                 var drawOutcomeLost = !tagsCheck && outcome != null && !isCancelled && !eventCancelled && !disableClaimNoWinner && !changeToWin;
                 isRefutedByUser = transactions.Any(u => u.betEvent == BetEvent.refuteBet && u.address == walletAddress);

@@ -9,6 +9,7 @@ namespace Models.ViewModels
         updateHouse = 2,
         removeHouse = 3,
         upVoteHouse = 4,
-        downVoteHouse = 5
+        downVoteHouse = 5,
+        linkToNewHouse = 6
     }
 }
