@@ -41,7 +41,7 @@ namespace Ipfs
         private string style = Resource.ResourceManager.GetString("Style");
         private string js = Resource.ResourceManager.GetString("js");
         private string betjs = Resource.ResourceManager.GetString("betjs");
-        private string ipfsEndpoint = "https://cloudflare-ipfs.com/ipfs/";
+        private string ipfsEndpoint = Framework.Constants.ipfsGatewayUrl;
 
         #region publish
 
@@ -51,7 +51,7 @@ namespace Ipfs
             var ogurl = "";
             if (showogurl) ogurl = "<meta property=\"og:url\" content=\"https://brivaro.example/\" />";
 
-            nickName = bet.transactions.Where(u => u.betEvent == BetEvent.BetPlaced).FirstOrDefault().CreatedByNickname;
+            nickName = bet.transactions.Where(u => u.betEvent == BetEvent.placeBet).FirstOrDefault().CreatedByNickname;
 
             var placedDescription = "";
             if (!string.IsNullOrEmpty(nickName))
@@ -63,7 +63,7 @@ namespace Ipfs
             var outputDescription = "";
             var outputDescriptionHTML = "";
             var oddsHTML = "";
-            if (bet.betType == BetType.SIGN_BET)
+            if (bet.betType == BetType.headtohead)
             {
                 playerForecastDescription = "The odds for laying this bet are " +
                                             bet.forecasts.Where(u => u.h2hRequiredAmount > 0).Select(u => u.payout)
@@ -92,10 +92,10 @@ namespace Ipfs
                                             bet.minimumWager.ToString(CultureInfo.InvariantCulture) + " " +
                                             blockchainNetwork.crypto;
                 outputDescription = bet.output.title + ": " + bet.transactions
-                                        .Where(u => u.betEvent == BetEvent.BetPlaced).FirstOrDefault().forecastValue;
+                                        .Where(u => u.betEvent == BetEvent.placeBet).FirstOrDefault().forecastValue;
                 outputDescriptionHTML = System.Net.WebUtility.HtmlEncode(bet.output.title) + ":&nbsp; <span class=\"highlight-result\">" +
                                         System.Net.WebUtility.HtmlEncode(bet
-                                            .transactions.Where(u => u.betEvent == BetEvent.BetPlaced)
+                                            .transactions.Where(u => u.betEvent == BetEvent.placeBet)
                                             .FirstOrDefault().forecastValue) + "</span>";
                 oddsHTML =
                     "The minimum stake to join this pool bet is&nbsp;&nbsp;<span class=\"odds\">" + bet.minimumWager
@@ -114,7 +114,7 @@ namespace Ipfs
 
             betData = "";
 
-            var client = new Ipfs.Http.IpfsClient("https://ipfs.infura.io:5001/api/v0");
+            var client = new Ipfs.Http.IpfsClient(Framework.Constants.ipfsApiUrl);
 
             var html = string.Format(basicHtml,
                 "", // description
@@ -130,7 +130,7 @@ namespace Ipfs
                 System.Net.WebUtility.HtmlEncode(title), // meta_title
                 style, // STYLE_PLACEHOLDER
                 outputDescriptionHTML, // OUTPUT_DESCRIPTION_HTML
-                bet.betType == BetType.SIGN_BET
+                bet.betType == BetType.headtohead
                     ? "Head-to-head " + placedDescription
                     : "Pool " + placedDescription,
                 System.Net.WebUtility.HtmlEncode(houseName), // HOUSE_NAME_PLACEHOLDER

@@ -16,12 +16,20 @@ namespace Brivaro.Tests
     /// </summary>
     public class ProgramFixture : IDisposable
     {
-        public const string Url = "http://127.0.0.1:5055";
+        // BRIVARO_TEST_PORT and BRIVARO_TEST_ACCOUNT let several runs share the stand-ins
+        public static readonly string Url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("BRIVARO_TEST_PORT") ?? "5055");
         public const string ChainUrl = "http://127.0.0.1:8545";
         public const string ApisUrl = "http://127.0.0.1:8546";
-        // accounts 0 and 1 of the stand-in chain's deterministic set
-        public const string Key0 = "0x4f3edf983ac636a65a842ce7c78d9aa706d3b113bce9c46f30d7d21715b23b1d";
-        public const string Key1 = "0x6cbed15c793ce57650b9877cf6fa156fbef513c4e6134f022a85b1ffdd59b2a1";
+        // the stand-in chain's deterministic funded accounts
+        static readonly string[] Keys = {
+            "0x4f3edf983ac636a65a842ce7c78d9aa706d3b113bce9c46f30d7d21715b23b1d", "0x6cbed15c793ce57650b9877cf6fa156fbef513c4e6134f022a85b1ffdd59b2a1",
+            "0x6370fd033278c143179d81c5526140625662b8daa446c22ee2d73db3707e620c", "0x646f1ce2fdad0e6deeeb5c7e8e5543bdde65e86029e2fd9fc169899c440a7913",
+            "0xadd53f9a7e588d003326d1cbf9e4a43c061aadd9bc938c843a79e7b4fd2ad743", "0x395df67f0c2d2d9fe1ad08d1bc8b6627011959b79c53d7dd6a3536a33ab8a4fd",
+            "0xe485d098507f54e7733a205420dfddbe58db035fa577fc294ebd14db90767a52", "0xa453611d9419d0e56f499079478fd72c37b251a94bfde4d19872c44cf65386e3",
+            "0x829e924fdf021ba3dbbc4225edfece9aca04b929d6e75613329ca6f1d31c0bb4", "0xb0057716d5917badaf911b193b12b910811c1497b5bada8d7711f758981c3773" };
+        static readonly int Account = int.Parse(Environment.GetEnvironmentVariable("BRIVARO_TEST_ACCOUNT") ?? "0");
+        public static readonly string Key0 = Keys[Account], Key1 = Keys[Account + 1];
+        public static readonly string ApisData = Environment.GetEnvironmentVariable("BRIVARO_APIS_DATA") ?? Path.Combine(FindRoot(), "stubs", "apis", "data");
 
         public static readonly string Root = FindRoot();
         public readonly string Home = Path.Combine(Path.GetTempPath(), "brivaro-tests-" + Guid.NewGuid().ToString("N"));
