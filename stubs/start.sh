@@ -4,4 +4,6 @@ set -euo pipefail
 cd "$(dirname "$0")"
 [ -d chain/node_modules ] || (cd chain && npm ci --no-audit --no-fund)
 bash chain/start.sh
-bash apis/start.sh
+# the apis stand-in serves a copy of apis/data, so tests can write their fixtures into it
+rm -rf /tmp/brivaro-apis && cp -r apis/data /tmp/brivaro-apis
+bash apis/start.sh /tmp/brivaro-apis

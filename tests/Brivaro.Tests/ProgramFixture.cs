@@ -29,7 +29,7 @@ namespace Brivaro.Tests
             "0x829e924fdf021ba3dbbc4225edfece9aca04b929d6e75613329ca6f1d31c0bb4", "0xb0057716d5917badaf911b193b12b910811c1497b5bada8d7711f758981c3773" };
         static readonly int Account = int.Parse(Environment.GetEnvironmentVariable("BRIVARO_TEST_ACCOUNT") ?? "0");
         public static readonly string Key0 = Keys[Account], Key1 = Keys[Account + 1];
-        public static readonly string ApisData = Environment.GetEnvironmentVariable("BRIVARO_APIS_DATA") ?? Path.Combine(FindRoot(), "stubs", "apis", "data");
+        public static readonly string ApisData = Environment.GetEnvironmentVariable("BRIVARO_APIS_DATA") ?? "/tmp/brivaro-apis";
 
         public static readonly string Root = FindRoot();
         public readonly string Home = Path.Combine(Path.GetTempPath(), "brivaro-tests-" + Guid.NewGuid().ToString("N"));
