@@ -129,8 +129,8 @@ namespace Ethereum
                 isActive = trackerHouseData.isActive,
                 trackerAddress = trackerAddress,
                 houseAddress = houseAddress,
-                oldHouseAddress = trackerHouseData.oldAddress,
-                owner = trackerHouseData.owner
+                oldHouseAddress = trackerHouseData.oldAddress.ToLower(),
+                owner = trackerHouseData.owner.ToLower()
             };
         }
 
@@ -183,7 +183,7 @@ namespace Ethereum
             var content4 = content1.GetFunction("owner");
             var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
 
-            return content5.value;
+            return content5.value.ToLower();
         }
 
         /// Get on-chain Oracle subcategory data
@@ -228,15 +228,15 @@ namespace Ethereum
                     tx.confirmed = true;
                     // House transfers and withdrawals change the selected house's balance.
                     // Dropping the per-network cache entry forces it to be read again.
-                    if ((tx.transactionType == Models.Enums.TransactionType.TransferHouse) || (tx.transactionType == Models.Enums.TransactionType.WithdrawalHouse))
+                    if ((tx.transactionType == Models.Enums.TransactionType.depositToHouse) || (tx.transactionType == Models.Enums.TransactionType.withdrawFromHouse))
                     {
                         var cache = System.Runtime.Caching.MemoryCache.Default;
                         cache.Remove("SelectedHouse_" + blockchainNetwork.network);
                     }
-                    return new Tuple<Models.Enums.TransactionState?, ulong?, long?>(tx.status.Value ? Models.Enums.TransactionState.Confirmed : Models.Enums.TransactionState.Error, (ulong)receipt.BlockNumber.Value, tx.timeStamp);
+                    return new Tuple<Models.Enums.TransactionState?, ulong?, long?>(tx.status.Value ? Models.Enums.TransactionState.succeeded : Models.Enums.TransactionState.failed, (ulong)receipt.BlockNumber.Value, tx.timeStamp);
                 }
                 // A missing receipt, or one too recent, yields Pending with no block or time.
-                return new Tuple<Models.Enums.TransactionState?, ulong?, long?>(Models.Enums.TransactionState.Pending, null, null);
+                return new Tuple<Models.Enums.TransactionState?, ulong?, long?>(Models.Enums.TransactionState.pending, null, null);
             }
             catch
             {
@@ -370,7 +370,7 @@ namespace Ethereum
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             // With no logs, DefaultIfEmpty yields 0, so the current update block wins and nothing
             // changes.
-            var blockno = Math.Max(filterlogs.Select(u => (ulong)u.BlockNumber.Value).DefaultIfEmpty(0).Max(), house.blockUpdated.Value);
+            var blockno = Math.Max(filterlogs.Select(u => (ulong)u.BlockNumber.Value).DefaultIfEmpty(0UL).Max(), house.blockUpdated.Value);
 
             // The house is only touched when a later bet log exists, which keeps repeat scans
             // idempotent.
@@ -436,7 +436,7 @@ namespace Ethereum
                         {
                             var eventObj = eventDecoder.DecodeTopics<ContractParameters.BetPlacedOrModifiedOutput>(filterLog.Topics, filterLog.Data);
                             newBetTransaction.betEvent = (Models.Enums.BetEvent)eventObj.betEvent;
-                            newBetTransaction.address = eventObj.player;
+                            newBetTransaction.address = eventObj.player.ToLower();
                             newBetTransaction.amount = Web3.Convert.FromWei(eventObj.amount, UnitConversion.EthUnit.Ether);
                             newBetTransaction.betIdNotMapped = eventObj.id;
                             newBetTransaction.forecast = eventObj.forecast;
@@ -445,7 +445,7 @@ namespace Ethereum
                         {
                             var eventObj = eventDecoder.DecodeTopics<ContractParameters.BetPlacedOrModifiedOutputV1>(filterLog.Topics, filterLog.Data);
                             newBetTransaction.betEvent = (Models.Enums.BetEvent)eventObj.betEvent;
-                            newBetTransaction.address = eventObj.player;
+                            newBetTransaction.address = eventObj.player.ToLower();
                             newBetTransaction.amount = Web3.Convert.FromWei(eventObj.amount, UnitConversion.EthUnit.Ether);
                             newBetTransaction.betIdNotMapped = eventObj.id;
                             newBetTransaction.forecast = eventObj.forecast;
@@ -455,7 +455,7 @@ namespace Ethereum
                         {
                             var eventObj = eventDecoder.DecodeTopics<ContractParameters.BetPlacedOrModifiedOutputV2>(filterLog.Topics, filterLog.Data);
                             newBetTransaction.betEvent = (Models.Enums.BetEvent)eventObj.betEvent;
-                            newBetTransaction.address = eventObj.player;
+                            newBetTransaction.address = eventObj.player.ToLower();
                             newBetTransaction.amount = Web3.Convert.FromWei(eventObj.amount, UnitConversion.EthUnit.Ether);
                             newBetTransaction.betIdNotMapped = eventObj.id;
                             newBetTransaction.forecast = eventObj.forecast;
@@ -560,7 +560,7 @@ namespace Ethereum
                         amount = Web3.Convert.FromWei(eventObj.amount, UnitConversion.EthUnit.Ether),
                         crypto = blockchainNetwork.crypto,
                         network = blockchainNetwork.network,
-                        transactionType = eventObj.inbound ? Models.Enums.TransactionType.Deposit : Models.Enums.TransactionType.Payout
+                        transactionType = eventObj.inbound ? Models.Enums.TransactionType.depositToHouse : Models.Enums.TransactionType.withdrawFromHouse
                     };
                     // The receipt and the transaction are both requested before either result is
                     // awaited, so the two calls run concurrently.
@@ -590,7 +590,7 @@ namespace Ethereum
                             var inputDecode = function.DecodeInput(input);
                             // For withdrawToAddress, the first decoded argument is the
                             // destination, which is recorded as the external wallet.
-                            newBlockchainTransaction.externalWalletAddress = (String)inputDecode.FirstOrDefault().Result;
+                            newBlockchainTransaction.externalWalletAddress = ((String)inputDecode.FirstOrDefault().Result).ToLower();
                         }
 
                     }
@@ -648,7 +648,7 @@ namespace Ethereum
                             amountInUSD = 0,
                             crypto = blockchainNetwork.crypto,
                             network = blockchainNetwork.network,
-                            transactionType = eventObj.inbound ? Models.Enums.TransactionType.Deposit : Models.Enums.TransactionType.Payout
+                            transactionType = eventObj.inbound ? Models.Enums.TransactionType.depositToHouse : Models.Enums.TransactionType.withdrawFromHouse
                         };
                         output.blockchainTransactions.Add(newBlockchainTransaction);
                     }
@@ -807,14 +807,14 @@ namespace Ethereum
                     {
                         var eventDecoder = new EventTopicDecoder();
                         var eventObject = eventDecoder.DecodeTopics<ContractParameters.TrackerHouseChangedOutput>(filterLog.Topics, filterLog.Data);
-                        var existingTrackerHouse = output.trackerHouses.Where(u => u.trackerAddress == filterLog.Address && u.houseAddress == eventObject.houseAddress).FirstOrDefault();
+                        var existingTrackerHouse = output.trackerHouses.Where(u => u.trackerAddress == filterLog.Address && u.houseAddress == eventObject.houseAddress.ToLower()).FirstOrDefault();
                         if (existingTrackerHouse != null)
                             existingTrackerHouse.blockUpdated = Math.Max(existingTrackerHouse.blockUpdated.Value, (ulong)filterLog.BlockNumber.Value);
                         else
                         {
                             var newTracker = new Models.TrackerHouse();
                             newTracker.trackerAddress = filterLog.Address;
-                            newTracker.houseAddress = eventObject.houseAddress;
+                            newTracker.houseAddress = eventObject.houseAddress.ToLower();
                             newTracker.block = (ulong)filterLog.BlockNumber.Value;
                             newTracker.blockUpdated = (ulong)filterLog.BlockNumber.Value;
                             newTracker.network = blockchainNetwork.network;
@@ -872,9 +872,9 @@ namespace Ethereum
                     house.creatorName = content5.creatorName;
                     house.housePercentage = content5.housePercentage;
                     house.newBetsPaused = content5.newBetsPaused;
-                    house.intOracleAddress = content5.oracleAddress;
+                    house.intOracleAddress = content5.oracleAddress.ToLower();
                     house.shortMessage = content5.shortMessage;
-                    house.oldOracleAddress = content5.oldOracleAddress;
+                    house.oldOracleAddress = content5.oldOracleAddress.ToLower();
                     house.oraclePercentage = content5.oraclePercentage;
                 }
                 else
@@ -887,9 +887,9 @@ namespace Ethereum
                     house.creatorName = content5.creatorName;
                     house.housePercentage = content5.housePercentage;
                     house.newBetsPaused = content5.newBetsPaused;
-                    house.intOracleAddress = content5.oracleAddress;
+                    house.intOracleAddress = content5.oracleAddress.ToLower();
                     house.shortMessage = content5.shortMessage;
-                    house.oldOracleAddress = content5.oldOracleAddress;
+                    house.oldOracleAddress = content5.oldOracleAddress.ToLower();
                     house.oraclePercentage = content5.oraclePercentage;
                 }
                 // Versions outside 102 up to but excluding 1518261712 are marked obsolete, and
@@ -900,7 +900,7 @@ namespace Ethereum
                 {
                     var _function = content1.GetFunction("_newHouseAddress");
                     var _result = _function.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
-                    house.newHouseAddress = _result.value;
+                    house.newHouseAddress = _result.value.ToLower();
 
                     var owners = new List<string>();
                     // Before version 105, houses keep an owners array with per-owner percentages.
@@ -915,7 +915,7 @@ namespace Ethereum
                             {
                                 var ownersFunction = ownercontract.GetFunction("owners");
                                 var ownersFunctionResult = ownersFunction.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>(i).Result;
-                                string owner = ownersFunctionResult.value;
+                                string owner = ownersFunctionResult.value?.ToLower();
                                 if (String.IsNullOrEmpty(owner)) break;
                                 owners.Add(owner);
                             }
@@ -933,7 +933,7 @@ namespace Ethereum
                     {
                         var ownerFunctionName = content1.GetFunction("owner");
                         var ownerResult = ownerFunctionName.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
-                        string owner = ownerResult.value;
+                        string owner = ownerResult.value.ToLower();
                         owners.Add(owner);
                         house.ownersAddresses = owners.ToArray();
                         // A version 105 house has a single owner, who gets the whole share of
@@ -1055,7 +1055,7 @@ namespace Ethereum
                     title = output.title,
                     decimals = output.decimals
                 };
-                if (newEventOutput.eventOutputType == Models.Enums.EventOutputType.Standard)
+                if (newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray)
                 {
                     newEventOutput.possibleResults = new List<string>();
                     for (uint j = 0; j < output.possibleResultsCount; j++)
@@ -1065,16 +1065,17 @@ namespace Ethereum
                         newEventOutput.possibleResults.Add(possibleOutput.value);
                     }
                 }
-                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.Standard) && newEventOutput.isEventOutcomeSet)
+                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray) && newEventOutput.isEventOutcomeSet)
                 {
                     var eventOutcomeFunction = content1.GetFunction("eventOutcome");
                     var eventOutcome = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>(oracleEvent.remoteId, i).Result;
                     newEventOutput.eventOutcome = eventOutcome.value;
                 }
-                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.Numeric) && newEventOutput.isEventOutcomeSet)
+                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.numeric) && newEventOutput.isEventOutcomeSet)
                 {
                     var eventOutcomeFunction = content1.GetFunction("eventNumericOutcomes");
                     var f = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.EventOutcomeNumeric>(oracleEvent.remoteId, i).Result;
+                    newEventOutput.numericOutcome = new List<decimal>();
 
                     // Numeric outcomes are stored as integers scaled by 10^decimals. For example,
                     // 12345 with 2 decimals gives 123.45. The six slots are always added in order,
@@ -1155,7 +1156,7 @@ namespace Ethereum
                     title = output.title,
                     decimals = decimals
                 };
-                if (newEventOutput.eventOutputType == Models.Enums.EventOutputType.Standard)
+                if (newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray)
                 {
                     newEventOutput.possibleResults = new List<string>();
                     for (uint j = 0; j < blockTimeStamp; j++)
@@ -1165,16 +1166,17 @@ namespace Ethereum
                         newEventOutput.possibleResults.Add(possibleOutput.value);
                     }
                 }
-                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.Standard) && newEventOutput.isEventOutcomeSet)
+                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray) && newEventOutput.isEventOutcomeSet)
                 {
                     var eventOutcomeFunction = content1.GetFunction("eventOutcome");
                     var eventOutcome = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>(oracleEvent.remoteId, i).Result;
                     newEventOutput.eventOutcome = eventOutcome.value;
                 }
-                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.Numeric) && newEventOutput.isEventOutcomeSet)
+                if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.numeric) && newEventOutput.isEventOutcomeSet)
                 {
                     var eventOutcomeFunction = content1.GetFunction("eventNumericOutcomes");
                     var f = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.EventOutcomeNumeric>(oracleEvent.remoteId, i).Result;
+                    newEventOutput.numericOutcome = new List<decimal>();
                     newEventOutput.numericOutcome.Add((decimal)f.outcome1 / (decimal)Math.Pow(10, newEventOutput.decimals));
                     newEventOutput.numericOutcome.Add((decimal)f.outcome2 / (decimal)Math.Pow(10, newEventOutput.decimals));
                     newEventOutput.numericOutcome.Add((decimal)f.outcome3 / (decimal)Math.Pow(10, newEventOutput.decimals));
@@ -1364,7 +1366,7 @@ namespace Ethereum
             };
             // Wager and modification transactions are reduced to distinct forecast and value
             // pairs. Each pair then gets one on-chain wager lookup.
-            var forecastSatkes = betStat.playerTransactions.Where(u => u.betEvent == Models.Enums.BetEvent.BetWager || u.betEvent == Models.Enums.BetEvent.BetModified).Select(fr => new { fr.forecast, fr.forecastValue }).Distinct().ToList();
+            var forecastSatkes = betStat.playerTransactions.Where(u => u.betEvent == Models.Enums.BetEvent.placeBet || u.betEvent == Models.Enums.BetEvent.callBet).Select(fr => new { fr.forecast, fr.forecastValue }).Distinct().ToList();
 
             betStat.playerForecasts = new List<Models.ViewModels.PlayerForecast>();
             // This value is computed but not used below.
@@ -1375,7 +1377,7 @@ namespace Ethereum
             {
                 foreach (var forecastStake in forecastSatkes)
                 {
-                    if (bet.betType == Models.Enums.BetType.Sports)
+                    if (bet.betType == Models.Enums.BetType.poolbet)
                     {
                         var forecastPool = new Models.ViewModels.PlayerForecast
                         {
@@ -1385,7 +1387,7 @@ namespace Ethereum
                         };
                         betStat.playerForecasts.Add(forecastPool);
                     }
-                    else if (bet.betType == Models.Enums.BetType.USDCrypto)
+                    else if (bet.betType == Models.Enums.BetType.headtohead)
                     {
                         var forecastPool = new Models.ViewModels.PlayerForecast
                         {
@@ -1498,8 +1500,8 @@ namespace Ethereum
                 playerTotalBets = playerBets,
                 betType = (Models.Enums.BetType)contractResult.Result.betType,
                 closeTime = (long)contractResult.Result.closeDateTime,
-                createdBy = contractResult.Result.createdBy,
-                oracleAddress = contractResult.Result.oracleAddress,
+                createdBy = contractResult.Result.createdBy.ToLower(),
+                oracleAddress = contractResult.Result.oracleAddress.ToLower(),
                 remoteEventId = contractResult.Result.eventId,
                 freezeTime = (long)contractResult.Result.freezeDateTime,
                 isCancelled = contractResult.Result.isCancelled,
@@ -1507,7 +1509,7 @@ namespace Ethereum
                 minimumWager = Web3.Convert.FromWei(contractResult.Result.minimumWager, UnitConversion.EthUnit.Ether),
                 network = blockchainNetwork.network,
                 outputIdNotMapped = contractResult.Result.outputId,
-                payoutRate = contractResult.Result.payoutRate,
+                payoutRate = (decimal)contractResult.Result.payoutRate,
                 remoteId = contractResult.Result.id,
                 houseAddress = houseAddress
             };
@@ -1546,8 +1548,8 @@ namespace Ethereum
                 playerTotalBets = playerBets,
                 betType = (Models.Enums.BetType)contractResult.Result.betType,
                 closeTime = closeTime,
-                createdBy = contractResult.Result.createdBy,
-                oracleAddress = contractResult.Result.oracleAddress,
+                createdBy = contractResult.Result.createdBy.ToLower(),
+                oracleAddress = contractResult.Result.oracleAddress.ToLower(),
                 remoteEventId = eventId,
                 freezeTime = freezeTime,
                 isCancelled = contractResult.Result.isCancelled,
@@ -1922,7 +1924,7 @@ namespace Ethereum
             var ecKey = EthECKey.GenerateKey();
             return new Models.WalletData()
             {
-                address = ecKey.GetPublicAddress(),
+                address = ecKey.GetPublicAddress().ToLower(),
                 PK = ecKey.GetPrivateKey(),
                 crypto = blockchainNetwork.crypto,
                 LastUpdated = DateTime.UtcNow,
@@ -1960,7 +1962,7 @@ namespace Ethereum
         /// Import a wallet
         public Models.WalletData importWallet(string PK)
         {
-            var addr = EthECKey.GetPublicAddress(PK);
+            var addr = EthECKey.GetPublicAddress(PK).ToLower();
             return new Models.WalletData()
             {
                 address = addr,
@@ -1981,18 +1983,18 @@ namespace Ethereum
         }
 
         /// Withdraw from house for a registerd user
-        /// <param name="wallet"> Wallet Object. </param>
+        /// <param name="from"> Wallet Object. </param>
         /// <param name="houseAddress"> House address. </param>
         /// <param name="amount"> Amount to withdraw. </param>
         /// <param name="calcNetFeeOnly"> Calculate only the given fee for the transaction </param>
-        public OutgoingTransaction withdrawFromHouse(Models.ViewModels.Wallet wallet, string houseAddress, decimal amount, bool calcNetFeeOnly)
+        public OutgoingTransaction withdrawFromHouse(Models.ViewModels.Wallet from, string houseAddress, decimal amount, bool calcNetFeeOnly)
         {
             var function = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, houseAddress).GetFunction("withdraw");
             // Amounts are converted to wei. For example, 1.5 ether becomes
             // 1,500,000,000,000,000,000.
             var input = new object[1] { Web3.Convert.ToWei(amount, UnitConversion.EthUnit.Ether) };
 
-            return executeBlockchainTransaction(wallet.address, input, calcNetFeeOnly, function);
+            return executeBlockchainTransaction(from.address, input, calcNetFeeOnly, function);
         }
 
         /// Withdraw from house for a registerd user to another address
@@ -2033,11 +2035,11 @@ namespace Ethereum
             };
         }
 
-        public OutgoingTransaction transfer(Models.ViewModels.Wallet wallet, decimal amount, string destinationAddress, BigInteger? gasPrice, bool calcNetFeeOnly, bool isETHTransfer)
+        public OutgoingTransaction transfer(Models.ViewModels.Wallet from, decimal amount, string destinationAddress, BigInteger? gasPrice, bool calcNetFeeOnly, bool useFixedGasPrice)
         {
             // Fixed limits are used: 21,000 gas for a plain ether transfer and 45,000 otherwise.
             // For example, at 20 gwei the ether transfer fee is 0.00042 ether.
-            var estimateGasLimit = new BigInteger(isETHTransfer ? 21000 : 45000);
+            var estimateGasLimit = new BigInteger(useFixedGasPrice ? 21000 : 45000);
             if (gasPrice is null)
                 gasPrice = GetGasPrice();
             var networkFee = Web3.Convert.FromWei(gasPrice.Value * estimateGasLimit, UnitConversion.EthUnit.Ether);
@@ -2046,7 +2048,7 @@ namespace Ethereum
             {
                 var input = new TransactionInput("",
                     Nethereum.Hex.HexConvertors.Extensions.HexByteConvertorExtensions.EnsureHexPrefix(destinationAddress),
-                    Nethereum.Hex.HexConvertors.Extensions.HexByteConvertorExtensions.EnsureHexPrefix(wallet.address),
+                    Nethereum.Hex.HexConvertors.Extensions.HexByteConvertorExtensions.EnsureHexPrefix(from.address),
                     new HexBigInteger(estimateGasLimit),
                     new HexBigInteger(gasPrice.Value),
                     new HexBigInteger(Web3.Convert.ToWei(amount, UnitConversion.EthUnit.Ether)));
@@ -2174,7 +2176,7 @@ namespace Ethereum
         /// <param name="address"> Tracker address. </param>
         /// <param name="method"> Method Name. </param>
         /// <param name="input"> Method input. </param>
-        public async Task<string> executeTrackerMethod(Models.ViewModels.Wallet wallet, string address, string method, object[] input)
+        public async Task<string> executeTrackerMethod(Models.ViewModels.Wallet wallet, string address, string method, params object[] input)
         {
             var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.trackerABI, address);
             var methodInfo = contract.GetFunction(method);
@@ -2182,7 +2184,7 @@ namespace Ethereum
             // transaction is mined.
             var estimate = methodInfo.EstimateGasAsync(wallet.address, null, null, input).Result;
             var gasPrice = GetGasPrice();
-            var receipt = await methodInfo.SendTransactionAndWaitForReceiptAsync(wallet.address, new HexBigInteger(estimate.Value), new HexBigInteger(gasPrice), new HexBigInteger(0), null, input);
+            var receipt = await methodInfo.SendTransactionAndWaitForReceiptAsync(wallet.address, new HexBigInteger(estimate.Value), new HexBigInteger(gasPrice), new HexBigInteger(0), (System.Threading.CancellationTokenSource)null, input);
             return receipt.TransactionHash;
         }
 
@@ -2191,13 +2193,13 @@ namespace Ethereum
         /// <param name="address"> Oracle address. </param>
         /// <param name="method"> Method Name. </param>
         /// <param name="input"> Method input. </param>
-        public async Task<string> executeOracleMethod(Models.ViewModels.Wallet wallet, string address, string method, object[] input)
+        public async Task<string> executeOracleMethod(Models.ViewModels.Wallet wallet, string address, string method, params object[] input)
         {
             var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
             var methodInfo = contract.GetFunction(method);
             var estimate = methodInfo.EstimateGasAsync(wallet.address, null, null, input).Result;
             var gasPrice = GetGasPrice();
-            var receipt = await methodInfo.SendTransactionAndWaitForReceiptAsync(wallet.address, new HexBigInteger(estimate.Value), new HexBigInteger(gasPrice), new HexBigInteger(0), null, input);
+            var receipt = await methodInfo.SendTransactionAndWaitForReceiptAsync(wallet.address, new HexBigInteger(estimate.Value), new HexBigInteger(gasPrice), new HexBigInteger(0), (System.Threading.CancellationTokenSource)null, input);
             return receipt.TransactionHash;
         }
 
@@ -2206,13 +2208,13 @@ namespace Ethereum
         /// <param name="address"> House address. </param>
         /// <param name="method"> Method Name. </param>
         /// <param name="input"> Method input. </param>
-        public async Task<string> executeHouseMethod(Models.ViewModels.Wallet wallet, string address, string method, object[] input)
+        public async Task<string> executeHouseMethod(Models.ViewModels.Wallet wallet, string address, string method, params object[] input)
         {
             var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, address);
             var methodInfo = contract.GetFunction(method);
             var estimate = methodInfo.EstimateGasAsync(wallet.address, null, null, input).Result;
             var gasPrice = GetGasPrice();
-            var receipt = await methodInfo.SendTransactionAndWaitForReceiptAsync(wallet.address, new HexBigInteger(estimate.Value), new HexBigInteger(gasPrice), new HexBigInteger(0), null, input);
+            var receipt = await methodInfo.SendTransactionAndWaitForReceiptAsync(wallet.address, new HexBigInteger(estimate.Value), new HexBigInteger(gasPrice), new HexBigInteger(0), (System.Threading.CancellationTokenSource)null, input);
             return receipt.TransactionHash;
         }
 
