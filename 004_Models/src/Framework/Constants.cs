@@ -30,7 +30,7 @@ namespace Framework
         /// <summary>football-data.org v2 takes at most 10 days per query.</summary>
         public static int syncEventsDaysAhead = 7;
         /// <summary>Sha3 of the runtime code of the accepted contracts, as EthLib.smartContractHash computes it.</summary>
-        public static List<string> validSmartContractsSha3 = new List<string>();
+        public static List<string> validSmartContractsSha3 = new List<string>() { "6a96a7dc2bb31ec43cdc2d32fa65a10d58de36199764649fbf6a578115797d78", "21b404a6ca3093f8ef507490e349bdbc546467c1403046ea3d456570c05a8b8b", "73ff2f10ff80d9e4229fc55f87e8698e5a6e5f3dd0ced66ae32cecfa24afc80b" };
 
         public static string cmcApiUrl = "https://pro-api.coinmarketcap.com";
         public static string footballDataApiUrl = "https://api.football-data.org";
