@@ -647,7 +647,7 @@ namespace Galdevex
                                     continue;
 
                                 // Store houses
-                                Parallel.ForEach(houses, new ParallelOptions {MaxDegreeOfParallelism = net.maxDegreeOfParallelism}, u => { _ethLib.updateHousesFromBlockchain(u); });
+                                Parallel.ForEach(houses, new ParallelOptions {MaxDegreeOfParallelism = net.maxDegreeOfParallelism}, u => { _ethLib.updateHousesFromBlockchain(u, true); });
 
                                 // Obsolete houses are refreshed first but are not stored, and
                                 // their oracles are not scanned.

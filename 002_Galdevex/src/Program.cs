@@ -35,6 +35,10 @@ namespace Galdevex
                 {
                     Constants.openBrowsers = false;
                 }
+                if (optUrls.HasValue())
+                {
+                    Constants.homePageUrl = optUrls.Value();
+                }
                 if (optSynOracleGasPriceLimit.HasValue())
                 {
                     Constants.syncOracleGasPriceLimit = Convert.ToDecimal(optSynOracleGasPriceLimit.Value(), System.Globalization.CultureInfo.InvariantCulture);
@@ -81,6 +85,11 @@ namespace Galdevex
                 .AddCommandLine(args)
                 .AddJsonFile("config.json", optional: false, reloadOnChange: true)
                 .Build();
+            Constants.cmcApiUrl = config["cmcApiUrl"] ?? Constants.cmcApiUrl;
+            Constants.footballDataApiUrl = config["footballDataApiUrl"] ?? Constants.footballDataApiUrl;
+            Constants.sofascoreApiUrl = config["sofascoreApiUrl"] ?? Constants.sofascoreApiUrl;
+            Constants.ipfsApiUrl = config["ipfsApiUrl"] ?? Constants.ipfsApiUrl;
+            Constants.ipfsGatewayUrl = config["ipfsGatewayUrl"] ?? Constants.ipfsGatewayUrl;
 
             BuildWebHost(args, config).Run();
         }

@@ -14,8 +14,7 @@ using System.Reflection;
 
 using Framework;
 
-using Swashbuckle.AspNetCore.Swagger;
-using KHandlers;
+using Microsoft.OpenApi;
 using Models;
 using Repositories;
 using SQLite;
@@ -52,7 +51,8 @@ namespace Galdevex
                 // The custom DateTime binder is inserted at index 0 so it runs before the default
                 // binders.
                 options.ModelBinderProviders.Insert(0, new DateTimeModelBinderProvider());
-            }).SetCompatibilityVersion(CompatibilityVersion.Version_2_1).AddJsonOptions(options => {
+                options.EnableEndpointRouting = false;
+            }).SetCompatibilityVersion(CompatibilityVersion.Version_2_1).AddNewtonsoftJson(options => {
                 // JSON dates are serialized as ISO UTC. Reference loops are skipped so entity
                 // graphs with back references can be serialized.
                 options.SerializerSettings.DateTimeZoneHandling = DateTimeZoneHandling.Utc;
@@ -62,13 +62,12 @@ namespace Galdevex
             services.AddSignalR();
             services.AddSwaggerGen(c =>
             {
-                c.SwaggerDoc("v1", new Info
+                c.SwaggerDoc("v1", new OpenApiInfo
                 {
                     Title = "Brivaro API",
                     Version = "v1",
-                    Contact = new Contact { Name = "Brivaro Team", Email = "support@vendor.example", Url = "https://vendor.example/" },
+                    Contact = new OpenApiContact { Name = "Brivaro Team", Email = "support@vendor.example", Url = new Uri("https://vendor.example/") },
                 });
-                c.DescribeAllEnumsAsStrings();
 
                 var basePath = AppContext.BaseDirectory;
                 var xmlPath = Path.Combine(basePath, "Galdevex.xml");
@@ -141,13 +140,15 @@ namespace Galdevex
             app.UseMvc();
             // Static files are served from wwwroot next to the executing assembly, not the working
             // directory, so launching from another folder still finds them.
+            app.UseDefaultFiles(new DefaultFilesOptions { FileProvider = new PhysicalFileProvider(Path.Combine(AppContext.BaseDirectory, "wwwroot")) });
             app.UseStaticFiles(new StaticFileOptions
             {
                 FileProvider = new PhysicalFileProvider(
                                 Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().Location).LocalPath), "wwwroot")),
             });
             Constants.BrivaroIpfsSharingTemplatePath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().Location).LocalPath), "ShareBetTemplate");
-            app.UseSignalR(routes =>
+            app.UseRouting();
+            app.UseEndpoints(routes =>
             {
                 routes.MapHub<SignalRNotificationHub>("/notifications");
             });

@@ -148,11 +148,13 @@ namespace Repositories
             using (var db = new StorageContext())
             {
                 var tools = new Framework.football_data.org.Tools();
+                var now = Framework.Utils.convertToEpoch(DateTime.UtcNow);
+                var tournaments = Framework.Constants.footballDataSubcategoryDetails.Select(i => i.tournament).ToList();
                 // Only unresolved, uncancelled, undeleted bets on this oracle and network are
                 // considered, where the event has ended but the freeze time has not yet passed,
                 // and whose subcategory is a football-data.org tournament. Distinct collapses
                 // several bets on one event, so each event is queried once.
-                foreach (var oracleEvent in db.Bets.Include(o => o.output).Include(o => o.output.oracleEvent).Include(o => o.output.oracleEvent.oracleSubcategory).Where(u => u.isDeleted == false && u.network == _ethLib.blockchainNetwork.network && u.output.oracleEvent.oracle == oracle && u.output.oracleEvent.freezeTimestamp >= Framework.Utils.convertToEpoch(DateTime.UtcNow) && u.output.oracleEvent.endTimestamp <= Framework.Utils.convertToEpoch(DateTime.UtcNow) && u.isCancelled == false && u.output.isEventOutcomeSet == false && Framework.Constants.footballDataSubcategoryDetails.Select(i => i.tournament).ToList().IndexOf((int)u.output.oracleEvent.oracleSubcategory.remoteId) > -1).Select(i => i.output.oracleEvent).Distinct().ToList())
+                foreach (var oracleEvent in db.Bets.Include(o => o.output).Include(o => o.output.oracleEvent).Include(o => o.output.oracleEvent.oracleSubcategory).Where(u => u.isDeleted == false && u.network == _ethLib.blockchainNetwork.network && u.output.oracleEvent.oracle == oracle && u.output.oracleEvent.freezeTimestamp >= now && u.output.oracleEvent.endTimestamp <= now && u.isCancelled == false && u.output.isEventOutcomeSet == false && tournaments.Contains((int)u.output.oracleEvent.oracleSubcategory.remoteId)).Select(i => i.output.oracleEvent).Distinct().ToList())
                 {
                     var match = await tools.match(oracleEvent.remoteId);
 
@@ -192,10 +194,12 @@ namespace Repositories
             using (var db = new StorageContext())
             {
                 var tools = new Framework.Sofascore.Tools();
+                var now = Framework.Utils.convertToEpoch(DateTime.UtcNow);
+                var tournaments = Framework.Constants.sofaSubcategoryDetails.Select(i => i.tournament).ToList();
 
                 // Same selection as the football-data.org sync, but limited to Sofascore
                 // tournaments; each event is looked up once however many bets it carries.
-                foreach (var oracleEvent in db.Bets.Include(o => o.output).Include(o => o.output.oracleEvent).Include(o => o.output.oracleEvent.oracleSubcategory).Where(u => u.isDeleted == false && u.network == _ethLib.blockchainNetwork.network && u.output.oracleEvent.oracle == oracle && u.output.oracleEvent.endTimestamp <= Framework.Utils.convertToEpoch(DateTime.UtcNow) && u.output.oracleEvent.freezeTimestamp >= Framework.Utils.convertToEpoch(DateTime.UtcNow) && u.isCancelled == false && u.output.isEventOutcomeSet == false && Framework.Constants.sofaSubcategoryDetails.Select(i => i.tournament).ToList().IndexOf((int)u.output.oracleEvent.oracleSubcategory.remoteId) > -1).Select(i => i.output.oracleEvent).Distinct().ToList())
+                foreach (var oracleEvent in db.Bets.Include(o => o.output).Include(o => o.output.oracleEvent).Include(o => o.output.oracleEvent.oracleSubcategory).Where(u => u.isDeleted == false && u.network == _ethLib.blockchainNetwork.network && u.output.oracleEvent.oracle == oracle && u.output.oracleEvent.endTimestamp <= now && u.output.oracleEvent.freezeTimestamp >= now && u.isCancelled == false && u.output.isEventOutcomeSet == false && tournaments.Contains((int)u.output.oracleEvent.oracleSubcategory.remoteId)).Select(i => i.output.oracleEvent).Distinct().ToList())
                 {
                     try
                     {

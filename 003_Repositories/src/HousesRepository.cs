@@ -217,9 +217,9 @@ namespace Repositories
                 && (string.IsNullOrEmpty(houseAddress) || u.houseAddress == houseAddress)
                 && (string.IsNullOrEmpty(walletAddress) || u.address == walletAddress)
                 && (!betId.HasValue || u.bet.id == betId)
-                && (subCategories.Count == 0 || subCategories.IndexOf(u.bet.output.oracleEvent.subcategoryId) > -1)
-                && (categories.Count == 0 || categories.IndexOf(u.bet.output.oracleEvent.oracleCategory) > -1)
-                && (countries.Count == 0 || countries.IndexOf(u.bet.output.oracleEvent.oracleSubcategory.country) > -1)
+                && (subCategories.Count == 0 || subCategories.Contains(u.bet.output.oracleEvent.subcategoryId))
+                && (categories.Count == 0 || categories.Contains(u.bet.output.oracleEvent.oracleCategory))
+                && (countries.Count == 0 || countries.Contains(u.bet.output.oracleEvent.oracleSubcategory.country))
                 && (!fromDateTime.HasValue || u.createdTimestamp >= fromDateTimeStamp.Value)
                 && (!toDateTime.HasValue || u.createdTimestamp <= toDateTimeStamp.Value)
                 ).ToList();
@@ -1524,7 +1524,7 @@ namespace Repositories
                 // A House is its latest version when no other House's address appears as its
                 // newHouseAddress.
                 var allHousesAddresses = c.Houses.Where(u => u.version >= 102 && u.version <= 105 && u.oracle != null && u.network == _ethLib.blockchainNetwork.network).Select(u => u.address).ToList();
-                res = c.Houses.Include(or => or.oracle).Where(u => u.version >= 102 && u.version <= 105 && u.oracle != null && u.network == _ethLib.blockchainNetwork.network && allHousesAddresses.IndexOf(u.newHouseAddress) == -1).ToList();
+                res = c.Houses.Include(or => or.oracle).Where(u => u.version >= 102 && u.version <= 105 && u.oracle != null && u.network == _ethLib.blockchainNetwork.network && !allHousesAddresses.Contains(u.newHouseAddress)).ToList();
             }
             Parallel.ForEach(res, u =>
             {

@@ -329,9 +329,10 @@ namespace Repositories
         {
             using (var db = new StorageContext())
             {
-                var eventSubcategories = db.OracleEvents.Include(i => i.oracleSubcategory).Where(u => u.closeDateTime >= DateTime.UtcNow && u.oracleAddress == oracle.address).Select(s => s.oracleSubcategory);
-                var betEventSubcategories = db.Bets.Include(i => i.oracleEvent.oracleSubcategory).Where(u => u.oracleAddress == oracle.address).Select(s => s.output.oracleEvent.oracleSubcategory);
-                var betTransactionEvents = db.BetTransactions.Include(i => i.oracleEvent.oracleSubcategory).Where(u => u.oracleEvent.oracleAddress == oracle.address).Select(u => u.oracleEvent.oracleSubcategory);
+                var utcNowTimeStamp = Utils.convertToEpoch(DateTime.UtcNow);
+                var eventSubcategories = db.OracleEvents.Include(i => i.oracleSubcategory).Where(u => u.closeTimestamp >= utcNowTimeStamp && u.oracleAddress == oracle.address).Select(s => s.oracleSubcategory);
+                var betEventSubcategories = db.Bets.Where(u => u.oracleAddress == oracle.address).Select(s => s.output.oracleEvent.oracleSubcategory);
+                var betTransactionEvents = db.BetTransactions.Where(u => u.bet.output.oracleEvent.oracleAddress == oracle.address).Select(u => u.bet.output.oracleEvent.oracleSubcategory);
                 return eventSubcategories.Union(betEventSubcategories).Union(betTransactionEvents).Distinct().ToList();
             }
         }
@@ -373,7 +374,7 @@ namespace Repositories
             {
                 // A country code that is missing from Constants.Countries gives null code and
                 // name. hidden is true only when every subcategory in that country is hidden.
-                return db.OracleSubcategories.Where(u => u.oracle.address == oracle.address).
+                return db.OracleSubcategories.Where(u => u.oracle.address == oracle.address).AsEnumerable().
                     GroupBy(i => i.country).
                     Select(u => new Country()
                     {

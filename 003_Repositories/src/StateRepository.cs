@@ -72,7 +72,7 @@ namespace Repositories
                 var blockState = _db.StateStorage
                     .Where(u => u.key == key)
                     .Select(v => v.value)
-                    .DefaultIfEmpty("")
+                    .AsEnumerable().DefaultIfEmpty("")
                     .FirstOrDefault();
 
                 return blockState;

@@ -223,13 +223,14 @@ namespace Repositories
                 // A transaction counts as stuck only when it is unconfirmed on the current network
                 // and was requested more than autoClearStuckTransactionAfterMinutes ago; an empty
                 // txId picks the most recent such transaction.
+                var stuckBefore = Utils.convertToEpoch(System.DateTime.UtcNow.AddMinutes(-Constants.autoClearStuckTransactionAfterMinutes));
                 var stuckPendingTransaction = context.BlockchainTransactions
                         .Where(u => u.confirmed == false &&
                             u.network == _ethLib.blockchainNetwork.network &&
-                            u.requestTransactionDateTime < System.DateTime.UtcNow.AddMinutes(-Constants.autoClearStuckTransactionAfterMinutes) &&
+                            u.requestTimeStamp < stuckBefore &&
                             (string.IsNullOrEmpty(txId) || u.txId == txId)
                         )
-                        .OrderByDescending(u => u.transactionDateTime)
+                        .OrderByDescending(u => u.timeStamp)
                         .FirstOrDefault();
 
                 if (stuckPendingTransaction != null)
@@ -631,15 +632,17 @@ namespace Repositories
             // Addresses are compared lowercased on both sides, so checksum casing does not affect
             // matching.
             var walletAddress = this.getWallet(null, false).address.ToLower();
+            var fromTimeStamp = from.HasValue ? Utils.convertToEpoch(from.Value) : 0;
+            var toTimeStamp = to.HasValue ? Utils.convertToEpoch(to.Value) : 0;
             using (var context = new WalletContext())
             {
                 return context.BlockchainTransactions
                     .Where(u => (u.network == _ethLib.blockchainNetwork.network) &&
                         (u.from.ToLower() == walletAddress || u.to.ToLower() == walletAddress) &&
-                        (hashes.Count == 0 || hashes.IndexOf(u.txId) > -1) &&
-                        (transactionTypes.Count == 0 || transactionTypes.IndexOf(u.transactionType) > -1) &&
-                        (!from.HasValue || u.requestTransactionDateTime > from) &&
-                        (!to.HasValue || u.requestTransactionDateTime <= to) &&
+                        (hashes.Count == 0 || hashes.Contains(u.txId)) &&
+                        (transactionTypes.Count == 0 || transactionTypes.Contains(u.transactionType)) &&
+                        (!from.HasValue || u.requestTimeStamp > fromTimeStamp) &&
+                        (!to.HasValue || u.requestTimeStamp <= toTimeStamp) &&
                         (!confirmed.HasValue || u.confirmed == confirmed) &&
                         (!status.HasValue || u.status == status)
                     ).ToList();

@@ -1,7 +1,6 @@
-using Galdevex.Configuration;
-using Galdevex.Models;
-using Galdevex.Models.ViewModels;
-using Galdevex.Repositories;
+using Models;
+using Models.ViewModels;
+using Repositories;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -104,7 +103,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncEventsFromfootball_datadotorg(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncEventsFromfootball_datadotorg(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true)).Wait();
 
 
                 return Ok();
@@ -126,7 +125,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncEventsFromsofascore(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncEventsFromsofascore(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true)).Wait();
 
 
                 return Ok();
@@ -148,7 +147,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncSubcategoriesFromfootball_datadotorg(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncSubcategoriesFromfootball_datadotorg(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true));
 
 
                 return Ok();
@@ -170,7 +169,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncSubcategoriesFromsofascore(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncSubcategoriesFromsofascore(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true));
 
 
                 return Ok();
@@ -192,7 +191,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncInternalSubcategories(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncInternalSubcategories(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true));
 
 
                 return Ok();
@@ -214,7 +213,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncEventResultsFromfootball_datadotorg(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncEventResultsFromfootball_datadotorg(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true)).Wait();
 
 
                 return Ok();
@@ -236,7 +235,7 @@ namespace Galdevex.Controllers
         {
             try
             {
-                bool res = _adminRepository.syncEventResultsFromsofascore(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet());
+                _adminRepository.syncEventResultsFromsofascore(_housesRepository.getSelectedHouse().oracle, _walletsRepository.getWallet(null, true)).Wait();
 
 
                 return Ok();
@@ -264,7 +263,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.deployTracker(deployTrackerInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.deployTracker(deployTrackerInput, _walletsRepository.getWallet(null, true));
                           
 
                 _logger.LogInformation((int)LoggingEvents.Admin, "Deployed new Tracker contract");
@@ -293,7 +292,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.updateTrackerNames(updateNames, _walletsRepository.getWallet());
+                string tx = _adminRepository.updateTrackerNames(updateNames, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Admin, "Update Tracker's names");
@@ -320,7 +319,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.addEditTrackerHouse(updateOracleTimeConstantsInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.addEditTrackerHouse(updateOracleTimeConstantsInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -346,7 +345,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.deployOracle(deployOracleInput, _walletsRepository.getWallet());              
+                string tx = _adminRepository.deployOracle(deployOracleInput, _walletsRepository.getWallet(null, true));              
 
                 _logger.LogInformation((int)LoggingEvents.Admin, "Deployed new Oracle contract");
 
@@ -374,7 +373,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.updateOracleNames(updateNames, _walletsRepository.getWallet());
+                string tx = _adminRepository.updateOracleNames(updateNames, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Admin, "Update Oracle's names");
@@ -402,7 +401,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.addUpcomingEvent(addUpcomingEventInput, _walletsRepository.getWallet(), _housesRepository.getSelectedHouse().oracle);
+                string tx = _adminRepository.addUpcomingEvent(addUpcomingEventInput, _walletsRepository.getWallet(null, true), _housesRepository.getSelectedHouse().oracle);
 
                 _logger.LogInformation((int)LoggingEvents.Admin, "Added new Upcoming Event");
 
@@ -430,7 +429,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.addUpcomingEventOutput(addUpcomingEventOutputInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.addUpcomingEventOutput(addUpcomingEventOutputInput, _walletsRepository.getWallet(null, true));
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Added a new output to Upcoming Event");
 
@@ -458,7 +457,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.updateUpcomingEvent(updateUpcomingEventInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.updateUpcomingEvent(updateUpcomingEventInput, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event updated");
@@ -486,7 +485,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.cancelUpcomingEvent(cancelUpcomingEventInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.cancelUpcomingEvent(cancelUpcomingEventInput, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event cancelled");
@@ -514,7 +513,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.freezeEventOutcome(freezeEventOutcomeInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.freezeEventOutcome(freezeEventOutcomeInput, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event freeze time updated");
@@ -542,7 +541,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.setEventOutcome(setEventOutcomeInput, _walletsRepository.getWallet(), _housesRepository.getSelectedHouse().oracle);
+                string tx = _adminRepository.setEventOutcome(setEventOutcomeInput, _walletsRepository.getWallet(null, true), _housesRepository.getSelectedHouse().oracle);
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event outcome set");
@@ -571,7 +570,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.setOracleSubcategory(setOracleSubcategoryInput, _walletsRepository.getWallet(), _housesRepository.getSelectedHouse().oracle);
+                string tx = _adminRepository.setOracleSubcategory(setOracleSubcategoryInput, _walletsRepository.getWallet(null, true), _housesRepository.getSelectedHouse().oracle);
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle's subcategory added");
@@ -599,7 +598,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.hideSubcategory(hideOracleSubcategoryInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.hideSubcategory(hideOracleSubcategoryInput, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle's subcategory is now hidden");
@@ -639,7 +638,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.deployHouse(deployHouseInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.deployHouse(deployHouseInput, _walletsRepository.getWallet(null, true));
                 
 
                 _logger.LogInformation((int)LoggingEvents.Admin, "Deployed new Oracle contract");
@@ -675,7 +674,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.updateHouseProperties(updateHousePropertiesInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.updateHouseProperties(updateHousePropertiesInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -706,7 +705,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                string tx = _adminRepository.setHouseTimeConstants(updateHouseTimeConstantsInput, _walletsRepository.getWallet());
+                string tx = _adminRepository.setHouseTimeConstants(updateHouseTimeConstantsInput, _walletsRepository.getWallet(null, true));
 
 
                 _logger.LogInformation((int)LoggingEvents.Oracle, "Update House time constants");
@@ -741,7 +740,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.changeHouseOracle(changeHouseOracleInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.changeHouseOracle(changeHouseOracleInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -772,7 +771,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.changeHouseEdge(changeHouseEdgeInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.changeHouseEdge(changeHouseEdgeInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -803,7 +802,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.startNewBets(setHouseShortMessageInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.startNewBets(setHouseShortMessageInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -834,7 +833,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.stopNewBets(setHouseShortMessageInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.stopNewBets(setHouseShortMessageInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -865,7 +864,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.updateShortMessage(setHouseShortMessageInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.updateShortMessage(setHouseShortMessageInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -896,7 +895,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.linkToNewHouse(smartContractAddresPassAddressInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.linkToNewHouse(smartContractAddresPassAddressInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -929,7 +928,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.cancelBet(cancelBetInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.cancelBet(cancelBetInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
@@ -960,7 +959,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.unLinkNewHouse(addressInput, _walletsRepository.getWallet()));
+                return Ok(_adminRepository.unLinkNewHouse(addressInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {

@@ -1,6 +1,6 @@
-using Galdevex.Models;
-using Galdevex.Models.ViewModels;
-using Galdevex.Repositories;
+using Models;
+using Models.ViewModels;
+using Repositories;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Galdevex.Models;
-using Galdevex.Models.Enums;
-using Galdevex.Models.ViewModels;
-using Galdevex.Repositories;
+using Models;
+using Models.Enums;
+using Models.ViewModels;
+using Repositories;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 

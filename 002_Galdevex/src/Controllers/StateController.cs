@@ -1,8 +1,8 @@
-using Galdevex.Framework;
-using Galdevex.Models;
-using Galdevex.Models.Enums;
-using Galdevex.Models.ViewModels;
-using Galdevex.Repositories;
+using Framework;
+using Models;
+using Models.Enums;
+using Models.ViewModels;
+using Repositories;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

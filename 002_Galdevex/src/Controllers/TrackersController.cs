@@ -1,5 +1,5 @@
-using Galdevex.Models;
-using Galdevex.Repositories;
+using Models;
+using Repositories;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;

@@ -313,7 +313,7 @@ namespace Galdevex.Controllers
 		{
 			try
 			{
-				bool isValid = _walletsRepository.ensureValidAddress(address);
+				string isValid = _walletsRepository.ensureValidAddress(address);
 				return Ok(isValid);
 			}
 			catch (Exception e)
