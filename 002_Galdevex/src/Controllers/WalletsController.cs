@@ -386,7 +386,7 @@ namespace Galdevex.Controllers
 
 			try
 			{
-				string yourHouseAddress = _houseRepository.getSelectedHouse().address.ToLower();
+				string yourHouseAddress = _houseRepository.getSelectedHouse()?.address.ToLower();
 				
 				List<BlockchainTransaction> txs = _walletsRepository.filterWalletTransactions(
 					new List<string>(),
@@ -436,7 +436,7 @@ namespace Galdevex.Controllers
 
 			try
 			{
-				string yourHouseAddress = _houseRepository.getSelectedHouse().address.ToLower();
+				string yourHouseAddress = _houseRepository.getSelectedHouse()?.address.ToLower();
 				
 				List<BlockchainTransaction> txs = _walletsRepository.filterWalletTransactions(
 					hashes,
