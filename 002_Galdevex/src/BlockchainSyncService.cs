@@ -502,9 +502,10 @@ namespace Galdevex
                             var trackerHouses = new List<TrackerHouse>();
                             var trackers = new List<TrackerData>();
 
-                            // Tracker, house and oracle scanning runs only when the stored sync
-                            // type is regular. Otherwise progress jumps straight to 40%.
-                            if (lastSyncedBlock.syncType == SyncType.normal)
+                            // Tracker, house and oracle scanning runs when the stored sync type
+                            // is regular or the pass starts from startSyncBlock (a resync after a
+                            // house or wallet change re-reads the houses and their oracles).
+                            if (lastSyncedBlock.syncType == SyncType.normal || initialSync)
                             {
                                 // net.syncType is checked between steps. When it reads reorg, the
                                 // pass is abandoned before the block is stored, so the range is

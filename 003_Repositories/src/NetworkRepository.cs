@@ -48,6 +48,7 @@ namespace Repositories
             // Read after the flags change, so the seeded block below belongs to the new network.
             BlockchainNetwork blockchainNetwork = getSelectedNetwork();
             using (StorageContext _storageContext = new StorageContext())
+            using (var transaction = _storageContext.Database.BeginTransaction())
             {
                 //Remove all loaded data and block
                 _storageContext.TrackerHouses.RemoveRange(_storageContext.TrackerHouses);
@@ -69,9 +70,12 @@ namespace Repositories
                 // sync begins there.
                 _storageContext.Blocks.Add(new Block { block = blockchainNetwork.startSyncBlock,
                                                        network = blockchainNetwork.network,
+                                                       // marked as a resync, so a sync pass already running does not store its head over it
+                                                       syncType = Models.Enums.SyncType.resync,
                                                        networkLastSync = DateTime.UtcNow});
                 // One save commits all removals and the new block together.
                 _storageContext.SaveChanges();
+                transaction.Commit();
             }
             
             //Remove cache selected house

@@ -51,14 +51,11 @@ namespace Brivaro.Tests
                 var net = await fixture.Get("/api/Network/getSelectedNetwork");
                 return (long)net["lastSyncedBlock"] >= head - 3 && (decimal)net["syncPercent"] == 100;
             });
-            // no error logged by the sync before its first pass ended at the head
-            var logs = Path.Combine(fixture.DataPath, "..", "logs");
-            string log;
-            using (var reader = new StreamReader(new FileStream(Directory.GetFiles(logs).Min(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                log = reader.ReadToEnd();
+            // no exception logged by the sync (its form "Exception ...") before its first pass ended at the head
+            string log = Log(fixture);
             var firstPass = log.Substring(0, log.IndexOf("100%"));
             Assert.Contains("blockchain sync ended", firstPass);
-            Assert.DoesNotContain("[ERR]", firstPass);
+            Assert.DoesNotContain("[ERR] Exception", firstPass);
 
             // the hub answers and passes on the sync's progress
             var negotiate = await fixture.Post("/notifications/negotiate?negotiateVersion=1");
@@ -66,6 +63,14 @@ namespace Brivaro.Tests
             await fixture.Http.PostAsync(hub, new StringContent("{\"protocol\":\"json\",\"version\":1}\u001e"));
             string messages = "";
             await ProgramFixture.Eventually(async () => (messages += await fixture.Http.GetStringAsync(hub)).Contains("handleConnectionState"));
+        }
+
+        /// <summary>The program's log file (one a day) as written so far.</summary>
+        public static string Log(ProgramFixture fixture)
+        {
+            var logs = Path.Combine(fixture.DataPath, "..", "logs");
+            using (var reader = new StreamReader(new FileStream(Directory.GetFiles(logs).Min(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         [Fact]

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Brivaro.Tests
+{
+    /// <summary>The network jobs (NetworkController) through the program on the stand-ins.</summary>
+    [Collection("program")]
+    public class NetworkTests
+    {
+        const string N = "/api/Network/";
+        readonly ProgramFixture p;
+        static readonly JToken Configured = JObject.Parse(File.ReadAllText(Path.Combine(ProgramFixture.Root, "002_Galdevex", "config.json")))["Networks"]["supportedNetworks"];
+
+        public NetworkTests(ProgramFixture fixture) { p = fixture; }
+
+        /// <summary>How many sync passes of the network have started from its start block.</summary>
+        int PassesFromStart(string network) => Regex.Matches(StartTests.Log(p), network + " blockchain sync started. Last synced block: 0,").Count;
+
+        /// <summary>The selected network is the given one and its sync has reached the head the chain has now.</summary>
+        async Task SyncedOn(string network)
+        {
+            long head = Convert.ToInt64((string)await ProgramFixture.Rpc("eth_blockNumber"), 16);
+            await ProgramFixture.Eventually(async () =>
+            {
+                var net = await p.Get(N + "getSelectedNetwork");
+                return (string)net["network"] == network && (long)net["lastSyncedBlock"] >= head - 3 && (decimal)net["syncPercent"] == 100;
+            });
+        }
+
+        [Fact]
+        public async Task The_selected_network_is_the_one_flagged_in_the_list()
+        {
+            var selected = await p.Get(N + "getSelectedNetwork");
+            Assert.True((bool)selected["isBlockchainNetworkReachable"]);
+            Assert.Equal((string)selected["network"], (string)(await p.Get(N + "getNetworks")).Single(n => (bool)n["selected"])["network"]);
+        }
+
+        [Fact]
+        public async Task Switching_to_the_second_network_selects_it_and_the_sync_follows()
+        {
+            string first = (string)Configured[0]["network"], second = (string)Configured[1]["network"];
+            int passes = PassesFromStart(second);
+            try
+            {
+                var answer = await p.Post(N + "switchNetwork?network=" + second);
+                Assert.Equal(second, (string)answer["network"]);
+                Assert.Equal(new[] { second }, (await p.Get(N + "getNetworks")).Where(n => (bool)n["selected"]).Select(n => (string)n["network"]));
+                await SyncedOn(second);
+                Assert.True(PassesFromStart(second) > passes);
+
+                // a network the config does not hold is refused (and leaves none selected), no name is a bad request
+                Assert.Equal(HttpStatusCode.InternalServerError, (await p.Send(HttpMethod.Post, N + "switchNetwork?network=no-such-network")).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, (await p.Send(HttpMethod.Post, N + "switchNetwork")).StatusCode);
+            }
+            finally
+            {
+                await p.Post(N + "switchNetwork?network=" + first);
+            }
+            await SyncedOn(first);
+        }
+
+        [Fact]
+        public async Task ForceResync_starts_the_sync_again_from_the_start_block()
+        {
+            string network = (string)(await p.Get(N + "getSelectedNetwork"))["network"];
+            int passes = PassesFromStart(network);
+            await p.Get(N + "forceResync");
+            await ProgramFixture.Eventually(() => Task.FromResult(PassesFromStart(network) > passes));
+            await SyncedOn(network);
+        }
+    }
+}
