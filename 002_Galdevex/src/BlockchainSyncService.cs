@@ -75,7 +75,7 @@ namespace Galdevex
         /// syncPercent moves from syncPercent + 4 to syncPercent + 18; with the base of 34 used by
         /// the caller, that is 38 up to 52.
         /// </summary>
-        private async Task syncOracles(ulong numberOfTasks, BlockchainNetwork net, ulong toBlock, List<string> oraclesForScan, decimal syncPercent)
+        private async Task syncOracles(ulong numberOfTasks, BlockchainNetwork net, ulong toBlock, List<string> oraclesForScan, decimal syncPercent, ulong? fromBlock = null)
         {
             var oracleTasks = new List<Task<ScanOraclesOutput>>();
 
@@ -83,8 +83,8 @@ namespace Galdevex
             // job covers the remainder, clamped to toBlock by Math.Min.
             for (ulong i = 0; i <= numberOfTasks; i++)
             {
-                var tmpFrom = net.lastSyncedBlock + (i * net.numberOfBlocksPerSyncJob);
-                var tmpTo = Math.Min(toBlock, net.lastSyncedBlock + ((i + 1) * net.numberOfBlocksPerSyncJob));
+                var tmpFrom = (fromBlock ?? net.lastSyncedBlock) + (i * net.numberOfBlocksPerSyncJob);
+                var tmpTo = Math.Min(toBlock, (fromBlock ?? net.lastSyncedBlock) + ((i + 1) * net.numberOfBlocksPerSyncJob));
                 var oracleTask = Task.Run(() => _ethLib.scanOracles(oraclesForScan, tmpFrom, tmpTo));
                 oracleTasks.Add(oracleTask);
             }
@@ -447,7 +447,7 @@ namespace Galdevex
                         // A stored reorg marker restarts the network from startSyncBlock. All bets
                         // and bet transactions are deleted, and cached house and vote entries are
                         // dropped, because the data no longer matches the chain.
-                        if (lastSyncedBlock.syncType == SyncType.resync)
+                        if (lastSyncedBlock.syncType == SyncType.resync || net.syncType == SyncType.resync)
                         {
                             _cache.Remove($"SelectedHouse_{net.network}");
                             if (selectedHouse != null)
@@ -672,6 +672,10 @@ namespace Galdevex
                                 {
                                     await syncOracles(numberOfTasks, net, toBlock, new List<string> {selectedHouse.oracle.address}, 34);
                                 }
+                                // An oracle a house names for the first time is read from the start, as in an initial sync
+                                var newOracles = houses.Select(u => u.intOracleAddress).Distinct().Where(u => _oraclesRepository.getOracle(u) == null).ToList();
+                                if (!initialSync && newOracles.Count > 0)
+                                    await syncOracles((toBlock - net.startSyncBlock) / net.numberOfBlocksPerSyncJob, net, toBlock, newOracles, 34, net.startSyncBlock);
 
                                 if (net.syncType == SyncType.resync)
                                     continue;
