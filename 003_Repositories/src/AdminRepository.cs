@@ -424,16 +424,15 @@ namespace Repositories
                 {
                     throw new Exception("Event not found");
                 }
-                // Only fixed-list outputs can receive an outcome. The bound check uses less-than,
-                // so an outcome equal to the number of results, such as 3 for three results, still
-                // passes.
-                if (oracleEventOutput.eventOutputType != EventOutputType.stringarray || oracleEventOutput.possibleResults.Count() < setEventOutcomeInput.eventOutcome)
+                // Only fixed-list outputs can receive an outcome, and it must index one of the
+                // possible results (0 to 2 for three results). A missing announcement is sent as "".
+                if (oracleEventOutput.eventOutputType != EventOutputType.stringarray || oracleEventOutput.possibleResults.Count() <= setEventOutcomeInput.eventOutcome)
                 {
                     throw new Exception("Invalid arguments");
                 }
                 // This overload takes the method name before the address and passes the oracle
                 // version. It returns a transaction id instead of a task result.
-                return _ethLib.executeOracleMethod(wallet, "setEventOutcome", setEventOutcomeInput.address, new object[] { setEventOutcomeInput.eventId, setEventOutcomeInput.outputId, setEventOutcomeInput.announcement, setEventOutcomeInput.setEventAnnouncement, setEventOutcomeInput.eventOutcome }, false, oracleData.version).txId;
+                return _ethLib.executeOracleMethod(wallet, "setEventOutcome", setEventOutcomeInput.address, new object[] { setEventOutcomeInput.eventId, setEventOutcomeInput.outputId, setEventOutcomeInput.announcement ?? "", setEventOutcomeInput.setEventAnnouncement, setEventOutcomeInput.eventOutcome }, false, oracleData.version).txId;
             }
         }
 
