@@ -3,6 +3,7 @@
 set -euo pipefail
 dir="$(cd "$(dirname "$0")" && pwd)"
 pidfile="$dir/ganache.pid"
+[ -f "$dir/miner.pid" ] && kill "$(cat "$dir/miner.pid")" 2>/dev/null; rm -f "$dir/miner.pid"
 [ -f "$pidfile" ] || exit 0
 pid="$(cat "$pidfile")"
 if kill -0 "$pid" 2>/dev/null; then
