@@ -32,8 +32,16 @@ namespace Brivaro.Tests
             string house = (string)await fx.Call(HttpMethod.Put, "/api/AdminHouse/deployHouse", new
             { houseName = "Bets house", houseCreatorName = "tests", oracleAddress = oracle, housePercentage = 20, oraclePercentage = 10, closeBeforeStartTime = 0, closeEventOutcomeTime = 0 });
             await ProgramFixture.Eventually(async () => (await fx.Get("/api/Houses/getHouse?address=" + house))["oracle"]?["address"]?.ToString() == oracle);
-            await fx.Post("/api/Houses/selectHouse?address=" + house);
             return (oracle, house);
+        }
+
+        /// <summary>Selects the class's house again if another test selected its own, and uses Key0.</summary>
+        async Task Ready()
+        {
+            var (_, house) = await contracts;
+            if ((string)(await fx.Get("/api/Houses/getSelectedHouse"))?["address"] != house)
+                await fx.Post("/api/Houses/selectHouse?address=" + house);
+            await Use(ProgramFixture.Key0);
         }
 
         /// <summary>Imports a wallet and waits until the sync it restarts has caught up.</summary>
@@ -104,8 +112,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task PoolBet_IsPlacedCalledRaisedAndSettledIntoTheWinnersHouseBalance()
         {
-            await contracts;
-            await Use(ProgramFixture.Key0);
+            await Ready();
             var (eventId, outputId) = await AddEvent("Pool " + Guid.NewGuid().ToString("N"));
             await SetFreezeMinutes(0);
             await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=poolbet&forcast=0&wager=1&minimumWager=0.5&calcNetFeeOnly=false");
@@ -149,8 +156,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task HeadToHeadBet_IsPlacedCalledAndRefuted()
         {
-            await contracts;
-            await Use(ProgramFixture.Key0);
+            await Ready();
             var (eventId, outputId) = await AddEvent("Refuted " + Guid.NewGuid().ToString("N"));
             await SetFreezeMinutes(60);
             await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=headtohead&headToHeadForcast=true&headToHeadForcast=false&headToHeadForcast=false&wager=1&payoutRate=2.5&calcNetFeeOnly=false");
@@ -177,8 +183,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task OpenBet_IsPublishedWithItsTitleAndOdds_ThenRemovedAndNoLongerShared()
         {
-            await contracts;
-            await Use(ProgramFixture.Key0);
+            await Ready();
             var title = "Shared " + Guid.NewGuid().ToString("N");
             var (eventId, outputId) = await AddEvent(title);
             await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=headtohead&headToHeadForcast=false&headToHeadForcast=false&headToHeadForcast=true&wager=0.2&payoutRate=3&calcNetFeeOnly=false");
@@ -208,8 +213,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task BetChecks_RefuseCallingOwnBetSettlingBeforeTheOutcomeAndAWagerBelowTheMinimum()
         {
-            await contracts;
-            await Use(ProgramFixture.Key0);
+            await Ready();
             var (eventId, outputId) = await AddEvent("Checks " + Guid.NewGuid().ToString("N"));
             await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=headtohead&headToHeadForcast=true&headToHeadForcast=false&headToHeadForcast=false&wager=0.1&payoutRate=2&calcNetFeeOnly=false");
             await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=poolbet&forcast=1&wager=0.5&calcNetFeeOnly=false");
