@@ -39,18 +39,25 @@ namespace Brivaro.Tests
         async Task Ready()
         {
             var (_, house) = await contracts;
-            if ((string)(await fx.Get("/api/Houses/getSelectedHouse"))?["address"] != house)
+            var resync = (string)(await fx.Get("/api/Houses/getSelectedHouse"))?["address"] != house;
+            if (resync)
                 await fx.Post("/api/Houses/selectHouse?address=" + house);
-            await Use(ProgramFixture.Key0);
+            await Use(ProgramFixture.Key0, resync);
         }
 
-        /// <summary>Imports a wallet and waits until the sync it restarts has caught up.</summary>
-        async Task Use(string key)
+        /// <summary>Imports a wallet unless it is in use, and waits until the sync this restarts has caught up.</summary>
+        async Task Use(string key, bool resync = false)
         {
-            // retried while the wallet the sync creates on a fresh start can still replace the import
             var address = new Nethereum.Web3.Accounts.Account(key).Address.ToLower();
-            await ProgramFixture.Eventually(async () => (string)(await fx.Post("/api/Wallets/importWallet?PK=" + key))["address"] == address
-                && (string)(await fx.Get("/api/Wallets/getWallet"))["address"] == address);
+            if ((string)(await fx.Get("/api/Wallets/getWallet"))["address"] != address)
+            {
+                resync = true;
+                // retried while the wallet the sync creates on a fresh start can still replace the import
+                await ProgramFixture.Eventually(async () => (string)(await fx.Post("/api/Wallets/importWallet?PK=" + key))["address"] == address
+                    && (string)(await fx.Get("/api/Wallets/getWallet"))["address"] == address);
+            }
+            if (!resync)
+                return;
             var head = Convert.ToUInt64((string)await ProgramFixture.Rpc("eth_blockNumber"), 16);
             await ProgramFixture.Eventually(async () => (ulong)(await fx.Get("/api/Network/getSelectedNetwork"))["lastSyncedBlock"] >= head);
         }
@@ -170,9 +177,9 @@ namespace Brivaro.Tests
             await fx.Post($"/api/Bets/callBet?betId={bet["id"]}&forcast=6&wager=1.5&calcNetFeeOnly=false");
             await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.closedawaitingresult) && (decimal)b["betTotalAmount"] == 2.5m);
 
+            // the opener loses and disputes the outcome
             await Use(ProgramFixture.Key0);
-            await SetOutcome(eventId, 0);
-            await Use(ProgramFixture.Key1);
+            await SetOutcome(eventId, 2);
             bet = await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.playedlost));
             await fx.Post($"/api/Bets/refuteBet?betId={bet["id"]}&calcNetFeeOnly=false");
             bet = await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.playedoutcomerefuted));
