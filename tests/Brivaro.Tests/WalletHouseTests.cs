@@ -64,6 +64,78 @@ namespace Brivaro.Tests
             return houseAddress;
         }
 
+        /// <summary>The house deployed and selected, once the sync has stored it.</summary>
+        async Task<string> SelectedHouse()
+        {
+            var houseAddress = await House();
+            await ProgramFixture.Eventually(async () => (string)(await p.Post("/api/Houses/selectHouse?address=" + houseAddress))["address"] == houseAddress, 120);
+            return houseAddress;
+        }
+
+        static async Task<long> Nonce() => (long)(await Chain.Eth.Transactions.GetTransactionCount.SendRequestAsync(Address0)).Value;
+
+        [Fact]
+        public async Task GetHouseBalance_is_the_balance_in_the_selected_house()
+        {
+            var houseAddress = await SelectedHouse();
+            var balance = await p.Get(W + "getHouseBalance");
+            Assert.Equal(await HouseBalance(houseAddress, Address0), (decimal)balance["houseBalance"]);
+            Assert.Equal(await HouseBalance(houseAddress, Address0), (decimal)(await p.Get(W + "getWallet"))["houseBalance"]);
+        }
+
+        [Fact]
+        public async Task WithdrawFromHouseToWallet_moves_the_amount_to_the_wallet_and_lists_it()
+        {
+            var houseAddress = await SelectedHouse();
+            decimal house0 = await HouseBalance(houseAddress, Address0), wallet0 = await ChainBalance(Address0);
+            var tx = await p.Post(W + "withdrawFromHouseToWallet?houseAddress=" + houseAddress + "&amount=0.1");
+            var receipt = await Chain.Eth.Transactions.GetTransactionReceipt.SendRequestAsync((string)tx["txId"]);
+            var fee = Web3.Convert.FromWei(receipt.GasUsed.Value * receipt.EffectiveGasPrice.Value);
+            Assert.Equal(house0 - 0.1m, await HouseBalance(houseAddress, Address0));
+            Assert.Equal(wallet0 + 0.1m - fee, await ChainBalance(Address0));
+            Assert.True(fee <= (decimal)tx["networkFee"]);
+            // listed once indexed, with the fee paid
+            await ProgramFixture.Eventually(async () => (await p.Get(W + "filterTransactions?hashes[]=" + tx["txId"] + "&confirmed=true"))
+                .Any(t => (decimal)t["amount"] == 0.1m && (decimal)t["networkFee"] == fee), 60);
+        }
+
+        [Fact]
+        public async Task WithdrawFromHouseToAddress_sends_the_amount_to_the_address()
+        {
+            var houseAddress = await SelectedHouse();
+            decimal house0 = await HouseBalance(houseAddress, Address0), to0 = await ChainBalance(Address1);
+            await p.Post(W + "withdrawFromHouseToAddress?destinationAddress=" + Address1 + "&amount=0.1");
+            Assert.Equal(house0 - 0.1m, await HouseBalance(houseAddress, Address0));
+            Assert.Equal(to0 + 0.1m, await ChainBalance(Address1));
+        }
+
+        [Fact]
+        public async Task A_withdrawal_above_the_house_balance_is_refused_and_nothing_sent()
+        {
+            var houseAddress = await SelectedHouse();
+            var house0 = await HouseBalance(houseAddress, Address0);
+            var nonce = await Nonce();
+            foreach (var path in new[] { "withdrawFromHouseToWallet?houseAddress=" + houseAddress + "&amount=", "withdrawFromHouseToAddress?destinationAddress=" + Address1 + "&amount=" })
+            {
+                var response = await p.Send(HttpMethod.Post, W + path + (house0 + 1).ToString(CultureInfo.InvariantCulture));
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("Insufficient house balance", await response.Content.ReadAsStringAsync());
+            }
+            Assert.Equal(nonce, await Nonce());
+            Assert.Equal(house0, await HouseBalance(houseAddress, Address0));
+        }
+
+        [Fact]
+        public async Task DepositToHouse_is_refused_by_a_version_105_house()
+        {
+            await SelectedHouse();
+            var nonce = await Nonce();
+            var response = await p.Send(HttpMethod.Post, W + "depositToHouse?amount=0.1");
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains("Deposits are't supported", await response.Content.ReadAsStringAsync());
+            Assert.Equal(nonce, await Nonce());
+        }
+
         [Fact]
         public async Task DeepScanWalletHouseBalances_finds_the_house_holding_a_balance()
         {
