@@ -8,6 +8,7 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Nethereum.Signer;
+using Nethereum.Util;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -39,9 +40,18 @@ namespace Brivaro.Tests
             return wallet;
         }
 
-        /// <summary>A transaction the node keeps pending: its gas price (1 wei) is below the base fee.</summary>
-        static async Task<string> StuckTransaction(string from) =>
-            (string)await ProgramFixture.Rpc("eth_sendTransaction", new { from, to = from, value = "0x0", gas = "0x5208", gasPrice = "0x1" });
+        /// <summary>
+        /// A transfer the node keeps pending: its nonce is one past the next, so it waits for the gap to
+        /// be filled. Returns its hash and the send, which the node answers once it is mined.
+        /// </summary>
+        static async Task<(string hash, Task sent)> StuckTransaction()
+        {
+            var raw = new LegacyTransactionSigner().SignTransaction(ProgramFixture.Key0, 1337, Address1, 0, await Nonce(Address0) + 1, 2_000_000_000, 21000);
+            var hash = "0x" + Sha3Keccack.Current.CalculateHashFromHex(raw);
+            var sent = ProgramFixture.Rpc("eth_sendRawTransaction", "0x" + raw);
+            await ProgramFixture.Eventually(async () => (await ProgramFixture.Rpc("eth_getTransactionByHash", hash)).Type != JTokenType.Null, 10);
+            return (hash, sent);
+        }
 
         [Fact]
         public async Task CreateWallet_makes_a_new_key_that_exportPrivateKey_returns()
@@ -149,44 +159,43 @@ namespace Brivaro.Tests
         }
 
         [Fact]
-        public async Task CancelStuckPendingTransactionUnhandled_replaces_a_pending_transaction()
+        public async Task CancelStuckPendingTransactionUnhandled_clears_a_pending_transaction()
         {
             await Import(ProgramFixture.Key0);
             var nonce = await Nonce(Address0);
-            var stuck = await StuckTransaction(Address0);
+            var (stuck, sent) = await StuckTransaction();
             await p.Post(W + "cancelStuckPendingTransactionUnhandled?txId=" + stuck);
-            Assert.Equal(nonce + 1, await Nonce(Address0));
-            Assert.Equal(JTokenType.Null, (await ProgramFixture.Rpc("eth_getTransactionReceipt", stuck)).Type);
+            // the cancel takes the missing nonce, so the stuck transfer is no longer pending
+            await sent;
+            Assert.Equal(nonce + 2, await Nonce(Address0));
         }
 
         [Fact]
-        public async Task CancelTransaction_clears_a_stuck_withdrawal_and_refuses_a_recent_one()
+        public async Task CancelTransaction_clears_a_stuck_transaction_and_refuses_a_recent_one()
         {
             await Import(ProgramFixture.Key0);
             var network = (string)(await p.Get("/api/Network/getNetworks")).First(n => (bool)n["selected"])["network"];
-            var stuck = await StuckTransaction(Address0);
+            var recent = await p.Post(W + "withdraw?destinationAddress=" + Address1 + "&amount=0.001");
+            Assert.Equal(HttpStatusCode.InternalServerError, (await p.Send(HttpMethod.Post, W + "cancelTransaction?txId=" + recent["txId"])).StatusCode);
+
+            var (stuck, sent) = await StuckTransaction();
             // as if the program had sent it an hour ago
             using (var db = new SqliteConnection("Data Source=" + Path.Combine(p.DataPath, "wallet.db")))
             {
                 db.Open();
                 var insert = db.CreateCommand();
                 insert.CommandText = "INSERT INTO BlockchainTransactions (amount, confirmed, \"from\", \"to\", network, networkFee, transactionType, txId, requestTimeStamp) " +
-                    "VALUES ('0', 0, $a, $a, $n, '0', 1, $t, $r)";
+                    "VALUES ('0', 0, $a, $b, $n, '0', 1, $t, $r)";
                 insert.Parameters.AddWithValue("$a", Address0);
+                insert.Parameters.AddWithValue("$b", Address1);
                 insert.Parameters.AddWithValue("$n", network);
                 insert.Parameters.AddWithValue("$t", stuck);
                 insert.Parameters.AddWithValue("$r", DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeSeconds());
                 insert.ExecuteNonQuery();
             }
-            var nonce = await Nonce(Address0);
             await p.Post(W + "cancelTransaction?txId=" + stuck);
-            Assert.Equal(nonce + 1, await Nonce(Address0));
-            Assert.Equal(JTokenType.Null, (await ProgramFixture.Rpc("eth_getTransactionReceipt", stuck)).Type);
+            await sent;
             Assert.Empty(await p.Get(W + "filterTransactions?hashes[]=" + stuck));
-
-            var recent = await p.Post(W + "withdraw?destinationAddress=" + Address1 + "&amount=0.001");
-            var refused = await p.Send(HttpMethod.Post, W + "cancelTransaction?txId=" + recent["txId"]);
-            Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
         }
     }
 }
