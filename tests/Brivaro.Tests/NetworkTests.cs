@@ -23,15 +23,17 @@ namespace Brivaro.Tests
         /// <summary>How many sync passes of the network have started from its start block.</summary>
         int PassesFromStart(string network) => Regex.Matches(StartTests.Log(p), network + " blockchain sync started. Last synced block: 0,").Count;
 
-        /// <summary>The selected network is the given one and its sync has reached the head the chain has now.</summary>
-        async Task SyncedOn(string network)
+        Task SyncedOn(string network) => Synced(p, network);
+
+        /// <summary>The selected network is the given one (if given) and its sync has reached the head the chain has now.</summary>
+        internal static async Task Synced(ProgramFixture p, string network = null)
         {
             long head = Convert.ToInt64((string)await ProgramFixture.Rpc("eth_blockNumber"), 16);
             await ProgramFixture.Eventually(async () =>
             {
                 var net = await p.Get(N + "getSelectedNetwork");
-                return (string)net["network"] == network && (long)net["lastSyncedBlock"] >= head - 3 && (decimal)net["syncPercent"] == 100;
-            });
+                return (network == null || (string)net["network"] == network) && (long)net["lastSyncedBlock"] >= head - 3 && (decimal)net["syncPercent"] == 100;
+            }, 180);
         }
 
         [Fact]
