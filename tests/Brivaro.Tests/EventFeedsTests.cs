@@ -53,16 +53,14 @@ namespace Brivaro.Tests
 
         static JObject FootballMatch(int id, DateTime date) => JObject.FromObject(new
         {
-            id, competition = new { id = 2021, name = "Premier League" }, utcDate = date.ToString("yyyy-MM-ddTHH:mm:ssZ"), status = "SCHEDULED",
-            score = new { winner = (string)null, fullTime = new { homeTeam = (int?)null, awayTeam = (int?)null } },
+            id, competition = new { id = 2021 }, utcDate = date.ToString("yyyy-MM-ddTHH:mm:ssZ"), status = "SCHEDULED",
             homeTeam = new { id = 1, name = "Home" + id }, awayTeam = new { id = 2, name = "Away" + id }
         });
 
-        static JObject SofaEvent(int id, int tournament, int season, DateTime start) => JObject.FromObject(new
+        static JObject SofaEvent(int id, int tournament, int season) => JObject.FromObject(new
         {
-            id, slug = "home-away", tournament = new { name = "League", uniqueTournament = new { id = tournament, name = "League" } }, season = new { id = season },
-            status = new { code = 0, type = "notstarted" }, homeTeam = new { id = 1, name = "Home" + id }, awayTeam = new { id = 2, name = "Away" + id },
-            homeScore = new { current = 0, normaltime = 0 }, awayScore = new { current = 0, normaltime = 0 }, startTimestamp = Utils.convertToEpoch(start)
+            id, tournament = new { uniqueTournament = new { id = tournament } }, season = new { id = season }, status = new { code = 0, type = "notstarted" },
+            homeTeam = new { name = "Home" + id }, awayTeam = new { name = "Away" + id }, startTimestamp = Utils.convertToEpoch(DateTime.UtcNow.AddDays(1))
         });
 
         async Task UseWallet(string key)
@@ -78,7 +76,10 @@ namespace Brivaro.Tests
             await UseWallet(ProgramFixture.Key0);
             var (oracle, house) = await (deployed ??= Deploy());
             if ((string)(await p.Get("/api/Houses/getSelectedHouse"))?["address"] != house)
+            {
+                await ProgramFixture.Eventually(async () => await p.Get("/api/Houses/getHouse?address=" + house) != null, 120);
                 await p.Post("/api/Houses/selectHouse?address=" + house);
+            }
             await ProgramFixture.Eventually(async () => (string)(await p.Get("/api/Houses/getSelectedHouse"))["oracle"]["address"] == oracle, 180);
             await NetworkTests.Synced(p);
             return (oracle, house);
@@ -96,6 +97,21 @@ namespace Brivaro.Tests
         }
 
         Task Admin(string job) => p.Post(A + job);
+
+        /// <summary>Runs a subcategories job; the selected oracle's subcategories, once they hold every competition of the list.</summary>
+        async Task<JToken> Subcategories(string job, System.Collections.Generic.List<Models.SofaSubcategoryDetail> list)
+        {
+            await Admin(job);
+            JToken all = null;
+            await ProgramFixture.Eventually(async () =>
+            {
+                all = await p.Get("/api/Oracles/subCategories");
+                return list.All(c => all.Any(s => (int)s["remoteId"] == c.tournament && (string)s["name"] == c.name && (string)s["country"] == c.country));
+            });
+            return all;
+        }
+
+        static string[] Results(JToken e) => e["eventOutputs"][0]["possibleResults"].Select(r => (string)r).ToArray();
 
         /// <summary>The event the sync stored for a fixture (its title holds the fixture id), once it satisfies the condition.</summary>
         async Task<JToken> Event(int id, Func<JToken, bool> condition = null)
@@ -123,7 +139,7 @@ namespace Brivaro.Tests
         }
 
         [Fact]
-        public async Task FootballData_competitions_matches_and_results_become_the_oracles_subcategories_events_and_outcomes()
+        public async Task FootballData_competitions_matches_and_results_reach_the_oracle()
         {
             var (oracle, house) = await OracleAndHouse();
             int won = NewId(), cancelled = NewId();
@@ -132,16 +148,13 @@ namespace Brivaro.Tests
             Fixtures("footballdata.json", m => { m.Add(FootballMatch(won, start)); m.Add(FootballMatch(cancelled, start.AddHours(1))); });
             try
             {
-                await Admin("syncSubcategoriesFromfootball_datadotorg");
-                JToken subcategories = null;
-                var expected = Constants.footballDataSubcategoryDetails.Select(c => c.tournament + " " + c.name + " " + c.country);
-                await ProgramFixture.Eventually(async () => expected.All((subcategories = await p.Get("/api/Oracles/subCategories")).Select(s => s["remoteId"] + " " + s["name"] + " " + s["country"]).Contains));
+                var subcategories = await Subcategories("syncSubcategoriesFromfootball_datadotorg", Constants.footballDataSubcategoryDetails);
 
                 await Admin("syncEventsFromfootball_datadotorg");
                 var e = await Event(won);
                 Assert.Equal("Home" + won + " - Away" + won, (string)e["title"]);
                 Assert.Equal(start, (DateTime)e["startDateTime"]);
-                Assert.Equal(new[] { "Home" + won, "Draw", "Away" + won }, e["eventOutputs"][0]["possibleResults"].Select(r => (string)r));
+                Assert.Equal(new[] { "Home" + won, "Draw", "Away" + won }, Results(e));
                 Assert.Equal(2021, (int)subcategories.Single(s => (long)s["id"] == (long)e["subcategoryId"])["remoteId"]);
 
                 // a match already imported is not given to the oracle again
@@ -169,22 +182,20 @@ namespace Brivaro.Tests
         }
 
         [Fact]
-        public async Task Sofascore_tournaments_events_and_results_become_the_oracles_subcategories_events_and_outcomes()
+        public async Task Sofascore_tournaments_events_and_results_reach_the_oracle()
         {
             var (oracle, house) = await OracleAndHouse();
             int soccer = NewId(), basketball = NewId();
-            Fixtures("sofascore.json", m => { m.Add(SofaEvent(soccer, 17, 52186, DateTime.UtcNow.AddDays(1))); m.Add(SofaEvent(basketball, 132, 54105, DateTime.UtcNow.AddDays(1))); });
+            Fixtures("sofascore.json", m => { m.Add(SofaEvent(soccer, 17, 52186)); m.Add(SofaEvent(basketball, 132, 54105)); });
             try
             {
-                await Admin("syncSubcategoriesFromsofascore");
-                var expected = Constants.sofaSubcategoryDetails.Select(c => c.tournament + " " + c.name + " " + c.country);
-                await ProgramFixture.Eventually(async () => expected.All((await p.Get("/api/Oracles/subCategories")).Select(s => s["remoteId"] + " " + s["name"] + " " + s["country"]).Contains));
+                await Subcategories("syncSubcategoriesFromsofascore", Constants.sofaSubcategoryDetails);
 
                 await Admin("syncEventsFromsofascore");
-                Assert.Equal(new[] { "Home" + soccer, "Draw", "Away" + soccer }, (await Event(soccer))["eventOutputs"][0]["possibleResults"].Select(r => (string)r));
+                Assert.Equal(new[] { "Home" + soccer, "Draw", "Away" + soccer }, Results(await Event(soccer)));
                 var nba = await Event(basketball);
                 Assert.Equal((int)Models.Enums.OracleCategory.Basketball, (int)nba["oracleCategory"]);
-                Assert.Equal(new[] { "Home" + basketball, "Away" + basketball }, nba["eventOutputs"][0]["possibleResults"].Select(r => (string)r));
+                Assert.Equal(new[] { "Home" + basketball, "Away" + basketball }, Results(nba));
 
                 // a soccer result counts at normal time
                 await EndedWithABet(oracle, house, soccer);
@@ -226,15 +237,15 @@ namespace Brivaro.Tests
         }
 
         [Fact]
-        public async Task The_service_started_with_a_flag_imports_events_once_its_wallet_owns_the_oracle()
+        public async Task The_service_under_a_flag_imports_events_once_its_wallet_owns_the_oracle()
         {
             var (oracle, house) = await OracleAndHouse();
             int id = NewId();
-            Fixtures("sofascore.json", m => m.Add(SofaEvent(id, 17, 52186, DateTime.UtcNow.AddDays(1))));
+            Fixtures("sofascore.json", m => m.Add(SofaEvent(id, 17, 52186)));
             // a second program on its own data folder and a free port, with the Sofascore feed on
             var info = new ProcessStartInfo("dotnet", "run --no-build --project 002_Galdevex -- --urls http://127.0.0.1:0 --hideBrowsers --sofascore")
             { WorkingDirectory = ProgramFixture.Root, RedirectStandardOutput = true, UseShellExecute = false };
-            info.Environment["XDG_CONFIG_HOME"] = Path.Combine(p.Home, "feeds-" + id);
+            info.Environment["XDG_CONFIG_HOME"] = Directory.CreateDirectory(Path.Combine(p.Home, "feeds-" + id)).FullName;
             var output = new StringBuilder();
             var listening = new TaskCompletionSource<string>();
             using (var process = Process.Start(info))
@@ -271,7 +282,7 @@ namespace Brivaro.Tests
         }
 
         [Fact]
-        public async Task Shipped_contracts_deployed_through_the_API_are_accepted_and_another_address_is_not()
+        public async Task Shipped_contracts_are_accepted_and_another_address_is_not()
         {
             await UseWallet(ProgramFixture.Key0);
             var (oracle, house) = await (deployed ??= Deploy());
