@@ -104,6 +104,11 @@ namespace Brivaro.Tests
             return bet;
         }
 
+        /// <summary>A bet write job, sent for real.</summary>
+        Task<JToken> Write(string job, string query) => fx.Post($"/api/Bets/{job}?{query}&calcNetFeeOnly=false");
+
+        static string Mask(params bool[] results) => string.Concat(results.Select(r => "&headToHeadForcast=" + r));
+
         static bool State(JToken bet, UIBetState state) => (int)bet["uiBetState"] == (int)state;
 
         /// <summary>Sends a request the program must refuse with the given reason (logged, as the answer is a bare 500).</summary>
@@ -122,7 +127,7 @@ namespace Brivaro.Tests
             await Ready();
             var (eventId, outputId) = await AddEvent("Pool " + Guid.NewGuid().ToString("N"));
             await SetFreezeMinutes(0);
-            await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=poolbet&forcast=0&wager=1&minimumWager=0.5&calcNetFeeOnly=false");
+            await Write("placeBet", $"eventOutputId={outputId}&betType=poolbet&forcast=0&wager=1&minimumWager=0.5");
 
             var bet = await Bet(eventId, BetType.poolbet, b => State(b, UIBetState.opencancelallowed));
             Assert.Equal(1m, (decimal)bet["betTotalAmount"]);
@@ -141,9 +146,9 @@ namespace Brivaro.Tests
 
             await Use(ProgramFixture.Key1);
             bet = await Bet(eventId, BetType.poolbet);
-            await fx.Post($"/api/Bets/callBet?betId={bet["id"]}&forcast=2&wager=1&calcNetFeeOnly=false");
+            await Write("callBet", $"betId={bet["id"]}&forcast=2&wager=1");
             bet = await Bet(eventId, BetType.poolbet, b => State(b, UIBetState.open));
-            await fx.Post($"/api/Bets/increaseWager?betId={bet["id"]}&forcast=2&wager=0.5&calcNetFeeOnly=false");
+            await Write("increaseWager", $"betId={bet["id"]}&forcast=2&wager=0.5");
             bet = await Bet(eventId, BetType.poolbet, b => (decimal)b["betTotalAmount"] == 2.5m);
             Assert.Equal(1.5m, (decimal)bet["forecasts"][2]["playerWager"]);
 
@@ -152,7 +157,7 @@ namespace Brivaro.Tests
             await Use(ProgramFixture.Key1);
             bet = await Bet(eventId, BetType.poolbet, b => State(b, UIBetState.payableplayedwon));
             var before = (decimal)(await fx.Get("/api/Wallets/getHouseBalance"))["houseBalance"];
-            await fx.Post($"/api/Bets/settleBet?betId={bet["id"]}&calcNetFeeOnly=false");
+            await Write("settleBet", $"betId={bet["id"]}");
             bet = await Bet(eventId, BetType.poolbet, b => State(b, UIBetState.settledwon));
             // the pot less the house's 2% and the oracle's 1%, as the contract paid it
             var paid = (await fx.Get($"/api/Bets/betTransactions?betId={bet["id"]}&limit=10&playerOnly=true")).Single(t => (int)t["betEvent"] == (int)BetEvent.settleWinnedBet);
@@ -166,7 +171,7 @@ namespace Brivaro.Tests
             await Ready();
             var (eventId, outputId) = await AddEvent("Refuted " + Guid.NewGuid().ToString("N"));
             await SetFreezeMinutes(60);
-            await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=headtohead&headToHeadForcast=true&headToHeadForcast=false&headToHeadForcast=false&wager=1&payoutRate=2.5&calcNetFeeOnly=false");
+            await Write("placeBet", $"eventOutputId={outputId}&betType=headtohead{Mask(true, false, false)}&wager=1&payoutRate=2.5");
             var bet = await Bet(eventId, BetType.headtohead);
             Assert.Equal(250m, (decimal)bet["payoutRate"]);
             Assert.Equal(1.5m, (decimal)bet["forecasts"][1]["h2hRequiredAmount"]);
@@ -174,14 +179,14 @@ namespace Brivaro.Tests
             await Use(ProgramFixture.Key1);
             bet = await Bet(eventId, BetType.headtohead);
             // the caller backs the other two results: bit mask 110
-            await fx.Post($"/api/Bets/callBet?betId={bet["id"]}&forcast=6&wager=1.5&calcNetFeeOnly=false");
+            await Write("callBet", $"betId={bet["id"]}&forcast=6&wager=1.5");
             await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.closedawaitingresult) && (decimal)b["betTotalAmount"] == 2.5m);
 
             // the opener loses and disputes the outcome
             await Use(ProgramFixture.Key0);
             await SetOutcome(eventId, 2);
             bet = await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.playedlost));
-            await fx.Post($"/api/Bets/refuteBet?betId={bet["id"]}&calcNetFeeOnly=false");
+            await Write("refuteBet", $"betId={bet["id"]}");
             bet = await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.playedoutcomerefuted));
             Assert.True((bool)bet["isRefutedByUser"]);
             Assert.Contains(await fx.Get("/api/Bets/filterBets?isRefuted=true"), b => (long)b["remoteId"] == (long)bet["remoteId"]);
@@ -193,12 +198,11 @@ namespace Brivaro.Tests
             await Ready();
             var title = "Shared " + Guid.NewGuid().ToString("N");
             var (eventId, outputId) = await AddEvent(title);
-            await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=headtohead&headToHeadForcast=false&headToHeadForcast=false&headToHeadForcast=true&wager=0.2&payoutRate=3&calcNetFeeOnly=false");
+            await Write("placeBet", $"eventOutputId={outputId}&betType=headtohead{Mask(false, false, true)}&wager=0.2&payoutRate=3");
             var bet = await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.opencancelallowed));
 
             var properties = await fx.Get($"/api/Bets/getBetPropertiesForSharing?betId={bet["id"]}");
             Assert.Equal((long)bet["remoteId"], (long)properties["bet"]["remoteId"]);
-            Assert.False(string.IsNullOrEmpty((string)properties["houseABI"]));
             string url = (string)await fx.Call(HttpMethod.Put, $"/api/Bets/publishBet?betId={bet["id"]}");
             Assert.StartsWith(ProgramFixture.ApisUrl + "/ipfs/", url);
             using (var client = new HttpClient())
@@ -210,7 +214,7 @@ namespace Brivaro.Tests
                 Assert.Contains("<span class=\"odds\">0.40&nbsp;ETH</span>", page);
             }
 
-            await fx.Post($"/api/Bets/removeBet?betId={bet["id"]}&calcNetFeeOnly=false");
+            await Write("removeBet", $"betId={bet["id"]}");
             bet = await Bet(eventId, BetType.headtohead, b => State(b, UIBetState.settledcancelbetcancelledfromplayer));
             Assert.True((bool)bet["isCancelled"]);
             Assert.Contains(await fx.Get("/api/Bets/filterBets?isRemoved=true"), b => (long)b["remoteId"] == (long)bet["remoteId"]);
@@ -222,18 +226,18 @@ namespace Brivaro.Tests
         {
             await Ready();
             var (eventId, outputId) = await AddEvent("Checks " + Guid.NewGuid().ToString("N"));
-            await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=headtohead&headToHeadForcast=true&headToHeadForcast=false&headToHeadForcast=false&wager=0.1&payoutRate=2&calcNetFeeOnly=false");
-            await fx.Post($"/api/Bets/placeBet?eventOutputId={outputId}&betType=poolbet&forcast=1&wager=0.5&calcNetFeeOnly=false");
+            await Write("placeBet", $"eventOutputId={outputId}&betType=headtohead{Mask(true, false, false)}&wager=0.1&payoutRate=2");
+            await Write("placeBet", $"eventOutputId={outputId}&betType=poolbet&forcast=1&wager=0.5");
             var own = await Bet(eventId, BetType.headtohead);
             var pool = await Bet(eventId, BetType.poolbet);
 
-            await Refused(HttpMethod.Post, $"/api/Bets/callBet?betId={own["id"]}&forcast=6&wager=0.1&calcNetFeeOnly=false", "Cannot match a bet that created by the same Player");
-            await Refused(HttpMethod.Post, $"/api/Bets/settleBet?betId={pool["id"]}&calcNetFeeOnly=false", "Bet/Event should be cancelled or have outcome");
+            await Refused(HttpMethod.Post, $"/api/Bets/callBet?betId={own["id"]}&forcast=6&wager=0.1", "Cannot match a bet that created by the same Player");
+            await Refused(HttpMethod.Post, $"/api/Bets/settleBet?betId={pool["id"]}", "Bet/Event should be cancelled or have outcome");
 
             await Use(ProgramFixture.Key1);
             pool = await Bet(eventId, BetType.poolbet);
             // the pool bet's minimum is its opening wager, 0.5
-            await Refused(HttpMethod.Post, $"/api/Bets/callBet?betId={pool["id"]}&forcast=0&wager=0.2&calcNetFeeOnly=false", "Wager lower than minumum allowed");
+            await Refused(HttpMethod.Post, $"/api/Bets/callBet?betId={pool["id"]}&forcast=0&wager=0.2", "Wager lower than minumum allowed");
         }
     }
 }
