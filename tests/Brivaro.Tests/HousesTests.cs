@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Nethereum.Signer;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -22,12 +23,8 @@ namespace Brivaro.Tests
         /// the resync that an import or a selection starts has ended, so the house logs that follow are read by a regular pass.</summary>
         async Task UseWallet(string key)
         {
-            JToken wallet;
-            do
-            {
-                wallet = await p.Post("/api/Wallets/importWallet?PK=" + key);
-                await Synced();
-            } while ((string)(await p.Get("/api/Wallets/getWallet"))["address"] != (string)wallet["address"]);
+            await ProgramFixture.Eventually(async () => (string)(await p.Post("/api/Wallets/importWallet?PK=" + key))["address"] == EthECKey.GetPublicAddress(key).ToLower(), 30);
+            await Synced();
         }
 
         async Task Synced()
