@@ -65,9 +65,7 @@ namespace Brivaro.Tests
 
         async Task UseWallet(string key)
         {
-            string address = EthECKey.GetPublicAddress(key).ToLower();
-            if ((string)(await p.Get("/api/Wallets/getWallet"))["address"] != address)
-                await ProgramFixture.Eventually(async () => (string)(await p.Post("/api/Wallets/importWallet?PK=" + key))["address"] == address, 30);
+            await p.UseWallet(key);
         }
 
         /// <summary>An oracle and a house on it deployed by the wallet through the admin API (once), the house selected and synced.</summary>

@@ -23,8 +23,7 @@ namespace Brivaro.Tests
         /// the resync that an import or a selection starts has ended, so the house logs that follow are read by a regular pass.</summary>
         async Task UseWallet(string key)
         {
-            await ProgramFixture.Eventually(async () => (string)(await p.Post("/api/Wallets/importWallet?PK=" + key))["address"] == EthECKey.GetPublicAddress(key).ToLower(), 30);
-            await Synced();
+            await p.UseWallet(key);
         }
 
         async Task Synced()

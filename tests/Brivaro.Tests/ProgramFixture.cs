@@ -83,6 +83,19 @@ namespace Brivaro.Tests
         public Task<JToken> Get(string path) => Call(HttpMethod.Get, path);
         public Task<JToken> Post(string path, object body = null) => Call(HttpMethod.Post, path, body);
 
+        /// <summary>
+        /// Imports the key as the wallet (again while the sync's first wallet on a fresh data folder can replace it)
+        /// and waits until the resync the import starts has passed the chain head, so the program signs with it.
+        /// </summary>
+        public async Task UseWallet(string key)
+        {
+            string address = Nethereum.Signer.EthECKey.GetPublicAddress(key).ToLower();
+            if ((string)(await Get("/api/Wallets/getWallet"))["address"] == address) return;
+            await Eventually(async () => (string)(await Post("/api/Wallets/importWallet?PK=" + key))["address"] == address, 30);
+            long head = Convert.ToInt64((string)await Rpc("eth_blockNumber"), 16);
+            await Eventually(async () => (long)(await Get("/api/Network/getSelectedNetwork"))["lastSyncedBlock"] >= head);
+        }
+
         /// <summary>A JSON-RPC call to the stand-in chain.</summary>
         public static async Task<JToken> Rpc(string method, params object[] args)
         {

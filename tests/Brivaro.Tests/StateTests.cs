@@ -45,9 +45,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task The_gas_price_multiplier_set_is_read_back_and_prices_transactions()
         {
-            string address = EthECKey.GetPublicAddress(ProgramFixture.Key0).ToLower();
-            // the background services' first wallet on a fresh data folder can overwrite an early import
-            await ProgramFixture.Eventually(async () => (string)(await p.Post("/api/Wallets/importWallet?PK=" + ProgramFixture.Key0))["address"] == address, 30);
+            await p.UseWallet(ProgramFixture.Key0);
             try
             {
                 Assert.Equal(HttpStatusCode.OK, (await Put(S + "setGasPriceMultiplier?newGasPriceMultiplier=2.5")).StatusCode);

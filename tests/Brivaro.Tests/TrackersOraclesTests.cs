@@ -47,7 +47,7 @@ namespace Brivaro.Tests
         // the program's console output arrives a little after the answer
         Task LoggedAgain(string text, int before) => ProgramFixture.Eventually(() => Task.FromResult(Logged(text) >= before + 2), 10);
 
-        Task ImportWallet() => p.Post("/api/Wallets/importWallet?PK=" + ProgramFixture.Key0);
+        Task ImportWallet() => p.UseWallet(ProgramFixture.Key0);
 
         async Task<string> DeployHouse(string oracle, string name)
         {

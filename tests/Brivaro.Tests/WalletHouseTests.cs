@@ -44,7 +44,7 @@ namespace Brivaro.Tests
         /// </summary>
         async Task<string> House()
         {
-            await ProgramFixture.Eventually(async () => (string)(await p.Post(W + "importWallet?PK=" + ProgramFixture.Key0))["address"] == Address0, 30);
+            await p.UseWallet(ProgramFixture.Key0);
             return await (house ??= Deploy());
         }
 

@@ -35,9 +35,8 @@ namespace Brivaro.Tests
         /// <summary>Imports the key; again if the background services' first wallet, made on the fresh data folder, overwrote it.</summary>
         async Task<JToken> Import(string key)
         {
-            JToken wallet = null;
-            await ProgramFixture.Eventually(async () => (string)(wallet = await p.Post(W + "importWallet?PK=" + key))["address"] == EthECKey.GetPublicAddress(key).ToLower(), 30);
-            return wallet;
+            await p.UseWallet(key);
+            return await p.Get(W + "getWallet");
         }
 
         /// <summary>
