@@ -51,6 +51,8 @@ namespace Brivaro.Tests
                 Assert.Equal(HttpStatusCode.OK, (await Put(S + "setGasPriceMultiplier?newGasPriceMultiplier=2.5")).StatusCode);
                 Assert.Equal(2.5m, (decimal)await p.Get(S + "getGasPriceMultiplier"));
 
+                // a withdrawal reuses the price calculateSendAllAmount cached (5 minutes), so that price is taken anew
+                await p.Get("/api/Wallets/calculateSendAllAmount?address=0x000000000000000000000000000000000000dead");
                 var tx = await p.Post("/api/Wallets/withdraw?destinationAddress=0x000000000000000000000000000000000000dead&amount=0.0001");
                 var sent = await ProgramFixture.Rpc("eth_getTransactionByHash", (string)tx["txId"]);
                 var nodePrice = BigInteger.Parse("0" + ((string)await ProgramFixture.Rpc("eth_gasPrice")).Substring(2), System.Globalization.NumberStyles.HexNumber);
