@@ -48,18 +48,9 @@ namespace Brivaro.Tests
         /// <summary>Imports a wallet unless it is in use, and waits until the sync this restarts has caught up.</summary>
         async Task Use(string key, bool resync = false)
         {
-            var address = new Nethereum.Web3.Accounts.Account(key).Address.ToLower();
-            if ((string)(await fx.Get("/api/Wallets/getWallet"))["address"] != address)
-            {
-                resync = true;
-                // retried while the wallet the sync creates on a fresh start can still replace the import
-                await ProgramFixture.Eventually(async () => (string)(await fx.Post("/api/Wallets/importWallet?PK=" + key))["address"] == address
-                    && (string)(await fx.Get("/api/Wallets/getWallet"))["address"] == address);
-            }
-            if (!resync)
-                return;
-            var head = Convert.ToUInt64((string)await ProgramFixture.Rpc("eth_blockNumber"), 16);
-            await ProgramFixture.Eventually(async () => (ulong)(await fx.Get("/api/Network/getSelectedNetwork"))["lastSyncedBlock"] >= head);
+            await fx.UseWallet(key);
+            if (resync)
+                await fx.Synced();
         }
 
         /// <summary>Adds an event starting in an hour (on the chain's clock and the program's) and returns its local id and output id.</summary>

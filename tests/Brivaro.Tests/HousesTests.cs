@@ -19,19 +19,6 @@ namespace Brivaro.Tests
         async Task<string> Put(string path, object body) => (string)await p.Call(HttpMethod.Put, path, body);
         Task<JToken> House(string address) => p.Get("/api/Houses/getHouse?address=" + address);
 
-        /// <summary>Imports the wallet (again if the sync's first pass stored a new wallet meanwhile) and waits until
-        /// the resync that an import or a selection starts has ended, so the house logs that follow are read by a regular pass.</summary>
-        async Task UseWallet(string key)
-        {
-            await p.UseWallet(key);
-        }
-
-        async Task Synced()
-        {
-            long head = Convert.ToInt64((string)await ProgramFixture.Rpc("eth_blockNumber"), 16);
-            await ProgramFixture.Eventually(async () => (long)(await p.Get("/api/Network/getNetworks")).First(n => (bool)n["selected"])["lastSyncedBlock"] >= head);
-        }
-
         async Task<string> NewOracle() => await Put("/api/AdminOracle/deployOracle", new { oracleName = "Oracle", oracleCreatorName = "Tests" });
 
         /// <summary>Deploys a house and waits until the sync has stored it.</summary>
@@ -50,7 +37,7 @@ namespace Brivaro.Tests
         async Task Select(string house)
         {
             await p.Post("/api/Houses/selectHouse?address=" + house);
-            await Synced();
+            await p.Synced();
         }
 
         /// <summary>Adds an upcoming event to the selected house's oracle; returns the id of its output.</summary>
@@ -78,7 +65,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task DeployedHouseShowsWithItsNameOracleEdgeAndTimeConstants()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string oracle = await NewOracle();
             string house = await NewHouse(oracle, "Deployed house");
 
@@ -97,7 +84,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task PropertiesTimeConstantsEdgeAndOracleChangesShowInTheReads()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string house = await NewHouse(await NewOracle());
             string newOracle = await NewOracle();
 
@@ -119,7 +106,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task StopStartNewBetsAndShortMessageShowInTheReads()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string house = await NewHouse(await NewOracle());
 
             await Admin("stopNewBets", new { houseAddress = house, shortMessage = "Closed for now" });
@@ -136,7 +123,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task LinkedNewHouseShowsInTheVersionsUntilUnlinked()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string oracle = await NewOracle();
             string old = await NewHouse(oracle, "Old version");
             string newer = await NewHouse(oracle, "New version");
@@ -157,7 +144,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task SelectedHouseIsReportedAsSelectedUntilUnselected()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string oracle = await NewOracle();
             string house = await NewHouse(oracle, "Paused house");
             await NewHouse(oracle, "Open house");
@@ -179,7 +166,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task VoteShowsInTheTrackersCountsAndASecondVoteIsRefused()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string oracle = await NewOracle();
             string house = await NewHouse(oracle);
             string tracker = await Put("/api/AdminTracker/deployTracker", new { trackerName = "Tracker", trackerCreatorName = "Tests", trackerIsManaged = false });
@@ -202,7 +189,7 @@ namespace Brivaro.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, (await p.Send(HttpMethod.Post, "/api/Houses/downVote?calcNetFeeOnly=false")).StatusCode);
 
             // another wallet with a bet votes down
-            await UseWallet(ProgramFixture.Key1);
+            await p.UseWallet(ProgramFixture.Key1);
             await PlaceBet(house, output);
             await ProgramFixture.Eventually(async () => (bool)await p.Post("/api/Houses/downVoteOpen"));
             await p.Post("/api/Houses/downVote?calcNetFeeOnly=false");
@@ -212,7 +199,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task BetCancelledByTheHouseShowsAsCancelled()
         {
-            await UseWallet(ProgramFixture.Key0);
+            await p.UseWallet(ProgramFixture.Key0);
             string oracle = await NewOracle();
             string house = await NewHouse(oracle);
             await Select(house);

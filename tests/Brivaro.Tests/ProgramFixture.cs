@@ -92,6 +92,12 @@ namespace Brivaro.Tests
             string address = Nethereum.Signer.EthECKey.GetPublicAddress(key).ToLower();
             if ((string)(await Get("/api/Wallets/getWallet"))["address"] == address) return;
             await Eventually(async () => (string)(await Post("/api/Wallets/importWallet?PK=" + key))["address"] == address, 30);
+            await Synced();
+        }
+
+        /// <summary>Waits until the sync has passed the chain head as it is now (after an import or a house selection restarts it).</summary>
+        public async Task Synced()
+        {
             long head = Convert.ToInt64((string)await Rpc("eth_blockNumber"), 16);
             await Eventually(async () => (long)(await Get("/api/Network/getSelectedNetwork"))["lastSyncedBlock"] >= head);
         }
