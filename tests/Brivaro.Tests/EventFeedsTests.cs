@@ -261,8 +261,9 @@ namespace Brivaro.Tests
 
                 // its own first wallet does not own the oracle: the service holds back
                 await ProgramFixture.Eventually(async () => (await get("/api/Houses")).Any(h => (string)h["address"] == house && (string)h["oracle"]?["address"] == oracle), 120);
-                (await second.PostAsync("/api/Houses/selectHouse?address=" + house, null)).EnsureSuccessStatusCode();
-                Assert.Equal(house, (string)(await get("/api/Houses/getSelectedHouse"))["address"]);
+                // selected again while its first sync pass can still put its own choice over the selection
+                await ProgramFixture.Eventually(async () => (await second.PostAsync("/api/Houses/selectHouse?address=" + house, null)).IsSuccessStatusCode
+                    && (string)(await get("/api/Houses/getSelectedHouse"))["address"] == house, 60);
                 int from;
                 lock (output) from = output.Length;
                 await ProgramFixture.Eventually(() => { lock (output) return Task.FromResult(output.ToString(from, output.Length - from).Contains("Wallet address isn't the owner of Oracle smart contract")); }, 150);
