@@ -651,7 +651,9 @@ namespace Galdevex
                                 Parallel.ForEach(houses, new ParallelOptions {MaxDegreeOfParallelism = net.maxDegreeOfParallelism}, u => { _ethLib.updateHousesFromBlockchain(u, true); });
 
                                 // Obsolete houses are refreshed first but are not stored, and
-                                // their oracles are not scanned.
+                                // their oracles are not scanned. Their addresses are kept for the
+                                // tracker filter below.
+                                var obsoleteHouses = houses.Where(o => o.obsoleteVersion).Select(i => i.address).ToList();
                                 houses.RemoveAll(u => u.obsoleteVersion);
 
                                 net.syncPercent = 34;
@@ -724,10 +726,9 @@ namespace Galdevex
 
                                 if (net.syncType == SyncType.resync)
                                     continue;
-                                // This filter reads houses after obsolete ones were removed, so
-                                // the Where matches nothing here.
-                                trackerHouses.RemoveAll(u => houses.Where(o => o.obsoleteVersion)
-                                    .Select(i => i.address).ToList().IndexOf(u.houseAddress) > -1);
+                                // Tracker links to the houses found obsolete in this pass are
+                                // neither checked nor stored.
+                                trackerHouses.RemoveAll(u => obsoleteHouses.IndexOf(u.houseAddress) > -1);
 
                                 // With no tracker scan history on an initial sync, every tracker
                                 // is paired with every current house, and each pair is then

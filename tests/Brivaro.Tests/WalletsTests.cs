@@ -91,7 +91,8 @@ namespace Brivaro.Tests
             Assert.Equal("0x" + Address1.Substring(2), (string)await p.Get(W + "ensureValidAddress?address=ethereum:" + Address1.Substring(2)));
             var response = await p.Http.GetAsync(W + "ensureValidAddress?address=0x12345");
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-            Assert.Contains("Invalid address", await response.Content.ReadAsStringAsync());
+            // the reason alone, not the exception with its stack trace
+            Assert.Equal("\"Invalid address\"", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace Galdevex.Controllers
 {
     /// <summary>
     /// All actions here answer in JSON. Each one logs failures under the NETWORK event id and
-    /// answers them with status 500, sending the exception as the body.
+    /// answers them with status 500, sending the exception message as the body.
     /// </summary>
     [Produces("application/json")]
     public class NetworkController : Controller
@@ -44,8 +44,8 @@ namespace Galdevex.Controllers
 
             try
             {
-                // The success line is logged only after switchNetwork returns without throwing, so
-                // the log never reports a switch that failed.
+                // The success line is logged only after switchNetwork returns without throwing. An
+                // unknown network changes nothing and answers null (204).
                 BlockchainNetwork response = _networkRepository.switchNetwork(switchNetworkInput.network);
 
                 _logger.LogInformation(LoggingEvents.NETWORK, "Switched to network " + switchNetworkInput.network);
@@ -56,7 +56,7 @@ namespace Galdevex.Controllers
             {
                 _logger.LogError(LoggingEvents.NETWORK, x.ToString());
 
-                return StatusCode(500, x);
+                return StatusCode(500, x.Message);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Galdevex.Controllers
             {
                 _logger.LogError(LoggingEvents.NETWORK, x.ToString());
 
-                return StatusCode(500, x);
+                return StatusCode(500, x.Message);
             }
         }
 
@@ -119,7 +119,7 @@ namespace Galdevex.Controllers
             {
                 _logger.LogError(LoggingEvents.NETWORK, x.ToString());
 
-                return StatusCode(500, x);
+                return StatusCode(500, x.Message);
             }
         }
 
@@ -160,7 +160,7 @@ namespace Galdevex.Controllers
             {
                 _logger.LogError(LoggingEvents.NETWORK, x.ToString());
 
-                return StatusCode(500, x);
+                return StatusCode(500, x.Message);
             }
         }
     }

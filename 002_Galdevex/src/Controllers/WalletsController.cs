@@ -161,7 +161,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -196,7 +196,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 
@@ -219,7 +219,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -257,7 +257,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -296,7 +296,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -318,7 +318,7 @@ namespace Galdevex.Controllers
 			}
 			catch (Exception e)
 			{
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 
@@ -341,7 +341,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 
@@ -365,7 +365,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 
@@ -402,7 +402,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 
@@ -452,7 +452,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -476,7 +476,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -515,7 +515,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 
@@ -550,7 +550,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 		
@@ -571,7 +571,7 @@ namespace Galdevex.Controllers
 			catch (Exception e)
 			{
 				_logger.LogError(2000, e.ToString());
-				return StatusCode(500, e);
+				return StatusCode(500, e.Message);
 			}
 		}
 	}
