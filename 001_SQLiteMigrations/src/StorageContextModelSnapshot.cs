@@ -150,54 +150,6 @@ namespace SQLite.Migrations
                     b.ToTable("Blocks");
                 });
 
-            // The table name is singular, unlike the other tables. Renaming it needs an explicit
-            // migration.
-            modelBuilder.Entity("Models.BlockchainTransaction", b =>
-                {
-                    b.Property<ulong>("id")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<decimal>("amount");
-
-                    b.Property<decimal>("amountInUSD");
-
-                    b.Property<bool>("confirmed");
-
-                    b.Property<string>("crypto");
-
-                    b.Property<string>("externalWalletAddress");
-
-                    b.Property<string>("from");
-
-                    b.Property<string>("network");
-
-                    b.Property<decimal>("networkFee");
-
-                    b.Property<decimal>("networkFeeInUSD");
-
-                    // The nullable timestamps and status allow rows that are recorded before their
-                    // confirmation details are known.
-                    b.Property<long?>("requestTimeStamp");
-
-                    b.Property<bool?>("status");
-
-                    b.Property<long?>("timeStamp");
-
-                    b.Property<string>("to");
-
-                    b.Property<int>("transactionType");
-
-                    b.Property<string>("txId");
-
-                    b.HasKey("id");
-
-                    // Unique across all networks, as with BetTransactions.txid.
-                    b.HasIndex("txId")
-                        .IsUnique();
-
-                    b.ToTable("BlockchainTransaction");
-                });
-
             // Houses are keyed by their address string rather than a generated number. The same
             // address on two networks therefore cannot be stored twice.
             modelBuilder.Entity("Models.HouseData", b =>

@@ -183,6 +183,7 @@ namespace Repositories
                     existingEvent.endTimestamp = oracleEvent.endTimestamp;
                     existingEvent.freezeTimestamp = oracleEvent.freezeTimestamp;
                     existingEvent.isCancelled = oracleEvent.isCancelled;
+                    existingEvent.timeStamp = oracleEvent.timeStamp;
                     existingEvent.lastUpdatedTimestamp = oracleEvent.lastUpdatedTimestamp;
                     existingEvent.startTimestamp = oracleEvent.startTimestamp;
                     existingEvent.title = oracleEvent.title;
@@ -205,6 +206,7 @@ namespace Repositories
                             existingOutput.eventOutputType = output.eventOutputType;
                             existingOutput.possibleResults = output.possibleResults;
                             existingOutput.numericOutcome = output.numericOutcome;
+                            existingOutput.outputUpdateTimestamp = output.outputUpdateTimestamp;
                             existingOutput.eventOutcome = output.eventOutcome;
                         }
                     }
@@ -357,7 +359,7 @@ namespace Repositories
             {
                 using (var db = new StorageContext())
                 {
-                    subcategories = db.OracleSubcategories.Where(u => u.oracle.address == oracle.address).ToList();
+                    subcategories = db.OracleSubcategories.Where(u => u.oracle.address == oracle.address && u.network == _ethLib.blockchainNetwork.network).ToList();
                 }
                 _cache.Set("Subcategories" + oracle.address.ToLower() + "_" + _ethLib.blockchainNetwork.network, subcategories, DateTime.Now.AddMinutes(60));
             }
@@ -486,7 +488,7 @@ namespace Repositories
             (eventIds.Count == 0 || eventIds.IndexOf(u.id) > -1) &&
             (string.IsNullOrEmpty(matchText) || u.title.ToLower().Contains(matchText.ToLower())) &&
             (subCategories.Count == 0 || subCategories.IndexOf(u.subcategoryId) > -1) &&
-            (countries.Count == 0 || countries.IndexOf(u.oracleSubcategory.country) > -1) &&
+            (countries.Count == 0 || countries.IndexOf(u.oracleSubcategory?.country) > -1) &&
             (categories.Count == 0 || categories.IndexOf(u.oracleCategory) > -1) &&
             ((eventsFilter == EventsFilter.All) ||
             (eventsFilter == EventsFilter.Upcoming && u.isCancelled == false && u.closeTimestamp > utcNowTimeStamp) ||

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Framework;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Models;
 using Models.Enums;
@@ -45,6 +46,14 @@ namespace Brivaro.Tests
             using (var db = new StateContext()) Assert.Equal("v", db.StateStorage.Single().value);
             using (var db = new WalletContext()) Assert.Equal(1.5m, db.BlockchainTransactions.Single().amount);
             using (var db = new StorageContext()) Assert.Equal("Oracle", db.Oracles.Single().name);
+
+            // wallet transactions are unique by hash, in the wallet file alone
+            using (var db = new WalletContext())
+            {
+                db.BlockchainTransactions.Add(new BlockchainTransaction { txId = "0x1", network = Net });
+                Assert.Throws<DbUpdateException>(() => db.SaveChanges());
+            }
+            using (var db = new StorageContext()) Assert.Null(db.Model.FindEntityType(typeof(BlockchainTransaction)));
         }
 
         [Fact]
@@ -56,11 +65,17 @@ namespace Brivaro.Tests
             TempDatabases.Add(Event(oracle, subcategory, 1, "running", Now - 600, Now + 3600),
                 Event(oracle, subcategory, 2, "upcoming", Now + 3600, Now + 7200),
                 Event(oracle, subcategory, 3, "ended", Now - 7200, Now - 600),
-                Event(oracle, subcategory, 4, "cancelled", Now - 600, Now + 3600, cancelled: true));
+                Event(oracle, subcategory, 4, "cancelled", Now - 600, Now + 3600, cancelled: true),
+                Event(oracle, null, 5, "no subcategory", Now - 600, Now + 3600));
 
             var events = services.GetService<IOraclesRepository>().filterEvents(new List<ulong>(), null, null, null, new List<ulong>(),
                 new List<OracleCategory>(), new List<string>(), oracle, EventsFilter.StartedNotEnded);
 
+            Assert.Equal(new[] { "no subcategory", "running" }, events.Select(e => e.title).OrderBy(t => t));
+
+            // a country filter leaves out the event without a subcategory
+            events = services.GetService<IOraclesRepository>().filterEvents(new List<ulong>(), null, null, null, new List<ulong>(),
+                new List<OracleCategory>(), new List<string> { "GB" }, oracle, EventsFilter.StartedNotEnded);
             Assert.Equal(new[] { "running" }, events.Select(e => e.title));
         }
 

@@ -46,8 +46,6 @@ namespace SQLite
             // Saving a second bet transaction with an existing txid fails on SaveChanges.
             modelBuilder.Entity<BetTransaction>().HasIndex(b => b.txid).IsUnique();
 
-            modelBuilder.Entity<BlockchainTransaction>().HasIndex(b => b.txId).IsUnique();
-
             // The same remoteId may repeat across networks or oracles, but not within one pair;
             // inserting a duplicate fails.
             modelBuilder.Entity<OracleEvent>().HasIndex(p => new { p.network, p.oracleAddress, p.remoteId }).IsUnique(true);

@@ -19,5 +19,11 @@ namespace SQLite
         {
             optionsBuilder.UseSqlite("Data Source=" + Framework.Constants.BrivaroWalletPath);
         }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            // Saving a second transaction with an existing txId fails on SaveChanges.
+            modelBuilder.Entity<BlockchainTransaction>().HasIndex(b => b.txId).IsUnique();
+        }
     }
 }

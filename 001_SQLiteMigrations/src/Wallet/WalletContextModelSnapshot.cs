@@ -59,6 +59,9 @@ namespace SQLite.Migrations.Wallet
 
                     b.HasKey("id");
 
+                    b.HasIndex("txId")
+                        .IsUnique();
+
                     b.ToTable("BlockchainTransactions");
                 });
 
