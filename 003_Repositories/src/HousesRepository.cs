@@ -285,7 +285,7 @@ namespace Repositories
                                     ? (u.output.eventOutcome.HasValue && u.transactions.Any(k => (k.betEvent == BetEvent.callBet || k.betEvent == BetEvent.placeBet) && k.address == walletAddress && k.forecast == u.output.eventOutcome.Value))
                                     : true) == hasOutput.Value)
                                 && (!isPayable.HasValue || (((u.output.oracleEvent.freezeDateTime <= DateTime.UtcNow && u.freezeDateTime <= DateTime.UtcNow)) == isPayable.Value))
-                                && (!isPending.HasValue || u.transactions.Any(k => k.transactionState == TransactionState.pending))
+                                && (!isPending.HasValue || u.transactions.Any(k => k.transactionState == TransactionState.pending) == isPending.Value)
                                 ).ToList();
 
             // Bets the player holds are listed with the latest event start first; all others are
@@ -338,11 +338,11 @@ namespace Repositories
             }
             using (var c = new StorageContext())
             {
-                // ForEachAsync is not awaited, so these flag changes may not be applied before
+                // Each ForEachAsync is waited for, so both flag changes are applied before
                 // SaveChanges below runs; the order of the two statements matters because the
                 // second one must win for the chosen address.
-                c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network).ForEachAsync(s => s.isSelected = false);
-                c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network && u.address == address).ForEachAsync(s => s.isSelected = true);
+                c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network).ForEachAsync(s => s.isSelected = false).Wait();
+                c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network && u.address == address).ForEachAsync(s => s.isSelected = true).Wait();
 
                 var lastBlock = c.Blocks.Where(u => u.network == _ethLib.blockchainNetwork.network).FirstOrDefault();
                 if (lastBlock != null)
@@ -384,9 +384,9 @@ namespace Repositories
             }
             using (var c = new StorageContext())
             {
-                // ForEachAsync is not awaited, so the cleared flags may not be saved by the
-                // SaveChanges call that follows.
-                c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network).ForEachAsync(s => s.isSelected = false);
+                // ForEachAsync is waited for, so the cleared flags are saved by the SaveChanges
+                // call that follows.
+                c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network).ForEachAsync(s => s.isSelected = false).Wait();
                 var blocks = c.Blocks.Where(u => u.network == _ethLib.blockchainNetwork.network).FirstOrDefault();
                 if (blocks != null)
                 {
@@ -620,7 +620,8 @@ namespace Repositories
         }
 
         /// <summary>
-        /// The StorageContext opened here is not used; the data comes from getBet.
+        /// The StorageContext opened here is not used; the data comes from getBet. It returns null
+        /// when no bet has that id.
         /// </summary>
         public PlayerBetStat getPlayerBet(uint betId, string walletAddress)
         {
@@ -628,7 +629,7 @@ namespace Repositories
             {
 
                 var bet = getBet(betId, walletAddress);
-                return _ethLib.getPlayerBetStat(bet, walletAddress);
+                return bet == null ? null : _ethLib.getPlayerBetStat(bet, walletAddress);
             }
         }
 
@@ -659,7 +660,7 @@ namespace Repositories
             // A Pending Removed transaction is recorded locally; updateBets later marks it Mined
             // when the chain event with the same txid arrives.
             if (!betIdInput.calcNetFeeOnly)
-                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.removeBet, 0, wallet.address.ToLower(), 0, placedByNickname);
+                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.removeBet, 0, wallet.address.ToLower(), 0, placedByNickname).Wait();
 
             return blockchainTransaction;
         }
@@ -708,7 +709,7 @@ namespace Repositories
 
             var blockchainTransaction = executeHouseMethod(houseData, "refuteBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.refuteBet, null).Result;
             if (!betIdInput.calcNetFeeOnly)
-                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.refuteBet, 0, wallet.address.ToLower(), 0, placedByNickname);
+                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.refuteBet, 0, wallet.address.ToLower(), 0, placedByNickname).Wait();
 
             return blockchainTransaction;
         }
@@ -757,7 +758,7 @@ namespace Repositories
 
             var blockchainTransaction = executeHouseMethod(houseData, "settleBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.settleBet, null).Result;
             if (!betIdInput.calcNetFeeOnly)
-                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.settleWinnedBet, 0, wallet.address.ToLower(), 0, placedByNickname);
+                updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.settleWinnedBet, 0, wallet.address.ToLower(), 0, placedByNickname).Wait();
 
             return blockchainTransaction;
         }
@@ -765,22 +766,20 @@ namespace Repositories
 
 
         /// <summary>
-        /// Joins an existing bet. bet is dereferenced before its null check, so an unknown betId
-        /// fails with a NullReferenceException rather than "No Bet found".
+        /// Joins an existing bet. An unknown betId fails with "No Bet found".
         /// </summary>
         public BlockchainTransaction callBet(Wallet wallet, CallBetIncreaseWagerInput callBetInput, string placedByNickname)
         {
 
             var bet = getPlayerBet(callBetInput.betId, wallet.address.ToLower());
+            if (bet == null)
+                throw new Exception("No Bet found");
             var houseData = bet.bet.house;
             if (houseData == null)
                 throw new Exception("Not House available");
             var userHouseBalance = getHouseBalance(houseData, wallet);
             if (userHouseBalance.houseBalanceInternal < callBetInput.wager)
                 throw new Exception("Insufficient Balance on House");
-
-            if (bet == null)
-                throw new Exception("No Bet found");
 
             if (bet.bet.betType == BetType.poolbet)
             {
@@ -839,19 +838,21 @@ namespace Repositories
                 blockchainTransaction = executeHouseMethod(houseData, "callBet", wallet, new object[] { bet.bet.remoteId, callBetInput.forcast, placedByNickname }, callBetInput.calcNetFeeOnly, TransactionType.callBet, callBetInput.wager).Result;
             }
             if (!callBetInput.calcNetFeeOnly)
-                updatePendingBets(callBetInput.betId, blockchainTransaction, BetEvent.callBet, callBetInput.wager, wallet.address.ToLower(), callBetInput.forcast, placedByNickname);
+                updatePendingBets(callBetInput.betId, blockchainTransaction, BetEvent.callBet, callBetInput.wager, wallet.address.ToLower(), callBetInput.forcast, placedByNickname).Wait();
 
 
             return blockchainTransaction;
         }
 
         /// <summary>
-        /// Adds to an existing pool-bet stake on the same forecast. As in callBet, bet is used
-        /// before its null check.
+        /// Adds to an existing pool-bet stake on the same forecast. As in callBet, an unknown
+        /// betId fails with "No Bet found".
         /// </summary>
         public BlockchainTransaction increaseWager(Wallet wallet, CallBetIncreaseWagerInput increaseWagerInput, string placedByNickname)
         {
             var bet = getPlayerBet(increaseWagerInput.betId, wallet.address.ToLower());
+            if (bet == null)
+                throw new Exception("No Bet found");
             var houseData = bet.bet.house;
             if (houseData == null)
                 throw new Exception("Not House available");
@@ -860,8 +861,6 @@ namespace Repositories
             var userHouseBalance = getHouseBalance(houseData, wallet);
             if (userHouseBalance.houseBalanceInternal < increaseWagerInput.wager)
                 throw new Exception("Insufficient Balance on House");
-            if (bet == null)
-                throw new Exception("No Bet found");
             if (bet.bet.betType != BetType.poolbet)
                 throw new Exception("Only pool bet is supported");
             if (bet.playerForecasts.Where(u => u.forecast == increaseWagerInput.forcast).FirstOrDefault() == null)
@@ -894,18 +893,17 @@ namespace Repositories
                 blockchainTransaction = executeHouseMethod(houseData, "increaseWager", wallet, new object[] { bet.bet.remoteId, increaseWagerInput.forcast, placedByNickname }, increaseWagerInput.calcNetFeeOnly, TransactionType.increaseWager, increaseWagerInput.wager).Result;
             }
             if (!increaseWagerInput.calcNetFeeOnly)
-                updatePendingBets(increaseWagerInput.betId, blockchainTransaction, BetEvent.increaseWager, increaseWagerInput.wager, wallet.address.ToLower(), increaseWagerInput.forcast, placedByNickname);
+                updatePendingBets(increaseWagerInput.betId, blockchainTransaction, BetEvent.increaseWager, increaseWagerInput.wager, wallet.address.ToLower(), increaseWagerInput.forcast, placedByNickname).Wait();
 
 
             return blockchainTransaction;
         }
 
         /// <summary>
-        /// This is async void, so callers do not wait for it and its exceptions cannot be caught by
-        /// them. It adds a Pending transaction, retrying the save three times 5 s apart, and clears
-        /// the bets cache.
+        /// Callers wait for it, so a failure reaches them. It adds a Pending transaction, retrying
+        /// the save three times 5 s apart, and clears the bets cache.
         /// </summary>
-        async void updatePendingBets(ulong betId, BlockchainTransaction blockchainTransaction, BetEvent betEvent, decimal amount, string address, uint forecast, string createdByNickname)
+        async Task updatePendingBets(ulong betId, BlockchainTransaction blockchainTransaction, BetEvent betEvent, decimal amount, string address, uint forecast, string createdByNickname)
         {
             using (var db = new StorageContext())
             {
@@ -1203,9 +1201,9 @@ namespace Repositories
         {
             using (var c = new StorageContext())
             {
-                // Nothing is done when this output already exists. It matches on the local event
-                // id, while the new event is created with EventId as its remote id.
-                var eventoutput = c.OracleEventsOutputs.Where(u => u.oracleEvent.oracleAddress == uniqueEventPerOracle.OracleAddress && u.oracleEvent.network == _ethLib.blockchainNetwork.network && u.oracleEvent.id == uniqueEventPerOracle.EventId && u.remoteId == uniqueEventPerOracle.OutputId).FirstOrDefault();
+                // Nothing is done when this output already exists. It matches on the remote event
+                // id, the id the new event is created with.
+                var eventoutput = c.OracleEventsOutputs.Where(u => u.oracleEvent.oracleAddress == uniqueEventPerOracle.OracleAddress && u.oracleEvent.network == _ethLib.blockchainNetwork.network && u.oracleEvent.remoteId == uniqueEventPerOracle.EventId && u.remoteId == uniqueEventPerOracle.OutputId).FirstOrDefault();
                 if (eventoutput != null)
                     return;
                 var oracle = c.Oracles.Include(s => s.subcategories).Where(u => u.address == uniqueEventPerOracle.OracleAddress && u.network == _ethLib.blockchainNetwork.network).FirstOrDefault();
@@ -1410,9 +1408,9 @@ namespace Repositories
                     var existingHouse = c.Houses.Where(u => u.address == houseData.address && u.network == _ethLib.blockchainNetwork.network).FirstOrDefault();
                     if (existingHouse == null)
                     {
-                        // A new House is linked to an oracle by address on any network. An
-                        // existing House is linked through the oracle matched on this network.
-                        houseData.oracle = c.Oracles.Where(u => u.address == houseData.intOracleAddress).FirstOrDefault();
+                        // New and existing Houses are linked through the oracle matched on this
+                        // network.
+                        houseData.oracle = oracle;
                         c.Houses.Add(houseData);
                         _logger.LogWarning(5000, "New House: {Address} found. Name {Name} Author {Author}", houseData.address, houseData.name, houseData.creatorName);
                     }
@@ -1485,7 +1483,7 @@ namespace Repositories
             {
                 //Vote Pending
 
-                var votes = db.BlockchainTransactions.Where(u => u.confirmed == false && (u.transactionType == TransactionType.upvote || u.transactionType == TransactionType.downvote)).GroupBy(x => x.transactionType);
+                var votes = db.BlockchainTransactions.Where(u => u.confirmed == false && u.network == _ethLib.blockchainNetwork.network && u.to == selectedHouse.address && (u.transactionType == TransactionType.upvote || u.transactionType == TransactionType.downvote)).GroupBy(x => x.transactionType);
                 selectedHouse.pendinglUpVotes = votes.Select(i => new { type = i.Key, pendingVotes = (uint)i.Count() }).Where(u => u.type == TransactionType.upvote).Select(i => i.pendingVotes).FirstOrDefault();
                 selectedHouse.pendingDownVotes = votes.Select(i => new { type = i.Key, pendingVotes = (uint)i.Count() }).Where(u => u.type == TransactionType.downvote).Select(i => i.pendingVotes).FirstOrDefault();
 

@@ -20,7 +20,9 @@ namespace Repositories
         public BlockchainNetwork switchNetwork(string network)
         {
             // Clears every flag first so at most one network stays selected. If no entry matches,
-            // none is selected and null is returned.
+            // nothing changes and null is returned.
+            if (!_blockchainNetworks.Any(u => u.network == network))
+                return null;
             _blockchainNetworks.ForEach(u => u.selected = false);
             var selectedNetwork = _blockchainNetworks
                 .Where(u => u.network == network)

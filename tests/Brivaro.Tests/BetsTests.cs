@@ -154,6 +154,7 @@ namespace Brivaro.Tests
             var paid = (await fx.Get($"/api/Bets/betTransactions?betId={bet["id"]}&limit=10&playerOnly=true")).Single(t => (int)t["betEvent"] == (int)BetEvent.settleWinnedBet);
             Assert.Equal(2.425m, (decimal)paid["amount"]);
             Assert.Equal(before + 2.425m, (decimal)(await fx.Get("/api/Wallets/getHouseBalance"))["houseBalance"]);
+            Assert.Contains(await fx.Get("/api/Bets/filterBets?isPending=false"), b => (long)b["remoteId"] == remoteId);
         }
 
         [Fact]

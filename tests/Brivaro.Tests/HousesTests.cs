@@ -147,7 +147,7 @@ namespace Brivaro.Tests
             await p.UseWallet(ProgramFixture.Key0);
             string oracle = await NewOracle();
             string house = await NewHouse(oracle, "Paused house");
-            await NewHouse(oracle, "Open house");
+            string other = await NewHouse(oracle, "Open house");
             await Admin("stopNewBets", new { houseAddress = house, shortMessage = "" });
             await Shows(house, h => (bool)h["newBetsPaused"]);
 
@@ -156,6 +156,12 @@ namespace Brivaro.Tests
             Assert.True((bool)selected["isSelected"]);
             Assert.Equal(house, (string)(await p.Get("/api/Houses/getSelectedHouse"))["address"]);
             Assert.True((bool)(await House(house))["isSelected"]);
+
+            // selecting another house moves the flag
+            Assert.Equal(other, (string)(await p.Post("/api/Houses/selectHouse?address=" + other))["address"]);
+            Assert.False((bool)(await House(house))["isSelected"]);
+            Assert.True((bool)(await House(other))["isSelected"]);
+            await p.Post("/api/Houses/selectHouse?address=" + house);
 
             // with no selection left the program picks a house that takes new bets
             var picked = await p.Post("/api/Houses/unselectHouse");

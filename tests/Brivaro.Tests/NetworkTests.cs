@@ -57,8 +57,9 @@ namespace Brivaro.Tests
                 await SyncedOn(second);
                 Assert.True(PassesFromStart(second) > passes);
 
-                // a network the config does not hold is refused (and leaves none selected), no name is a bad request
-                Assert.Equal(HttpStatusCode.InternalServerError, (await p.Send(HttpMethod.Post, N + "switchNetwork?network=no-such-network")).StatusCode);
+                // a network the config does not hold answers nothing and changes nothing, no name is a bad request
+                Assert.Equal(HttpStatusCode.NoContent, (await p.Send(HttpMethod.Post, N + "switchNetwork?network=no-such-network")).StatusCode);
+                Assert.Equal(second, (string)(await p.Get(N + "getSelectedNetwork"))["network"]);
                 Assert.Equal(HttpStatusCode.BadRequest, (await p.Send(HttpMethod.Post, N + "switchNetwork")).StatusCode);
             }
             finally
