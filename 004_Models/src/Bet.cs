@@ -187,10 +187,10 @@ namespace Models
                 }
             }
 
-            if (betType == BetType.headtohead)
+            // A fixed-odds bet whose placeBet row failed (and was dropped above) gets no
+            // forecasts.
+            if (betType == BetType.headtohead && transactions.Any(t => t.betEvent == BetEvent.placeBet))
             {
-                // Assumes a fixed-odds bet always has a placeBet row. Without one, opening is null
-                // and the reads below throw.
                 var opening = transactions.Where(t => t.betEvent == BetEvent.placeBet).FirstOrDefault();
                 var calling = transactions.Where(t => t.betEvent == BetEvent.callBet).FirstOrDefault();
                 // payoutRate is stored as a percentage, so 250 becomes a multiplier of 2.5.

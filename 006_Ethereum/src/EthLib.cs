@@ -576,7 +576,7 @@ namespace Ethereum
 
                     // The first 8 hex characters of the call data are the 4-byte function
                     // selector. They are matched against the house ABI to recognise a withdrawal
-                    // to another address.
+                    // to another address; a selector the ABI lacks leaves the transfer as it is.
                     var input = tx.Result.Input.Replace("0x", "");
                     if (!String.IsNullOrEmpty(input))
                     {
@@ -584,7 +584,7 @@ namespace Ethereum
                         var contract = new Contract((Nethereum.RPC.EthApiService)web3.Eth, ContractParameters.SmartContracts.houseABI, filterLog.Address);
                         var functionName = contract.ContractBuilder.ContractABI.Functions.Where(u => u.Sha3Signature == methodSignature).FirstOrDefault();
 
-                        if (functionName.Name == "withdrawToAddress")
+                        if (functionName?.Name == "withdrawToAddress")
                         {
                             var function = contract.GetFunction("withdrawToAddress");
                             var inputDecode = function.DecodeInput(input);

@@ -28,6 +28,11 @@ namespace Brivaro.Tests
             Assert.Equal(0b110u, bet.forecasts[1].forecast);
             Assert.Equal(new[] { "Draw", "Away" }, bet.forecasts[1].forecastValues);
             Assert.Equal(3m, bet.forecasts[1].h2hRequiredAmount);
+
+            // an opening whose transaction failed leaves no forecasts to show
+            bet.transactions = new List<BetTransaction> { new BetTransaction { betEvent = BetEvent.placeBet, address = "0xa", amount = 2, forecast = 0b001, transactionState = TransactionState.failed } };
+            bet.updateCalculatedValues("0xb", null);
+            Assert.Empty(bet.forecasts);
         }
     }
 }
