@@ -241,7 +241,7 @@ namespace Brivaro.Tests
             int id = NewId();
             Fixtures("sofascore.json", m => m.Add(SofaEvent(id, 17, 52186)));
             // a second program on its own data folder and a free port, with the Sofascore feed on
-            var info = new ProcessStartInfo("dotnet", "run --no-build --project 002_Galdevex -- --urls http://127.0.0.1:0 --hideBrowsers --sofascore")
+            var info = new ProcessStartInfo("dotnet", "run --no-build --project Galdevex -- --urls http://127.0.0.1:0 --hideBrowsers --sofascore")
             { WorkingDirectory = ProgramFixture.Root, RedirectStandardOutput = true, UseShellExecute = false };
             info.Environment["XDG_CONFIG_HOME"] = Directory.CreateDirectory(Path.Combine(p.Home, "feeds-" + id)).FullName;
             var output = new StringBuilder();

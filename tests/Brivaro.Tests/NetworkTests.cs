@@ -16,7 +16,7 @@ namespace Brivaro.Tests
     {
         const string N = "/api/Network/";
         readonly ProgramFixture p;
-        static readonly JToken Configured = JObject.Parse(File.ReadAllText(Path.Combine(ProgramFixture.Root, "002_Galdevex", "config.json")))["Networks"]["supportedNetworks"];
+        static readonly JToken Configured = JObject.Parse(File.ReadAllText(Path.Combine(ProgramFixture.Root, "Galdevex", "config.json")))["Networks"]["supportedNetworks"];
 
         public NetworkTests(ProgramFixture fixture) { p = fixture; }
 

@@ -41,7 +41,7 @@ namespace Brivaro.Tests
         public ProgramFixture()
         {
             Directory.CreateDirectory(Home);
-            var info = new ProcessStartInfo("dotnet", "run --no-build --project 002_Galdevex -- --urls " + Url + " --hideBrowsers")
+            var info = new ProcessStartInfo("dotnet", "run --no-build --project Galdevex -- --urls " + Url + " --hideBrowsers")
             {
                 WorkingDirectory = Root,
                 RedirectStandardOutput = true,

@@ -39,7 +39,7 @@ namespace Brivaro.Tests
             Assert.NotNull((await fixture.Get("/swagger/v1/swagger.json"))["paths"]["/api/Network/getNetworks"]);
             Assert.Contains("/swagger", await fixture.Http.GetStringAsync("/"));
 
-            var configured = JObject.Parse(File.ReadAllText(Path.Combine(ProgramFixture.Root, "002_Galdevex", "config.json")))["Networks"]["supportedNetworks"];
+            var configured = JObject.Parse(File.ReadAllText(Path.Combine(ProgramFixture.Root, "Galdevex", "config.json")))["Networks"]["supportedNetworks"];
             var networks = await fixture.Get("/api/Network/getNetworks");
             Assert.Equal(configured.Select(n => (string)n["network"] + " " + n["networkOpenNodeURL"] + " " + n["chainId"]),
                 networks.Select(n => (string)n["network"] + " " + n["networkOpenNodeURL"] + " " + n["chainId"]));
@@ -76,7 +76,7 @@ namespace Brivaro.Tests
         [Fact]
         public void Help_prints_the_options()
         {
-            var info = new ProcessStartInfo("dotnet", "run --no-build --project 002_Galdevex -- --urls http://127.0.0.1:0 --help")
+            var info = new ProcessStartInfo("dotnet", "run --no-build --project Galdevex -- --urls http://127.0.0.1:0 --help")
             { WorkingDirectory = ProgramFixture.Root, RedirectStandardOutput = true, UseShellExecute = false };
             info.Environment["XDG_CONFIG_HOME"] = fixture.Home;
             // the host starts after the help as it always did: read the help, then stop it

@@ -81,7 +81,7 @@ namespace Brivaro.Tests
         [Fact]
         public async Task Version_is_the_build_version()
         {
-            var dll = Path.Combine(ProgramFixture.Root, "002_Galdevex", "bin", "Debug", "net10.0", "Galdevex.dll");
+            var dll = Path.Combine(ProgramFixture.Root, "Galdevex", "bin", "Debug", "net10.0", "Galdevex.dll");
             Assert.Equal(FileVersionInfo.GetVersionInfo(dll).ProductVersion, (string)await p.Get(S + "getVersion"));
         }
     }
