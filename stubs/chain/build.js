@@ -1,6 +1,6 @@
 // Stand-in build: compiles the stand-in contracts (contracts/*.sol) with solc and writes their
 // ABIs and creation bytecode, plus the hand-written older ABIs (older-abis.json), into
-// 006_Ethereum/src/Properties/Resources.resx. It checks that every topic constant of
+// Ethereum/src/Properties/Resources.resx. It checks that every topic constant of
 // SmartContracts.cs is the hash of an event in these ABIs, and prints the hashes that
 // Framework.Constants.validSmartContractsSha3 must list (EthLib.smartContractHash: Keccak of the
 // text of eth_getCode, "0x" and lower-case hex).
@@ -49,7 +49,7 @@ for (const key of Object.keys(entries).filter(k => k.endsWith('ABI')))
         const topic = '0x' + keccak256(sig);
         signatures[topic] = signatures[topic] ? `${signatures[topic]}, ${key}` : `${sig} in ${key}`;
     }
-const smartContracts = fs.readFileSync(path.join(root, '006_Ethereum/src/ContractParameters/SmartContracts.cs'), 'utf8');
+const smartContracts = fs.readFileSync(path.join(root, 'Ethereum/src/ContractParameters/SmartContracts.cs'), 'utf8');
 let missing = 0;
 for (const [, name, topic] of smartContracts.matchAll(/const string (\w+) = "(0x[0-9a-f]{64})"/g)) {
     console.log(`${signatures[topic] ? 'ok     ' : 'MISSING'} ${name}: ${signatures[topic] || topic}`);
@@ -78,7 +78,7 @@ ${Object.keys(entries).sort().map(k => `  <data name="${k}" xml:space="preserve"
   </data>`).join('\n')}
 </root>
 `;
-const resxPath = path.join(root, '006_Ethereum/src/Properties/Resources.resx');
+const resxPath = path.join(root, 'Ethereum/src/Properties/Resources.resx');
 fs.writeFileSync(resxPath, resx);
 console.log(`wrote ${path.relative(root, resxPath)}`);
 

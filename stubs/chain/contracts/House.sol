@@ -1,7 +1,7 @@
 // SPDX-License-Identifier: MIT
 // Stand-in: a plain betting house (version 105: pool and head-to-head bets on an oracle's event
 // outputs, paid with the call's value, settled into the players' house balances) written from
-// the back end's calls in 006_Ethereum (EthLib, SmartContracts.cs) and its callers; it is not the
+// the back end's calls in Ethereum (EthLib, SmartContracts.cs) and its callers; it is not the
 // original contract.
 pragma solidity ^0.8.20;
 

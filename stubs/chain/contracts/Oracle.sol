@@ -1,6 +1,6 @@
 // SPDX-License-Identifier: MIT
 // Stand-in: a plain oracle (version 105: subcategories, events, outputs and outcomes) written
-// from the back end's calls in 006_Ethereum (EthLib, SmartContracts.cs) and its callers; it is
+// from the back end's calls in Ethereum (EthLib, SmartContracts.cs) and its callers; it is
 // not the original contract.
 pragma solidity ^0.8.20;
 

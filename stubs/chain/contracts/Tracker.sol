@@ -1,6 +1,6 @@
 // SPDX-License-Identifier: MIT
 // Stand-in: a plain tracker (registry of houses) written from the back end's calls in
-// 006_Ethereum (EthLib, SmartContracts.cs) and its callers; it is not the original contract.
+// Ethereum (EthLib, SmartContracts.cs) and its callers; it is not the original contract.
 pragma solidity ^0.8.20;
 
 contract Tracker {
