@@ -168,7 +168,7 @@ namespace Models
                 // the forecast value.
                 for (int i = 0; i < output.possibleResults.Count; i++)
                 {
-                    var r = transactions.Where(t => (long)t.forecast == i && (t.betEvent == BetEvent.callBet || t.betEvent == BetEvent.placeBet || t.betEvent == BetEvent.increaseWager)).GroupBy(g => g.forecast, (key, l) => new
+                    var forecastTotals = transactions.Where(t => (long)t.forecast == i && (t.betEvent == BetEvent.callBet || t.betEvent == BetEvent.placeBet || t.betEvent == BetEvent.increaseWager)).GroupBy(g => g.forecast, (key, l) => new
                     {
                         totalForecastAmount = l.Select(a => a.amount).DefaultIfEmpty(0).Sum(),
                         playerWager = l.Where(a => a.address == walletAddress).Select(a => a.amount).DefaultIfEmpty(0).Sum()
@@ -176,13 +176,13 @@ namespace Models
 
                     forecasts.Add(new ViewModels.PlayerForecast
                     {
-                        payout = r != null && r.totalForecastAmount > 0 ? betTotalAmount / r.totalForecastAmount : 0,
+                        payout = forecastTotals != null && forecastTotals.totalForecastAmount > 0 ? betTotalAmount / forecastTotals.totalForecastAmount : 0,
                         forecast = (uint)i,
                         forecastOutcome = 0,
                         forecastValues = new List<string> { output.possibleResults[i] },
-                        forecastWager = r != null ? r.totalForecastAmount : 0,
-                        playerWager = r != null ? r.playerWager : 0,
-                        hasBet = r != null ? r.playerWager > 0 : false
+                        forecastWager = forecastTotals != null ? forecastTotals.totalForecastAmount : 0,
+                        playerWager = forecastTotals != null ? forecastTotals.playerWager : 0,
+                        hasBet = forecastTotals != null ? forecastTotals.playerWager > 0 : false
                     });
                 }
             }
@@ -194,12 +194,12 @@ namespace Models
                 var opening = transactions.Where(t => t.betEvent == BetEvent.placeBet).FirstOrDefault();
                 var calling = transactions.Where(t => t.betEvent == BetEvent.callBet).FirstOrDefault();
                 // payoutRate is stored as a percentage, so 250 becomes a multiplier of 2.5.
-                var p = payoutRate / 100;
+                var payoutMultiplier = payoutRate / 100;
                 forecasts.Add(new ViewModels.PlayerForecast
                 {
-                    payout = p,
+                    payout = payoutMultiplier,
                     forecast = opening.forecast,
-                    forecastOutcome = opening.amount * p,
+                    forecastOutcome = opening.amount * payoutMultiplier,
                     forecastValues = Utils.ToListString(opening.forecast, output.possibleResults),
                     forecastWager = opening.amount,
                     playerWager = opening.address == walletAddress ? opening.amount : 0,
@@ -214,15 +214,15 @@ namespace Models
                 var reverseCallingForecast = ((Utils.toUint(Utils.ToNegativeBinary(opening.forecast))) & (totalOutcomes - 1));
                 forecasts.Add(new ViewModels.PlayerForecast
                 {
-                    payout = (1 + ((1 / (p - 1)))),
+                    payout = (1 + ((1 / (payoutMultiplier - 1)))),
                     forecast = reverseCallingForecast,
-                    forecastOutcome = opening.amount * p,
+                    forecastOutcome = opening.amount * payoutMultiplier,
                     forecastValues = Utils.ToListString(reverseCallingForecast, output.possibleResults),
                     //calling == null if bet has been cancelled closed
                     forecastWager = calling != null ? calling.amount : 0,
                     playerWager = (calling != null && calling.address == walletAddress) ? calling.amount : 0,
                     hasBet = (calling != null && calling.address == walletAddress) ? true : false,
-                    h2hRequiredAmount = opening.amount * (p - 1),
+                    h2hRequiredAmount = opening.amount * (payoutMultiplier - 1),
                 });
             }
 
@@ -250,11 +250,11 @@ namespace Models
                 var disableClaimNoWinner = noOutcomeWinner;
 
                 // When any of these holds, the bet can no longer be won on its outcome.
-                var tagsCheck = betCancelledFromHouse || disableClaimNoWinner || betCancelledFromPlayer || eventCancelled || allPlayersCancelled || betCancellednoWinnerb2b;
+                var cannotWinOnOutcome = betCancelledFromHouse || disableClaimNoWinner || betCancelledFromPlayer || eventCancelled || allPlayersCancelled || betCancellednoWinnerb2b;
                 //all exclusive conditions that will remove the change to find a winner based on outcome
-                var changeToWin = !tagsCheck && outcome != null && forecasts.Where(u => (betType == BetType.poolbet && u.forecast == outcome.Value || (betType == BetType.headtohead && ((u.forecast & (uint)Math.Pow(2, outcome.Value)) > 0))) && u.hasBet == true).Count() > 0;
+                var chanceToWin = !cannotWinOnOutcome && outcome != null && forecasts.Where(u => (betType == BetType.poolbet && u.forecast == outcome.Value || (betType == BetType.headtohead && ((u.forecast & (uint)Math.Pow(2, outcome.Value)) > 0))) && u.hasBet == true).Count() > 0;
 
-                var drawOutcomeLost = !tagsCheck && outcome != null && !isCancelled && !eventCancelled && !disableClaimNoWinner && !changeToWin;
+                var drawOutcomeLost = !cannotWinOnOutcome && outcome != null && !isCancelled && !eventCancelled && !disableClaimNoWinner && !chanceToWin;
                 isRefutedByUser = transactions.Any(u => u.betEvent == BetEvent.refuteBet && u.address == walletAddress);
 
                 // Branch order sets priority. Player cancellation beats everything, then settled
@@ -266,9 +266,9 @@ namespace Models
                     uiBetState = UIBetState.pendingsettledcancelbetcancelledfromplayer;
                 else if (drawOutcomeLost && freezePeriodOver)
                     uiBetState = UIBetState.settledlost;
-                else if (playerHasSettled && changeToWin && pending )
+                else if (playerHasSettled && chanceToWin && pending )
                     uiBetState = UIBetState.pendingsettledwon;
-                else if (playerHasSettled && changeToWin)
+                else if (playerHasSettled && chanceToWin)
                     uiBetState = UIBetState.settledwon;
                 else if (playerHasSettled && eventCancelled && pending)
                     uiBetState = UIBetState.pendingsettledeventcancelled;
@@ -308,9 +308,9 @@ namespace Models
                     uiBetState = UIBetState.pendingplayedoutcomerefuted;
                 else if (!freezePeriodOver && outcome.HasValue && totalRefutes > 0)
                     uiBetState = UIBetState.playedoutcomerefuted;
-                else if (freezePeriodOver && outcome.HasValue && changeToWin)
+                else if (freezePeriodOver && outcome.HasValue && chanceToWin)
                     uiBetState = UIBetState.payableplayedwon;
-                else if (outcome.HasValue && changeToWin)
+                else if (outcome.HasValue && chanceToWin)
                     uiBetState = UIBetState.playedwon;
                 else if (outcome.HasValue && drawOutcomeLost)
                     uiBetState = UIBetState.playedlost;
@@ -334,7 +334,7 @@ namespace Models
                     uiBetState = UIBetState.pendingopen;
                 else if (closed && !outcome.HasValue)
                     uiBetState = UIBetState.closedawaitingresult;
-                else if (tagsCheck)
+                else if (cannotWinOnOutcome)
                     uiBetState = UIBetState.closedeventcancelled;
                 else if (anyIncreasePending)
                     uiBetState = UIBetState.openpendingraisebet;
