@@ -878,7 +878,7 @@ namespace Galdevex
                                     // bets are skipped when they are closed, belong to another
                                     // wallet and have Item2 == 0. Both their transactions and
                                     // their bet info are dropped.
-                                    if (!Constants.syncAllOnInitalSync && !Constants.syncSofascore && !Constants.syncFootballDataOrg && initialSync)
+                                    if (!Constants.syncAllOnInitialSync && !Constants.syncSofascore && !Constants.syncFootballDataOrg && initialSync)
                                     {
                                         var toBeRemovedBets = betTransactions.Where(u =>
                                             u.betEventCloseDateTime.HasValue &&

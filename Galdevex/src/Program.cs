@@ -64,7 +64,7 @@ namespace Galdevex
 
                 if (optFullSync.HasValue())
                 {
-                    Constants.syncAllOnInitalSync = true;
+                    Constants.syncAllOnInitialSync = true;
                 }
 
                 return 0;

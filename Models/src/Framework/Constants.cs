@@ -24,7 +24,7 @@ namespace Framework
         public static decimal? syncOracleGasPriceLimit = null;
         public static bool syncFootballDataOrg = false;
         public static bool syncSofascore = false;
-        public static bool syncAllOnInitalSync = false;
+        public static bool syncAllOnInitialSync = false;
         public static decimal gasPriceMultiplier = 1;
         public static int autoClearStuckTransactionAfterMinutes = 30;
         /// <summary>football-data.org v2 takes at most 10 days per query.</summary>
