@@ -1050,7 +1050,7 @@ namespace Repositories
                 if (houseData.totalFeesPercentage > 0 && placeBetInput.payoutRate >= (100 * 10000 / (houseData.totalFeesPercentage * 100)))
                     throw new Exception($"Payout rate should be lower than {100 / houseData.totalFeesPercentage}");
                 BitArray ba = new BitArray(placeBetInput.headToHeadForcast);
-                placeBetInput.forcast = Utils.BitArrayToU64(ba);
+                placeBetInput.forcast = Utils.BitArrayToUint(ba);
                 // The creator must leave at least one outcome for the caller to back, so selecting
                 // every outcome is rejected.
                 if (placeBetInput.headToHeadForcast.Count(u => u) >= eventOutput.possibleResults.Count())

@@ -51,7 +51,7 @@ namespace Framework
         }
 
         /// <summary>Bit array to a mask, bit i = bits[i]; at most 32 bits.</summary>
-        public static uint BitArrayToU64(BitArray bits)
+        public static uint BitArrayToUint(BitArray bits)
         {
             if (bits.Length > 32) throw new ArgumentException("At most 32 bits");
             uint result = 0;
