@@ -746,7 +746,7 @@ namespace Repositories
                           cancelBetInput.betId).Result;
         }
 
-        public string linkToNewHouse(SmartContractAddresPassAddressInput smartContractAddresPassAddressInput, Wallet wallet)
+        public string linkToNewHouse(SmartContractAddressPassAddressInput smartContractAddressPassAddressInput, Wallet wallet)
         {
             if (wallet.balance == 0)
             {
@@ -754,9 +754,9 @@ namespace Repositories
             }
             return _ethLib.executeHouseMethod(
                             wallet,
-                            smartContractAddresPassAddressInput.smartContractAddress,
+                            smartContractAddressPassAddressInput.smartContractAddress,
                             "linkToNewHouse",
-                            smartContractAddresPassAddressInput.address).Result;
+                            smartContractAddressPassAddressInput.address).Result;
         }
 
         public string unLinkNewHouse(AddressInput addressInput, Wallet wallet)

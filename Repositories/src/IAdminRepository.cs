@@ -72,7 +72,7 @@ namespace Repositories
         /// <summary>
         /// The input carries both a smart contract address and a pass address.
         /// </summary>
-        string linkToNewHouse(SmartContractAddresPassAddressInput smartContractAddresPassAddressInput, Wallet wallet);
+        string linkToNewHouse(SmartContractAddressPassAddressInput smartContractAddressPassAddressInput, Wallet wallet);
 
         /// <summary>
         /// startNewBets, stopNewBets and updateShortMessage all take the same house short message

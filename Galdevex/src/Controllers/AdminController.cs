@@ -886,7 +886,7 @@ namespace Galdevex.Controllers
         [Route("api/[controller]House/linkToNewHouse")]
         [ProducesResponseType(typeof(string), 200)]
         [ProducesResponseType(typeof(void), 500)]
-        public IActionResult linkToNewHouse([FromBody] SmartContractAddresPassAddressInput smartContractAddresPassAddressInput)
+        public IActionResult linkToNewHouse([FromBody] SmartContractAddressPassAddressInput smartContractAddresPassAddressInput)
         {
             if (!ModelState.IsValid)
             {

@@ -7,7 +7,7 @@ namespace Models.ViewModels
     /// Request body pairing a smart contract address with a second address; both must be present to
     /// pass validation.
     /// </summary>
-    public class SmartContractAddresPassAddressInput
+    public class SmartContractAddressPassAddressInput
     {
         [Required]
         public string smartContractAddress { get; set; }
