@@ -13,7 +13,7 @@ namespace SQLite.Migrations
     /// </summary>
     [DbContext(typeof(StorageContext))]
     [Migration("20181023164836_OravleEventnetworkoracleAddressremoteIdIndex")]
-    public class OravleEventnetworkoracleAddressremoteIdIndex : Migration
+    public class OracleEventnetworkoracleAddressremoteIdIndex : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
