@@ -13,7 +13,7 @@ namespace SQLite.Migrations
         /// OracleSubcategories, OracleEvents, OracleEventsOutputs, Bets) is created before any
         /// table whose foreign key points at it. With SQLite the foreign keys are declared inline
         /// in CREATE TABLE, so moving a dependent table above its principal breaks that ordering.
-        /// Only Up is defined here, so this migration has no shown way to be reverted.
+        /// Down, in init.Designer.cs, drops them again, each dependent before its principal.
         /// </summary>
         protected override void Up(MigrationBuilder migrationBuilder)
         {
