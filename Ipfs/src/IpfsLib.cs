@@ -140,16 +140,16 @@ namespace Ipfs
                 js,
                 betData
             );
-            var addText = await client.FileSystem.AddTextAsync(html);
-            var id = addText.Id.Hash.ToString();
+            var addedFile = await client.FileSystem.AddTextAsync(html);
+            var id = addedFile.Id.Hash.ToString();
             var sharedBetEndpoint = ipfsEndpoint + id;
 
             await Task.Delay(2000);
             try
             {
-                using (var client2 = new WebClientTimeoutEnabled())
+                using (var webClient = new WebClientTimeoutEnabled())
                 {
-                    client2.DownloadString(new Uri(sharedBetEndpoint));
+                    webClient.DownloadString(new Uri(sharedBetEndpoint));
                     return sharedBetEndpoint;
                 }
             }
@@ -157,9 +157,9 @@ namespace Ipfs
             {
                 try
                 {
-                    using (var client2 = new WebClientTimeoutEnabled())
+                    using (var webClient = new WebClientTimeoutEnabled())
                     {
-                        client2.DownloadString(new Uri(ipfsEndpoint + id));
+                        webClient.DownloadString(new Uri(ipfsEndpoint + id));
                         return sharedBetEndpoint;
                     }
                 }
