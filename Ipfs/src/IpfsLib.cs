@@ -105,9 +105,8 @@ namespace Ipfs
             var description = "[" + outputDescription + "] - " + placedDescription + "using Brivaro. " +
                               playerForecastDescription + ".";
             if (!string.IsNullOrEmpty(nickName))
-                if (!string.IsNullOrEmpty(nickName))
-                    placedDescription = placedDescription.Replace(nickName ?? "",
-                        "<span class=\"odds\">&nbsp;" + System.Net.WebUtility.HtmlEncode(nickName) + "&nbsp;</span>");
+                placedDescription = placedDescription.Replace(nickName,
+                    "<span class=\"odds\">&nbsp;" + System.Net.WebUtility.HtmlEncode(nickName) + "&nbsp;</span>");
 
             var betData = betjs;
             _ = bet.house.version;
