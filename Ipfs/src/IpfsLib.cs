@@ -21,10 +21,6 @@ using Models.Enums;
 
 namespace Ipfs
 {
-    #region
-
-    #endregion
-
     public class WebClientTimeoutEnabled : WebClient
     {
         protected override WebRequest GetWebRequest(Uri address)
