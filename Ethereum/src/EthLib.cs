@@ -134,7 +134,7 @@ namespace Ethereum
             };
         }
 
-        public Models.OracleData getOraclerData(string address)
+        public Models.OracleData getOracleData(string address)
         {
             uint oracleVersion = 0;
             var contentVersion1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
@@ -177,7 +177,7 @@ namespace Ethereum
 
         /// Get on-chain oracle owner
         /// <param name="address"> Oracler address. </param>
-        public string getOraclerOwner(string address)
+        public string getOracleOwner(string address)
         {
             var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
             var content4 = content1.GetFunction("owner");
@@ -188,7 +188,7 @@ namespace Ethereum
 
         /// Get on-chain Oracle subcategory data
         /// <param name="address"> Oracler address. </param>
-        public Models.OracleSubcategory getOraclerSubsategoryData(string address, uint subcategoryId)
+        public Models.OracleSubcategory getOracleSubcategoryData(string address, uint subcategoryId)
         {
             var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
             var content4 = content1.GetFunction("subcategories");
@@ -982,7 +982,7 @@ namespace Ethereum
             {
                 // The version range check matches the one for houses. A failing read also marks
                 // the oracle obsolete.
-                var contentVersion = getOraclerData(oracle.address);
+                var contentVersion = getOracleData(oracle.address);
                 if (contentVersion.version < 102 || contentVersion.version >= 1518261712)
                     oracle.obsoleteVersion = true;
                 else
@@ -1010,7 +1010,7 @@ namespace Ethereum
         {
             // This overwrites the stored fields with the current contract values. The timestamps
             // come from the stored creation and update blocks, so both blocks must be set.
-            var remoteOracleSubcategory = getOraclerSubsategoryData(oracleSubcategory.oracleAddress, oracleSubcategory.remoteId);
+            var remoteOracleSubcategory = getOracleSubcategoryData(oracleSubcategory.oracleAddress, oracleSubcategory.remoteId);
             oracleSubcategory.country = remoteOracleSubcategory.country;
             oracleSubcategory.hidden = remoteOracleSubcategory.hidden;
             oracleSubcategory.name = remoteOracleSubcategory.name;
@@ -1628,7 +1628,7 @@ namespace Ethereum
             {
                 try
                 {
-                    var newOracleData = getOraclerData(filterLog.Address);
+                    var newOracleData = getOracleData(filterLog.Address);
                     // Oracles below 102 are skipped. There is no upper bound check here, unlike
                     // the update methods.
                     if (newOracleData.version < 102)
@@ -1671,7 +1671,7 @@ namespace Ethereum
                 {
                     if (output.Where(u => u.address.ToLower() == filterLog.Address.ToLower()).Count() > 0)
                         continue;
-                    var newOracleData = getOraclerData(filterLog.Address);
+                    var newOracleData = getOracleData(filterLog.Address);
                     if (newOracleData.version < 102)
                         continue;
                     newOracleData.blockUpdated = (ulong)filterLog.BlockNumber.Value;
@@ -1708,7 +1708,7 @@ namespace Ethereum
                 {
                     var eventDecoder = new EventTopicDecoder();
                     var eventObject = eventDecoder.DecodeTopics<ContractParameters.OracleSubcategoriesUpdatedOutput>(filterLog.Topics, filterLog.Data);
-                    var newOracleSC = getOraclerSubsategoryData(filterLog.Address, eventObject.id);
+                    var newOracleSC = getOracleSubcategoryData(filterLog.Address, eventObject.id);
                     newOracleSC.block = (ulong)filterLog.BlockNumber.Value;
                     newOracleSC.network = blockchainNetwork.network;
                     var blockinfo = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(filterLog.BlockNumber).Result;
@@ -1750,7 +1750,7 @@ namespace Ethereum
                     // id. With newest logs first, the latest change wins.
                     if (output.Where(u => u.oracleAddress.ToLower() == filterLog.Address.ToLower() && u.remoteId == eventObject.id).Count() > 0)
                         continue;
-                    var remoteOracleSC = getOraclerSubsategoryData(filterLog.Address, eventObject.id);
+                    var remoteOracleSC = getOracleSubcategoryData(filterLog.Address, eventObject.id);
                     var blockinfoupdated = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(filterLog.BlockNumber).Result;
                     remoteOracleSC.blockUpdated = (ulong)blockinfoupdated.Number.Value;
                     remoteOracleSC.lastUpdatedTimestamp = (long)blockinfoupdated.Timestamp.Value;

@@ -59,7 +59,7 @@ namespace Galdevex
                         // compared case-insensitively because hex addresses can differ only in
                         // letter case. On mismatch the timestamp is not updated, so the check
                         // repeats every minute.
-                        if (selectedHouse == null || walletData == null || _ethLib.getOraclerOwner(selectedHouse.oracle.address).ToLower() != walletData.address.ToLower())
+                        if (selectedHouse == null || walletData == null || _ethLib.getOracleOwner(selectedHouse.oracle.address).ToLower() != walletData.address.ToLower())
                         {
                             _logger.LogError(4000, "Wallet address isn't the owner of Oracle smart contract");
                             // ContinueWith swallows the cancellation exception from Delay, so
@@ -92,7 +92,7 @@ namespace Galdevex
                         var selectedHouse = _housesRepository.getSelectedHouse();
                         var walletData = _walletRepository.getWallet(null, true);
                         
-                        if (selectedHouse == null || walletData == null || _ethLib.getOraclerOwner(selectedHouse.oracle.address).ToLower() != walletData.address.ToLower())
+                        if (selectedHouse == null || walletData == null || _ethLib.getOracleOwner(selectedHouse.oracle.address).ToLower() != walletData.address.ToLower())
                         {
                             _logger.LogError(4000, "Wallet address isn't the owner of Oracle smart contract");
                             await Task.Delay(TimeSpan.FromSeconds(60), stoppingToken).ContinueWith(tsk => { });
