@@ -1366,7 +1366,7 @@ namespace Ethereum
             };
             // Wager and modification transactions are reduced to distinct forecast and value
             // pairs. Each pair then gets one on-chain wager lookup.
-            var forecastSatkes = betStat.playerTransactions.Where(u => u.betEvent == Models.Enums.BetEvent.placeBet || u.betEvent == Models.Enums.BetEvent.callBet).Select(fr => new { fr.forecast, fr.forecastValue }).Distinct().ToList();
+            var forecastStakes = betStat.playerTransactions.Where(u => u.betEvent == Models.Enums.BetEvent.placeBet || u.betEvent == Models.Enums.BetEvent.callBet).Select(fr => new { fr.forecast, fr.forecastValue }).Distinct().ToList();
 
             betStat.playerForecasts = new List<Models.ViewModels.PlayerForecast>();
             // This value is computed but not used below.
@@ -1375,7 +1375,7 @@ namespace Ethereum
             // the forecasts gathered so far.
             try
             {
-                foreach (var forecastStake in forecastSatkes)
+                foreach (var forecastStake in forecastStakes)
                 {
                     if (bet.betType == Models.Enums.BetType.poolbet)
                     {
@@ -2011,22 +2011,22 @@ namespace Ethereum
         }
 
         /// Execute blockchain transaction
-        /// <param name="souceAddress"> Source wallet. </param>
+        /// <param name="sourceAddress"> Source wallet. </param>
         /// <param name="input"> Input to the method. </param>
         /// <param name="calcNetFeeOnly"> Calculate only the given fee for the transaction </param>
         /// <param name="function"> Function to call </param>
         /// <param name="value"> Amount of eth to send (in wei) </param>
-        public OutgoingTransaction executeBlockchainTransaction(string souceAddress, object[] input, bool calcNetFeeOnly, Function function, HexBigInteger value = null)
+        public OutgoingTransaction executeBlockchainTransaction(string sourceAddress, object[] input, bool calcNetFeeOnly, Function function, HexBigInteger value = null)
         {
             // Gas is estimated first with the real arguments, so a call that would revert fails
             // here before anything is sent.
-            var estimateGas = function.EstimateGasAsync(souceAddress, null, value, input).Result;
+            var estimateGas = function.EstimateGasAsync(sourceAddress, null, value, input).Result;
             var gasPrice = GetGasPrice();
             var txId = "";
             // In fee-only mode no transaction is sent and txId stays empty. The fee is still
             // estimated gas times price.
             if (!calcNetFeeOnly)
-                txId = function.SendTransactionAsync(souceAddress, estimateGas, new HexBigInteger(gasPrice), value, input).Result;
+                txId = function.SendTransactionAsync(sourceAddress, estimateGas, new HexBigInteger(gasPrice), value, input).Result;
             return new OutgoingTransaction()
             {
                 txId = txId,
