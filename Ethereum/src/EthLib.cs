@@ -265,9 +265,9 @@ namespace Ethereum
                     gasPrice,
                     new HexBigInteger(0));
                 input.Nonce = nonce;
-                var contractTransferReceiptRaw = web3.TransactionManager.SendTransactionAsync(input).Result;
+                var replacementTxId = web3.TransactionManager.SendTransactionAsync(input).Result;
                 // This blocks until the replacement is mined.
-                var contractTransferReceipt = web3.TransactionManager.TransactionReceiptService.PollForReceiptAsync(contractTransferReceiptRaw).Result;
+                var replacementReceipt = web3.TransactionManager.TransactionReceiptService.PollForReceiptAsync(replacementTxId).Result;
             }
         }
 
@@ -582,9 +582,9 @@ namespace Ethereum
                     {
                         var methodSignature = input.Substring(0, 8);
                         var contract = new Contract((Nethereum.RPC.EthApiService)web3.Eth, ContractParameters.SmartContracts.houseABI, filterLog.Address);
-                        var functionName = contract.ContractBuilder.ContractABI.Functions.Where(u => u.Sha3Signature == methodSignature).FirstOrDefault();
+                        var functionAbi = contract.ContractBuilder.ContractABI.Functions.Where(u => u.Sha3Signature == methodSignature).FirstOrDefault();
 
-                        if (functionName?.Name == "withdrawToAddress")
+                        if (functionAbi?.Name == "withdrawToAddress")
                         {
                             var function = contract.GetFunction("withdrawToAddress");
                             var inputDecode = function.DecodeInput(input);
@@ -812,13 +812,13 @@ namespace Ethereum
                             existingTrackerHouse.blockUpdated = Math.Max(existingTrackerHouse.blockUpdated.Value, (ulong)filterLog.BlockNumber.Value);
                         else
                         {
-                            var newTracker = new Models.TrackerHouse();
-                            newTracker.trackerAddress = filterLog.Address;
-                            newTracker.houseAddress = eventObject.houseAddress.ToLower();
-                            newTracker.block = (ulong)filterLog.BlockNumber.Value;
-                            newTracker.blockUpdated = (ulong)filterLog.BlockNumber.Value;
-                            newTracker.network = blockchainNetwork.network;
-                            output.trackerHouses.Add(newTracker);
+                            var newTrackerHouse = new Models.TrackerHouse();
+                            newTrackerHouse.trackerAddress = filterLog.Address;
+                            newTrackerHouse.houseAddress = eventObject.houseAddress.ToLower();
+                            newTrackerHouse.block = (ulong)filterLog.BlockNumber.Value;
+                            newTrackerHouse.blockUpdated = (ulong)filterLog.BlockNumber.Value;
+                            newTrackerHouse.network = blockchainNetwork.network;
+                            output.trackerHouses.Add(newTrackerHouse);
                         }
                     }
 
@@ -931,8 +931,8 @@ namespace Ethereum
                     }
                     else
                     {
-                        var ownerFunctionName = content1.GetFunction("owner");
-                        var ownerResult = ownerFunctionName.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
+                        var ownerFunction = content1.GetFunction("owner");
+                        var ownerResult = ownerFunction.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
                         string owner = ownerResult.value.ToLower();
                         owners.Add(owner);
                         house.ownersAddresses = owners.ToArray();
@@ -941,14 +941,14 @@ namespace Ethereum
                         house.ownersPercentage = new uint[1] { 1000 };
 
 
-                        var closeBeforeStartTimeFunctionName = content1.GetFunction("closeBeforeStartTime");
-                        var closeBeforeStartTimeResult = closeBeforeStartTimeFunctionName.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
+                        var closeBeforeStartTimeFunction = content1.GetFunction("closeBeforeStartTime");
+                        var closeBeforeStartTimeResult = closeBeforeStartTimeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
                         // These minute settings exist only on version 105 houses. They drive the
                         // close and freeze times computed in updateOracleEventsFromBlockchain.
                         house.closeBeforeStartTime = (int)closeBeforeStartTimeResult.value;
 
-                        var closeEventOutcomeTimeFunctionName = content1.GetFunction("closeEventOutcomeTime");
-                        var closeEventOutcomeTimeResult = closeEventOutcomeTimeFunctionName.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
+                        var closeEventOutcomeTimeFunction = content1.GetFunction("closeEventOutcomeTime");
+                        var closeEventOutcomeTimeResult = closeEventOutcomeTimeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
                         house.closeEventOutcomeTime = (int)closeEventOutcomeTimeResult.value;
                     }
 
@@ -1142,7 +1142,7 @@ namespace Ethereum
                 // loop below, the next slot the output's update time, and the third the number of
                 // decimals.
                 data = output.dataCombined;
-                var blockTimeStamp = (uint)(data & ((1L << 32) - 1));
+                var possibleResultsCount = (uint)(data & ((1L << 32) - 1));
                 var newOutputTimeStamp = (long)((data >> (32)) & ((1L << 32) - 1));
                 var decimals = (uint)((data >> (32 * 2)) & ((1L << 32) - 1));
 
@@ -1159,7 +1159,7 @@ namespace Ethereum
                 if (newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray)
                 {
                     newEventOutput.possibleResults = new List<string>();
-                    for (uint j = 0; j < blockTimeStamp; j++)
+                    for (uint j = 0; j < possibleResultsCount; j++)
                     {
                         var possibleOutputFunction = content1.GetFunction("eventOutputPossibleResults");
                         var possibleOutput = possibleOutputFunction.CallDeserializingToObjectAsync<ContractParameters.Bytes32Output>(oracleEvent.remoteId, i, j).Result;
@@ -1228,12 +1228,12 @@ namespace Ethereum
         /// <param name="registeredHouseOnTracker"> Tracker house object. </param>
         public void updateRegisteredHousesOnTrackerFromBlockchain(Models.TrackerHouse registeredHouseOnTracker)
         {
-            var someOutput = getTrackerHouseData(registeredHouseOnTracker.trackerAddress, registeredHouseOnTracker.houseAddress);
-            registeredHouseOnTracker.upVotes = someOutput.upVotes;
-            registeredHouseOnTracker.downVotes = someOutput.downVotes;
-            registeredHouseOnTracker.isActive = someOutput.isActive;
-            registeredHouseOnTracker.oldHouseAddress = someOutput.oldHouseAddress;
-            registeredHouseOnTracker.owner = someOutput.owner;
+            var remoteTrackerHouse = getTrackerHouseData(registeredHouseOnTracker.trackerAddress, registeredHouseOnTracker.houseAddress);
+            registeredHouseOnTracker.upVotes = remoteTrackerHouse.upVotes;
+            registeredHouseOnTracker.downVotes = remoteTrackerHouse.downVotes;
+            registeredHouseOnTracker.isActive = remoteTrackerHouse.isActive;
+            registeredHouseOnTracker.oldHouseAddress = remoteTrackerHouse.oldHouseAddress;
+            registeredHouseOnTracker.owner = remoteTrackerHouse.owner;
 
             if (registeredHouseOnTracker.block > 0)
             {
