@@ -283,7 +283,7 @@ namespace Ethereum
                 Address = new string[] { },
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x592415846ad1aa0c702b2baaa55dfa43ce9a466c6559cb6335204df6c901694a" }  //0) event tracker created
+                Topics = new object[] { ContractParameters.SmartContracts.trackerCreatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.TrackerData> output = new List<Models.TrackerData>();
@@ -362,9 +362,9 @@ namespace Ethereum
                 FromBlock = new BlockParameter(System.Math.Max(fromBlock + 1, house.blockUpdated.Value)),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] { new object[] {
-                    "0x12be19a5d6125e746dfab6e4e9a62b6a60dd309f17fb294af1455d5190f5fb9b", //0) BetPlacedOrModified
-                    "0x93d4f947826dc3e5b0e50160aaa459692ee19f7c0decb9a37d9b27e70dfd7d56", //0) BetPlacedOrModified new Version
-                    "0x7067884a733b94f86d176e3aa932e4b029667a0927468771fa6fbf21b18ebcba"  //0) BetPlacedOrModified new Version
+                    ContractParameters.SmartContracts.betPlacedOrModifiedTopic,
+                    ContractParameters.SmartContracts.betPlacedOrModifiedTopicV1,
+                    ContractParameters.SmartContracts.betPlacedOrModifiedTopicV2
                 }}
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
@@ -397,9 +397,9 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] { new object[] {
-                    "0x12be19a5d6125e746dfab6e4e9a62b6a60dd309f17fb294af1455d5190f5fb9b", //0) BetPlacedOrModified
-                    "0x93d4f947826dc3e5b0e50160aaa459692ee19f7c0decb9a37d9b27e70dfd7d56", //0) BetPlacedOrModified New Version
-                    "0x7067884a733b94f86d176e3aa932e4b029667a0927468771fa6fbf21b18ebcba",  //0) BetPlacedOrModified New Version
+                    ContractParameters.SmartContracts.betPlacedOrModifiedTopic,
+                    ContractParameters.SmartContracts.betPlacedOrModifiedTopicV1,
+                    ContractParameters.SmartContracts.betPlacedOrModifiedTopicV2,
                 }}
             };
             var filterlogs = await web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter);
@@ -432,7 +432,7 @@ namespace Ethereum
 
                         // The topic 0 signature picks the decoder. Each newer layout adds fields:
                         // the nickname, then the event close time.
-                        if (((object[])filterLog.Topics).Where(u => (String)u == "0x12be19a5d6125e746dfab6e4e9a62b6a60dd309f17fb294af1455d5190f5fb9b").Count() > 0)  //0) BetPlacedOrModified
+                        if (((object[])filterLog.Topics).Where(u => (String)u == ContractParameters.SmartContracts.betPlacedOrModifiedTopic).Count() > 0)
                         {
                             var eventObj = eventDecoder.DecodeTopics<ContractParameters.BetPlacedOrModifiedOutput>(filterLog.Topics, filterLog.Data);
                             newBetTransaction.betEvent = (Models.Enums.BetEvent)eventObj.betEvent;
@@ -441,7 +441,7 @@ namespace Ethereum
                             newBetTransaction.betIdNotMapped = eventObj.id;
                             newBetTransaction.forecast = eventObj.forecast;
                         }
-                        else if (((object[])filterLog.Topics).Where(u => (String)u == "0x93d4f947826dc3e5b0e50160aaa459692ee19f7c0decb9a37d9b27e70dfd7d56").Count() > 0)   //0) BetPlacedOrModified New Version
+                        else if (((object[])filterLog.Topics).Where(u => (String)u == ContractParameters.SmartContracts.betPlacedOrModifiedTopicV1).Count() > 0)
                         {
                             var eventObj = eventDecoder.DecodeTopics<ContractParameters.BetPlacedOrModifiedOutputV1>(filterLog.Topics, filterLog.Data);
                             newBetTransaction.betEvent = (Models.Enums.BetEvent)eventObj.betEvent;
@@ -451,7 +451,7 @@ namespace Ethereum
                             newBetTransaction.forecast = eventObj.forecast;
                             newBetTransaction.CreatedByNickname = eventObj.CreatedByNickname;
                         }
-                        else if (((object[])filterLog.Topics).Where(u => (String)u == "0x7067884a733b94f86d176e3aa932e4b029667a0927468771fa6fbf21b18ebcba").Count() > 0)    //0) BetPlacedOrModified New Version
+                        else if (((object[])filterLog.Topics).Where(u => (String)u == ContractParameters.SmartContracts.betPlacedOrModifiedTopicV2).Count() > 0)
                         {
                             var eventObj = eventDecoder.DecodeTopics<ContractParameters.BetPlacedOrModifiedOutputV2>(filterLog.Topics, filterLog.Data);
                             newBetTransaction.betEvent = (Models.Enums.BetEvent)eventObj.betEvent;
@@ -483,8 +483,8 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] { new object[] {
-                    "0x19f7e8a08ea94dc51541319a8d76d36a8834abfac73c8abf96f31cb3d768ca66", //0) logHouseCreated
-                    "0x320e86f1a131f064553e23750e49d1c875514b81dc87c91e4e8d55ed3579575d" //0) logHouseUpdate
+                    ContractParameters.SmartContracts.houseCreatedTopic,
+                    ContractParameters.SmartContracts.housePropertiesUpdatedTopic
                 }}
             };
             var filterlogs = await web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter);
@@ -537,7 +537,7 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] {
-                    "0xe1ad1162eeaaa41101454531343fcf2c339a2e59af62648980c06bd7e3f333e2", //0) loggedTransfer
+                    ContractParameters.SmartContracts.transferTopic,
                     wallets
                 }
             };
@@ -617,7 +617,7 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] {
-                    "0x1d607903e95ca3702369c542e850191681adad23b006cdc20cc16d6cb43c6afd", //0) trackerHouseChanged
+                    ContractParameters.SmartContracts.trackerHouseUpdateTopic,
                     wallets.ToArray<object>()
                 }
             };
@@ -672,10 +672,10 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] { new object[] {
-                    "0x44eb7f8bcb9e0b0dd3b26d0997ab81449a031b2bff50cf56e6c9edd9cbb42448", //0) logOracalUpdate
-                    "0xa24a18ecf952ca29825ecb7ba46a786a6c00bda4f7161cdaeb01c7fd3aca4cab", //0) logOracleDataUpdated
-                    "0xb65d308af0d8a1fd4b0675f1745c1cf93375fe54b8fa39077528d64c45fe5eeb", //0) logOracleSubcategoriesAdded
-                    "0x70a3e1d7c70918ec5cd4f3c1b2abadace7b8136e71ab4ee520e5f9eb615c4cc9"  //0) logOracleSubcategoriesUpdated
+                    ContractParameters.SmartContracts.oracleCreatedTopic,
+                    ContractParameters.SmartContracts.oraclePropertiesUpdatedTopic,
+                    ContractParameters.SmartContracts.oracleSubcategoryAddedTopic,
+                    ContractParameters.SmartContracts.oracleSubcategoriesUpdatedTopic
                 }}
             };
             var filterlogs = await web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter);
@@ -700,7 +700,7 @@ namespace Ethereum
                     }
                     // Only the two subcategory events carry a subcategory id. Other oracle logs
                     // just update the oracle record itself.
-                    if (((object[])filterLog.Topics).Where(u => (String)u == "0xb65d308af0d8a1fd4b0675f1745c1cf93375fe54b8fa39077528d64c45fe5eeb" || (String)u == "0x70a3e1d7c70918ec5cd4f3c1b2abadace7b8136e71ab4ee520e5f9eb615c4cc9").Count() > 0)
+                    if (((object[])filterLog.Topics).Where(u => (String)u == ContractParameters.SmartContracts.oracleSubcategoryAddedTopic || (String)u == ContractParameters.SmartContracts.oracleSubcategoriesUpdatedTopic).Count() > 0)
                     {
                         var eventDecoder = new EventTopicDecoder();
                         var eventObject = eventDecoder.DecodeTopics<ContractParameters.OracleSubcategoriesUpdatedOutput>(filterLog.Topics, filterLog.Data);
@@ -740,7 +740,7 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] { new object[] {
-                    "0xcbdb04540d8f14087e74276214426a1c57d1d9b3fe36f3095092e99ea1453d94"    //0) logEventUpdate
+                    ContractParameters.SmartContracts.upcomingEventUpdatedNewWithCloseTimeTopic
                 }}
             };
             var filterlogs = await web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter);
@@ -787,9 +787,9 @@ namespace Ethereum
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
                 Topics = new object[] { new object[] {
-                    "0x592415846ad1aa0c702b2baaa55dfa43ce9a466c6559cb6335204df6c901694a", //0) logTrackerCreated
-                    "0xf66184cffaa38312f97d77517228f624cdcc881e19be4a6d14cd1e28796122ae", //0) logTrackerUpdated
-                    "0x1d607903e95ca3702369c542e850191681adad23b006cdc20cc16d6cb43c6afd", //0) logTrackerHouseChanged
+                    ContractParameters.SmartContracts.trackerCreatedTopic,
+                    ContractParameters.SmartContracts.trackerUpdateTrackerNamesTopic,
+                    ContractParameters.SmartContracts.trackerHouseUpdateTopic,
                 }}
             };
             var filterlogs = await web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter);
@@ -803,7 +803,7 @@ namespace Ethereum
                     // A house-change log also records a tracker-house pair, keyed by tracker and
                     // house address. Every accepted log, whatever its kind, also touches the
                     // tracker record below.
-                    if (((object[])filterLog.Topics).Where(u => (String)u == "0x1d607903e95ca3702369c542e850191681adad23b006cdc20cc16d6cb43c6afd").Count() > 0)
+                    if (((object[])filterLog.Topics).Where(u => (String)u == ContractParameters.SmartContracts.trackerHouseUpdateTopic).Count() > 0)
                     {
                         var eventDecoder = new EventTopicDecoder();
                         var eventObject = eventDecoder.DecodeTopics<ContractParameters.TrackerHouseChangedOutput>(filterLog.Topics, filterLog.Data);
@@ -1262,7 +1262,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0xf66184cffaa38312f97d77517228f624cdcc881e19be4a6d14cd1e28796122ae" }  //0) logTrackerUpdated
+                Topics = new object[] { ContractParameters.SmartContracts.trackerUpdateTrackerNamesTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.TrackerData> output = new List<Models.TrackerData>();
@@ -1299,7 +1299,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x1d607903e95ca3702369c542e850191681adad23b006cdc20cc16d6cb43c6afd" }  //0) logTrackerHouseChanged
+                Topics = new object[] { ContractParameters.SmartContracts.trackerHouseUpdateTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.TrackerHouse> output = new List<Models.TrackerHouse>();
@@ -1579,7 +1579,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x12be19a5d6125e746dfab6e4e9a62b6a60dd309f17fb294af1455d5190f5fb9b" }  //0) BetPlacedOrModified
+                Topics = new object[] { ContractParameters.SmartContracts.betPlacedOrModifiedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.BetTransaction> output = new List<Models.BetTransaction>();
@@ -1620,7 +1620,7 @@ namespace Ethereum
                 Address = new string[] { },
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x44eb7f8bcb9e0b0dd3b26d0997ab81449a031b2bff50cf56e6c9edd9cbb42448" }  //0)  logOracleUpdate
+                Topics = new object[] { ContractParameters.SmartContracts.oracleCreatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.OracleData> output = new List<Models.OracleData>();
@@ -1660,7 +1660,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0xa24a18ecf952ca29825ecb7ba46a786a6c00bda4f7161cdaeb01c7fd3aca4cab" }  //0) logOracleDataUpdated
+                Topics = new object[] { ContractParameters.SmartContracts.oraclePropertiesUpdatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.OracleData> output = new List<Models.OracleData>();
@@ -1698,7 +1698,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0xb65d308af0d8a1fd4b0675f1745c1cf93375fe54b8fa39077528d64c45fe5eeb" }  //0) logOracleSubcategoriesAdded
+                Topics = new object[] { ContractParameters.SmartContracts.oracleSubcategoryAddedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.OracleSubcategory> output = new List<Models.OracleSubcategory>();
@@ -1736,7 +1736,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x70a3e1d7c70918ec5cd4f3c1b2abadace7b8136e71ab4ee520e5f9eb615c4cc9" }  //0) logOracleSubcategoriesUpdated
+                Topics = new object[] { ContractParameters.SmartContracts.oracleSubcategoriesUpdatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.OracleSubcategory> output = new List<Models.OracleSubcategory>();
@@ -1772,7 +1772,7 @@ namespace Ethereum
                 Address = new string[] { },
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x19f7e8a08ea94dc51541319a8d76d36a8834abfac73c8abf96f31cb3d768ca66" }  //1) logHouseCreated
+                Topics = new object[] { ContractParameters.SmartContracts.houseCreatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.HouseData> output = new List<Models.HouseData>();
@@ -1813,7 +1813,7 @@ namespace Ethereum
                 Address = supportedContracts,
                 FromBlock = new BlockParameter(fromBlock + 1),
                 ToBlock = new BlockParameter(toBlock == 0 ? getLastBlock() : toBlock),
-                Topics = new object[] { "0x320e86f1a131f064553e23750e49d1c875514b81dc87c91e4e8d55ed3579575d" }  //0)logHouseUpdate
+                Topics = new object[] { ContractParameters.SmartContracts.housePropertiesUpdatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.HouseData> output = new List<Models.HouseData>();
@@ -1867,7 +1867,7 @@ namespace Ethereum
                 Address = new string[] { },
                 FromBlock = new BlockParameter(blockchainNetwork.startSyncBlock),
                 ToBlock = new BlockParameter(blockchainNetwork.lastSyncedBlock),
-                Topics = new object[] { "0x19f7e8a08ea94dc51541319a8d76d36a8834abfac73c8abf96f31cb3d768ca66" }  //1) logHouseCreated
+                Topics = new object[] { ContractParameters.SmartContracts.houseCreatedTopic }
             };
             var filterlogs = web3.Eth.Filters.GetLogs.SendRequestAsync(newEventsFilter).Result;
             List<Models.ViewModels.HouseBalance> output = new List<Models.ViewModels.HouseBalance>();
