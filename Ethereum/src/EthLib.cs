@@ -101,18 +101,18 @@ namespace Ethereum
         /// <param name="address"> Tracker address. </param>
         public Models.TrackerData getTrackerData(string address)
         {
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.trackerABI, address);
-            var content4 = content1.GetFunction("trackerData");
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.TrackerDataOutput>().Result;
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.trackerABI, address);
+            var function = contract.GetFunction("trackerData");
+            var trackerData = function.CallDeserializingToObjectAsync<ContractParameters.TrackerDataOutput>().Result;
 
             return new Models.TrackerData()
             {
                 address = address,
-                creatorName = content5.creatorName,
-                managed = content5.managed,
-                name = content5.name,
-                killed = content5.trackerVersion == 0,
-                version = content5.trackerVersion
+                creatorName = trackerData.creatorName,
+                managed = trackerData.managed,
+                name = trackerData.name,
+                killed = trackerData.trackerVersion == 0,
+                version = trackerData.trackerVersion
             };
         }
 
@@ -137,40 +137,40 @@ namespace Ethereum
         public Models.OracleData getOracleData(string address)
         {
             uint oracleVersion = 0;
-            var contentVersion1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
-            var contentVersion2 = contentVersion1.GetFunction("getOracleVersion");
-            var contentVersion3 = contentVersion2.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
-            oracleVersion = contentVersion3.value;
+            var versionContract = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
+            var versionFunction = versionContract.GetFunction("getOracleVersion");
+            var versionOutput = versionFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
+            oracleVersion = versionOutput.value;
 
-            var content1 = web3.Eth.GetContract(oracleVersion == 105 ? ContractParameters.SmartContracts.oracleABI : ContractParameters.SmartContracts.OracleBefore105ABI, address);
-            var content4 = content1.GetFunction("oracleData");
+            var contract = web3.Eth.GetContract(oracleVersion == 105 ? ContractParameters.SmartContracts.oracleABI : ContractParameters.SmartContracts.OracleBefore105ABI, address);
+            var function = contract.GetFunction("oracleData");
 
             if (oracleVersion == 105)
             {
-                var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.OracleDataOutput>().Result;
+                var oracleData = function.CallDeserializingToObjectAsync<ContractParameters.OracleDataOutput>().Result;
 
                 return new Models.OracleData()
                 {
                     address = address,
-                    name = content5.name,
-                    creatorName = content5.creatorName,
+                    name = oracleData.name,
+                    creatorName = oracleData.creatorName,
                     closeBeforeStartTime = 0,
                     closeEventOutcomeTime = 0,
-                    version = content5.version
+                    version = oracleData.version
                 };
             }
             else
             {
-                var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.OracleDataOutputBefore105>().Result;
+                var oracleData = function.CallDeserializingToObjectAsync<ContractParameters.OracleDataOutputBefore105>().Result;
 
                 return new Models.OracleData()
                 {
                     address = address,
-                    name = content5.name,
-                    creatorName = content5.creatorName,
-                    closeBeforeStartTime = content5.closeBeforeStartTime,
-                    closeEventOutcomeTime = content5.closeEventOutcomeTime,
-                    version = content5.version
+                    name = oracleData.name,
+                    creatorName = oracleData.creatorName,
+                    closeBeforeStartTime = oracleData.closeBeforeStartTime,
+                    closeEventOutcomeTime = oracleData.closeEventOutcomeTime,
+                    version = oracleData.version
                 };
             }
         }
@@ -179,29 +179,29 @@ namespace Ethereum
         /// <param name="address"> Oracler address. </param>
         public string getOracleOwner(string address)
         {
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
-            var content4 = content1.GetFunction("owner");
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
+            var function = contract.GetFunction("owner");
+            var owner = function.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
 
-            return content5.value.ToLower();
+            return owner.value.ToLower();
         }
 
         /// Get on-chain Oracle subcategory data
         /// <param name="address"> Oracler address. </param>
         public Models.OracleSubcategory getOracleSubcategoryData(string address, uint subcategoryId)
         {
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
-            var content4 = content1.GetFunction("subcategories");
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.OracleSubcategoryDataOutput>(subcategoryId).Result;
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, address);
+            var function = contract.GetFunction("subcategories");
+            var subcategoryData = function.CallDeserializingToObjectAsync<ContractParameters.OracleSubcategoryDataOutput>(subcategoryId).Result;
 
             return new Models.OracleSubcategory()
             {
-                country = content5.country,
-                hidden = content5.hidden,
+                country = subcategoryData.country,
+                hidden = subcategoryData.hidden,
                 remoteId = subcategoryId,
-                name = content5.name,
+                name = subcategoryData.name,
                 oracleAddress = address,
-                oracleCategory = (Models.Enums.OracleCategory)content5.oracleCategory
+                oracleCategory = (Models.Enums.OracleCategory)subcategoryData.oracleCategory
             };
         }
 
@@ -333,12 +333,12 @@ namespace Ethereum
         /// <param name="house"> House object. </param>
         public void scanHousesLastUpdate(Models.HouseData house)
         {
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, house.address);
-            var content4 = content1.GetFunction("lastBettingActivity");
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, house.address);
+            var function = contract.GetFunction("lastBettingActivity");
             // The house contract reports the block of its last betting activity. The stored value
             // only moves forward.
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
-            var block = content5.value;
+            var lastBettingActivity = function.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
+            var block = lastBettingActivity.value;
 
             // An older or equal block leaves the house untouched, so lastUpdateModified stays as
             // it was. Callers can use that flag to decide whether to persist.
@@ -849,48 +849,48 @@ namespace Ethereum
             // obsoleteVersion.
             try
             {
-                var contentVersion1 = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, house.address);
-                var contentVersion2 = contentVersion1.GetFunction("getHouseVersion");
+                var versionContract = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, house.address);
+                var versionFunction = versionContract.GetFunction("getHouseVersion");
                 // The version is read first through the current ABI, because the layout of
                 // houseData depends on it.
-                var contentVersion3 = contentVersion2.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
-                uint houseVersion = contentVersion3.value;
+                var versionOutput = versionFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
+                uint houseVersion = versionOutput.value;
 
                 // Only exactly 105 uses the current ABI. Every other version, including later
                 // numbers, falls back to the 104 ABI and the pre-105 output layout below.
-                var content1 = web3.Eth.GetContract(houseVersion == 105 ? ContractParameters.SmartContracts.houseABI : ContractParameters.SmartContracts.house104ABI, house.address);
-                var content4 = content1.GetFunction("houseData");
+                var contract = web3.Eth.GetContract(houseVersion == 105 ? ContractParameters.SmartContracts.houseABI : ContractParameters.SmartContracts.house104ABI, house.address);
+                var function = contract.GetFunction("houseData");
 
                 if (houseVersion < 105)
                 {
-                    var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.HouseDataOutputBefore105>().Result;
+                    var houseData = function.CallDeserializingToObjectAsync<ContractParameters.HouseDataOutputBefore105>().Result;
 
 
-                    house.version = content5.version;
-                    house.managed = content5.managed;
-                    house.name = content5.name;
-                    house.creatorName = content5.creatorName;
-                    house.housePercentage = content5.housePercentage;
-                    house.newBetsPaused = content5.newBetsPaused;
-                    house.intOracleAddress = content5.oracleAddress.ToLower();
-                    house.shortMessage = content5.shortMessage;
-                    house.oldOracleAddress = content5.oldOracleAddress.ToLower();
-                    house.oraclePercentage = content5.oraclePercentage;
+                    house.version = houseData.version;
+                    house.managed = houseData.managed;
+                    house.name = houseData.name;
+                    house.creatorName = houseData.creatorName;
+                    house.housePercentage = houseData.housePercentage;
+                    house.newBetsPaused = houseData.newBetsPaused;
+                    house.intOracleAddress = houseData.oracleAddress.ToLower();
+                    house.shortMessage = houseData.shortMessage;
+                    house.oldOracleAddress = houseData.oldOracleAddress.ToLower();
+                    house.oraclePercentage = houseData.oraclePercentage;
                 }
                 else
                 {
-                    var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.HouseDataOutput>().Result;
+                    var houseData = function.CallDeserializingToObjectAsync<ContractParameters.HouseDataOutput>().Result;
 
-                    house.version = content5.version;
-                    house.managed = content5.managed;
-                    house.name = content5.name;
-                    house.creatorName = content5.creatorName;
-                    house.housePercentage = content5.housePercentage;
-                    house.newBetsPaused = content5.newBetsPaused;
-                    house.intOracleAddress = content5.oracleAddress.ToLower();
-                    house.shortMessage = content5.shortMessage;
-                    house.oldOracleAddress = content5.oldOracleAddress.ToLower();
-                    house.oraclePercentage = content5.oraclePercentage;
+                    house.version = houseData.version;
+                    house.managed = houseData.managed;
+                    house.name = houseData.name;
+                    house.creatorName = houseData.creatorName;
+                    house.housePercentage = houseData.housePercentage;
+                    house.newBetsPaused = houseData.newBetsPaused;
+                    house.intOracleAddress = houseData.oracleAddress.ToLower();
+                    house.shortMessage = houseData.shortMessage;
+                    house.oldOracleAddress = houseData.oldOracleAddress.ToLower();
+                    house.oraclePercentage = houseData.oraclePercentage;
                 }
                 // Versions outside 102 up to but excluding 1518261712 are marked obsolete, and
                 // none of their owner or timestamp data is read.
@@ -898,7 +898,7 @@ namespace Ethereum
                     house.obsoleteVersion = true;
                 else
                 {
-                    var _function = content1.GetFunction("_newHouseAddress");
+                    var _function = contract.GetFunction("_newHouseAddress");
                     var _result = _function.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
                     house.newHouseAddress = _result.value.ToLower();
 
@@ -908,7 +908,7 @@ namespace Ethereum
                     if (house.version < 105)
                     {
                         var ownercontract = web3.Eth.GetContract(ContractParameters.SmartContracts.house104ABI, house.address);
-                        content4 = ownercontract.GetFunction("houseData");
+                        function = ownercontract.GetFunction("houseData");
                         for (int i = 0; i < 20; i++)
                         {
                             try
@@ -931,7 +931,7 @@ namespace Ethereum
                     }
                     else
                     {
-                        var ownerFunction = content1.GetFunction("owner");
+                        var ownerFunction = contract.GetFunction("owner");
                         var ownerResult = ownerFunction.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
                         string owner = ownerResult.value.ToLower();
                         owners.Add(owner);
@@ -941,13 +941,13 @@ namespace Ethereum
                         house.ownersPercentage = new uint[1] { 1000 };
 
 
-                        var closeBeforeStartTimeFunction = content1.GetFunction("closeBeforeStartTime");
+                        var closeBeforeStartTimeFunction = contract.GetFunction("closeBeforeStartTime");
                         var closeBeforeStartTimeResult = closeBeforeStartTimeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
                         // These minute settings exist only on version 105 houses. They drive the
                         // close and freeze times computed in updateOracleEventsFromBlockchain.
                         house.closeBeforeStartTime = (int)closeBeforeStartTimeResult.value;
 
-                        var closeEventOutcomeTimeFunction = content1.GetFunction("closeEventOutcomeTime");
+                        var closeEventOutcomeTimeFunction = contract.GetFunction("closeEventOutcomeTime");
                         var closeEventOutcomeTimeResult = closeEventOutcomeTimeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>().Result;
                         house.closeEventOutcomeTime = (int)closeEventOutcomeTimeResult.value;
                     }
@@ -1026,25 +1026,25 @@ namespace Ethereum
         /// <param name="houseData"> House Data Object. </param>
         public void updateOracleEventsFromBlockchainBefore105(Models.OracleEvent oracleEvent, Models.HouseData houseData)
         {
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.OracleBefore105ABI, oracleEvent.oracleAddress);
-            var content4 = content1.GetFunction("events");
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.UpcomingEventOutputBefore105>(oracleEvent.remoteId).Result;
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.OracleBefore105ABI, oracleEvent.oracleAddress);
+            var function = contract.GetFunction("events");
+            var upcomingEvent = function.CallDeserializingToObjectAsync<ContractParameters.UpcomingEventOutputBefore105>(oracleEvent.remoteId).Result;
 
-            oracleEvent.title = content5.title;
-            oracleEvent.startTimestamp = content5.startDateTime;
-            oracleEvent.endTimestamp = content5.endDateTime;
-            oracleEvent.announcement = content5.announcement;
-            oracleEvent.freezeTimestamp = content5.freezeDateTime;
-            oracleEvent.closeTimestamp = content5.closeDateTime;
-            oracleEvent.isCancelled = content5.isCancelled;
-            oracleEvent.oracleCategory = (Models.Enums.OracleCategory)content5.categoryId;
-            oracleEvent.subcategoryId = content5.subcategoryId;
+            oracleEvent.title = upcomingEvent.title;
+            oracleEvent.startTimestamp = upcomingEvent.startDateTime;
+            oracleEvent.endTimestamp = upcomingEvent.endDateTime;
+            oracleEvent.announcement = upcomingEvent.announcement;
+            oracleEvent.freezeTimestamp = upcomingEvent.freezeDateTime;
+            oracleEvent.closeTimestamp = upcomingEvent.closeDateTime;
+            oracleEvent.isCancelled = upcomingEvent.isCancelled;
+            oracleEvent.oracleCategory = (Models.Enums.OracleCategory)upcomingEvent.categoryId;
+            oracleEvent.subcategoryId = upcomingEvent.subcategoryId;
             oracleEvent.eventOutputs = new List<Models.OracleEventOutput>();
             // Before version 105, each output's count and layout are read from the contract one
             // call per output, and one call per possible result.
-            for (uint i = 0; i < content5.totalAvailableOutputs; i++)
+            for (uint i = 0; i < upcomingEvent.totalAvailableOutputs; i++)
             {
-                var outputFunction = content1.GetFunction("eventOutputs");
+                var outputFunction = contract.GetFunction("eventOutputs");
                 var output = outputFunction.CallDeserializingToObjectAsync<ContractParameters.UpcomingEventOutputOutputBefore105>(oracleEvent.remoteId, i).Result;
                 var newEventOutput = new Models.OracleEventOutput()
                 {
@@ -1060,20 +1060,20 @@ namespace Ethereum
                     newEventOutput.possibleResults = new List<string>();
                     for (uint j = 0; j < output.possibleResultsCount; j++)
                     {
-                        var possibleOutputFunction = content1.GetFunction("eventOutputPossibleResults");
+                        var possibleOutputFunction = contract.GetFunction("eventOutputPossibleResults");
                         var possibleOutput = possibleOutputFunction.CallDeserializingToObjectAsync<ContractParameters.Bytes32Output>(oracleEvent.remoteId, i, j).Result;
                         newEventOutput.possibleResults.Add(possibleOutput.value);
                     }
                 }
                 if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray) && newEventOutput.isEventOutcomeSet)
                 {
-                    var eventOutcomeFunction = content1.GetFunction("eventOutcome");
+                    var eventOutcomeFunction = contract.GetFunction("eventOutcome");
                     var eventOutcome = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>(oracleEvent.remoteId, i).Result;
                     newEventOutput.eventOutcome = eventOutcome.value;
                 }
                 if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.numeric) && newEventOutput.isEventOutcomeSet)
                 {
-                    var eventOutcomeFunction = content1.GetFunction("eventNumericOutcomes");
+                    var eventOutcomeFunction = contract.GetFunction("eventNumericOutcomes");
                     var f = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.EventOutcomeNumeric>(oracleEvent.remoteId, i).Result;
                     newEventOutput.numericOutcome = new List<decimal>();
 
@@ -1105,14 +1105,14 @@ namespace Ethereum
                 return;
             }
 
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, oracleEvent.oracleAddress);
-            var content4 = content1.GetFunction("events");
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.UpcomingEventOutput>(oracleEvent.remoteId).Result;
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.oracleABI, oracleEvent.oracleAddress);
+            var function = contract.GetFunction("events");
+            var upcomingEvent = function.CallDeserializingToObjectAsync<ContractParameters.UpcomingEventOutput>(oracleEvent.remoteId).Result;
 
-            oracleEvent.title = content5.title;
-            oracleEvent.announcement = content5.announcement;
-            oracleEvent.isCancelled = content5.isCancelled;
-            var data = content5.dataCombined;
+            oracleEvent.title = upcomingEvent.title;
+            oracleEvent.announcement = upcomingEvent.announcement;
+            oracleEvent.isCancelled = upcomingEvent.isCancelled;
+            var data = upcomingEvent.dataCombined;
             // The version 105 event struct packs its numbers into one integer, each field 32 bits
             // wide. Bits 0-31 hold the start time, 32-63 the end time, 64-95 the subcategory id,
             // 96-127 the category, 128-159 the output count and 160-191 a timestamp. For example,
@@ -1135,7 +1135,7 @@ namespace Ethereum
             oracleEvent.eventOutputs = new List<Models.OracleEventOutput>();
             for (uint i = 0; i < totalEventOutputs; i++)
             {
-                var outputFunction = content1.GetFunction("eventOutputs");
+                var outputFunction = contract.GetFunction("eventOutputs");
                 var output = outputFunction.CallDeserializingToObjectAsync<ContractParameters.UpcomingEventOutputOutput>(oracleEvent.remoteId, i).Result;
                 // Each output has its own packed integer with the same 32-bit slicing as the
                 // event. The low slot holds the count used as the bound of the possible-results
@@ -1161,20 +1161,20 @@ namespace Ethereum
                     newEventOutput.possibleResults = new List<string>();
                     for (uint j = 0; j < possibleResultsCount; j++)
                     {
-                        var possibleOutputFunction = content1.GetFunction("eventOutputPossibleResults");
+                        var possibleOutputFunction = contract.GetFunction("eventOutputPossibleResults");
                         var possibleOutput = possibleOutputFunction.CallDeserializingToObjectAsync<ContractParameters.Bytes32Output>(oracleEvent.remoteId, i, j).Result;
                         newEventOutput.possibleResults.Add(possibleOutput.value);
                     }
                 }
                 if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.stringarray) && newEventOutput.isEventOutcomeSet)
                 {
-                    var eventOutcomeFunction = content1.GetFunction("eventOutcome");
+                    var eventOutcomeFunction = contract.GetFunction("eventOutcome");
                     var eventOutcome = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.UintOutput>(oracleEvent.remoteId, i).Result;
                     newEventOutput.eventOutcome = eventOutcome.value;
                 }
                 if ((newEventOutput.eventOutputType == Models.Enums.EventOutputType.numeric) && newEventOutput.isEventOutcomeSet)
                 {
-                    var eventOutcomeFunction = content1.GetFunction("eventNumericOutcomes");
+                    var eventOutcomeFunction = contract.GetFunction("eventNumericOutcomes");
                     var f = eventOutcomeFunction.CallDeserializingToObjectAsync<ContractParameters.EventOutcomeNumeric>(oracleEvent.remoteId, i).Result;
                     newEventOutput.numericOutcome = new List<decimal>();
                     newEventOutput.numericOutcome.Add((decimal)f.outcome1 / (decimal)Math.Pow(10, newEventOutput.decimals));
@@ -1275,13 +1275,13 @@ namespace Ethereum
                     if (output.Where(u => u.address.ToLower() == filterLog.Address.ToLower()).Count() > 0)
                         continue;
 
-                    var content1 = getTrackerData(filterLog.Address);
-                    content1.blockUpdated = (ulong)filterLog.BlockNumber.Value;
+                    var trackerData = getTrackerData(filterLog.Address);
+                    trackerData.blockUpdated = (ulong)filterLog.BlockNumber.Value;
 
                     var blockinfoupdated = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(filterLog.BlockNumber).Result;
-                    content1.lastUpdatedTimestamp = (long)blockinfoupdated.Timestamp.Value;
+                    trackerData.lastUpdatedTimestamp = (long)blockinfoupdated.Timestamp.Value;
 
-                    output.Add(content1);
+                    output.Add(trackerData);
                 }
                 catch { }
             }
@@ -1349,11 +1349,11 @@ namespace Ethereum
         {
             // Houses below 105 use the 104 ABI. The four calls are started together and only
             // awaited when the stat object is built.
-            var content1 = web3.Eth.GetContract(bet.house.version < 105 ? ContractParameters.SmartContracts.house104ABI : ContractParameters.SmartContracts.houseABI, bet.houseAddress);
-            var playerBetRefutedTask = content1.GetFunction("playerBetRefuted").CallDeserializingToObjectAsync<ContractParameters.BoolOutput>(walletAddress, bet.remoteId);
-            var playerBetSettledTask = content1.GetFunction("playerBetSettled").CallDeserializingToObjectAsync<ContractParameters.BoolOutput>(walletAddress, bet.remoteId);
-            var playerBetTotalAmountTask = content1.GetFunction("playerBetTotalAmount").CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, bet.remoteId);
-            var playerBetTotalBetsTask = content1.GetFunction("playerBetTotalBets").CallDeserializingToObjectAsync<ContractParameters.UintOutput>(walletAddress, bet.remoteId);
+            var contract = web3.Eth.GetContract(bet.house.version < 105 ? ContractParameters.SmartContracts.house104ABI : ContractParameters.SmartContracts.houseABI, bet.houseAddress);
+            var playerBetRefutedTask = contract.GetFunction("playerBetRefuted").CallDeserializingToObjectAsync<ContractParameters.BoolOutput>(walletAddress, bet.remoteId);
+            var playerBetSettledTask = contract.GetFunction("playerBetSettled").CallDeserializingToObjectAsync<ContractParameters.BoolOutput>(walletAddress, bet.remoteId);
+            var playerBetTotalAmountTask = contract.GetFunction("playerBetTotalAmount").CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, bet.remoteId);
+            var playerBetTotalBetsTask = contract.GetFunction("playerBetTotalBets").CallDeserializingToObjectAsync<ContractParameters.UintOutput>(walletAddress, bet.remoteId);
             var betStat = new Models.ViewModels.PlayerBetStat
             {
                 bet = bet,
@@ -1383,7 +1383,7 @@ namespace Ethereum
                         {
                             forecast = forecastStake.forecast,
                             forecastValues = new List<string>() { forecastStake.forecastValue },
-                            forecastWager = Web3.Convert.FromWei(content1.GetFunction("playerBetForecastWager").CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, betStat.bet.remoteId, forecastStake.forecast).Result.value, UnitConversion.EthUnit.Ether)
+                            forecastWager = Web3.Convert.FromWei(contract.GetFunction("playerBetForecastWager").CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, betStat.bet.remoteId, forecastStake.forecast).Result.value, UnitConversion.EthUnit.Ether)
                         };
                         betStat.playerForecasts.Add(forecastPool);
                     }
@@ -1393,7 +1393,7 @@ namespace Ethereum
                         {
                             forecast = forecastStake.forecast,
                             forecastValues = Utils.ToListString(forecastStake.forecast, bet.output.possibleResults),
-                            forecastWager = Web3.Convert.FromWei(content1.GetFunction("playerBetForecastWager").CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, betStat.bet.remoteId, forecastStake.forecast).Result.value, UnitConversion.EthUnit.Ether)
+                            forecastWager = Web3.Convert.FromWei(contract.GetFunction("playerBetForecastWager").CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, betStat.bet.remoteId, forecastStake.forecast).Result.value, UnitConversion.EthUnit.Ether)
                         };
                         betStat.playerForecasts.Add(forecastPool);
                     }
@@ -1421,15 +1421,15 @@ namespace Ethereum
         /// Get pending amount for bets
         public decimal getPlayerPendingBetAmount(Models.Bet bet, string walletAddress)
         {
-            var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, bet.houseAddress);
-            var content2 = content1.GetFunction("playerBetSettled");
-            var content3 = content2.CallDeserializingToObjectAsync<ContractParameters.BoolOutput>(walletAddress, bet.remoteId).Result;
+            var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, bet.houseAddress);
+            var settledFunction = contract.GetFunction("playerBetSettled");
+            var settled = settledFunction.CallDeserializingToObjectAsync<ContractParameters.BoolOutput>(walletAddress, bet.remoteId).Result;
 
-            var content4 = content1.GetFunction("playerBetTotalAmount");
-            var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, bet.remoteId).Result;
+            var totalAmountFunction = contract.GetFunction("playerBetTotalAmount");
+            var totalAmount = totalAmountFunction.CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(walletAddress, bet.remoteId).Result;
 
             // A settled bet has nothing pending, so only unsettled bets report their total amount.
-            return !content3.value ? Web3.Convert.FromWei(content5.value, UnitConversion.EthUnit.Ether) : decimal.Zero;
+            return !settled.value ? Web3.Convert.FromWei(totalAmount.value, UnitConversion.EthUnit.Ether) : decimal.Zero;
         }
 
         /// Update blockchain transaction on confirmation
@@ -1875,14 +1875,14 @@ namespace Ethereum
             {
                 try
                 {
-                    var content1 = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, filterLog.Address);
-                    var content4 = content1.GetFunction("balance");
-                    var content5 = content4.CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(address).Result;
+                    var contract = web3.Eth.GetContract(ContractParameters.SmartContracts.houseABI, filterLog.Address);
+                    var function = contract.GetFunction("balance");
+                    var balanceOutput = function.CallDeserializingToObjectAsync<ContractParameters.Uint256Output>(address).Result;
 
                     var houseBalance = new Models.ViewModels.HouseBalance()
                     {
                         address = filterLog.Address,
-                        balance = Web3.Convert.FromWei(content5.value, UnitConversion.EthUnit.Ether)
+                        balance = Web3.Convert.FromWei(balanceOutput.value, UnitConversion.EthUnit.Ether)
                     };
 
                     if (houseBalance.balance > decimal.Zero)
