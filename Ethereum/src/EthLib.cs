@@ -118,8 +118,8 @@ namespace Ethereum
 
         public Models.TrackerHouse getTrackerHouseData(string trackerAddress, string houseAddress)
         {
-            var trackerContent = web3.Eth.GetContract(ContractParameters.SmartContracts.trackerABI, trackerAddress);
-            var trackerFunction = trackerContent.GetFunction("houses");
+            var trackerContract = web3.Eth.GetContract(ContractParameters.SmartContracts.trackerABI, trackerAddress);
+            var trackerFunction = trackerContract.GetFunction("houses");
             var trackerHouseData = trackerFunction.CallDeserializingToObjectAsync<ContractParameters.TrackerHouseOutput>(houseAddress).Result;
 
             return new Models.TrackerHouse()
@@ -418,8 +418,8 @@ namespace Ethereum
                     if (existingTransaction != null)
                     {
                         existingTransaction.blockUpdated = Math.Max(existingTransaction.blockUpdated.Value, (ulong)filterLog.BlockNumber.Value);
-                        var data = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(new BlockParameter(existingTransaction.blockUpdated.Value)).Result;
-                        existingTransaction.lastUpdatedTimestamp = (long)data.Timestamp.Value;
+                        var blockinfo = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(new BlockParameter(existingTransaction.blockUpdated.Value)).Result;
+                        existingTransaction.lastUpdatedTimestamp = (long)blockinfo.Timestamp.Value;
                     }
                     else
                     {
@@ -898,9 +898,9 @@ namespace Ethereum
                     house.obsoleteVersion = true;
                 else
                 {
-                    var _function = contract.GetFunction("_newHouseAddress");
-                    var _result = _function.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
-                    house.newHouseAddress = _result.value.ToLower();
+                    var newHouseAddressFunction = contract.GetFunction("_newHouseAddress");
+                    var newHouseAddressOutput = newHouseAddressFunction.CallDeserializingToObjectAsync<ContractParameters.AddressOutput>().Result;
+                    house.newHouseAddress = newHouseAddressOutput.value.ToLower();
 
                     var owners = new List<string>();
                     // Before version 105, houses keep an owners array with per-owner percentages.
@@ -982,16 +982,16 @@ namespace Ethereum
             {
                 // The version range check matches the one for houses. A failing read also marks
                 // the oracle obsolete.
-                var contentVersion = getOracleData(oracle.address);
-                if (contentVersion.version < 102 || contentVersion.version >= 1518261712)
+                var remoteOracle = getOracleData(oracle.address);
+                if (remoteOracle.version < 102 || remoteOracle.version >= 1518261712)
                     oracle.obsoleteVersion = true;
                 else
                 {
-                    oracle.name = contentVersion.name;
-                    oracle.creatorName = contentVersion.creatorName;
-                    oracle.closeBeforeStartTime = contentVersion.closeBeforeStartTime;
-                    oracle.closeEventOutcomeTime = contentVersion.closeEventOutcomeTime;
-                    oracle.version = contentVersion.version;
+                    oracle.name = remoteOracle.name;
+                    oracle.creatorName = remoteOracle.creatorName;
+                    oracle.closeBeforeStartTime = remoteOracle.closeBeforeStartTime;
+                    oracle.closeEventOutcomeTime = remoteOracle.closeEventOutcomeTime;
+                    oracle.version = remoteOracle.version;
                     var blockinfo = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(new BlockParameter(oracle.block)).Result;
                     oracle.createdTimestamp = (long)blockinfo.Timestamp.Value;
                     var blockinfoupdated = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(new BlockParameter(oracle.blockUpdated.Value)).Result;
@@ -1441,10 +1441,10 @@ namespace Ethereum
             // receipt in the current block is not confirmed yet.
             blockchainTransaction.confirmed = (currentBlock - receipt.BlockNumber.Value > 0);
             blockchainTransaction.networkFee = Web3.Convert.FromWei((receipt.GasUsed.Value) * tx.GasPrice.Value, UnitConversion.EthUnit.Ether);
-            var result = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(receipt.BlockNumber).Result;
+            var block = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(receipt.BlockNumber).Result;
             // The request time and the confirmation time are both set to the block time.
-            blockchainTransaction.requestTimeStamp = (long)result.Timestamp.Value;
-            blockchainTransaction.timeStamp = (long)result.Timestamp.Value;
+            blockchainTransaction.requestTimeStamp = (long)block.Timestamp.Value;
+            blockchainTransaction.timeStamp = (long)block.Timestamp.Value;
             blockchainTransaction.status = receipt.Status.Value == 1;
         }
 
