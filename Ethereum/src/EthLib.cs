@@ -2031,7 +2031,7 @@ namespace Ethereum
             {
                 txId = txId,
                 crypto = blockchainNetwork.crypto,
-                networkFee = Web3.Convert.FromWei(((BigInteger)estimateGas.Value) * gasPrice, UnitConversion.EthUnit.Ether)
+                networkFee = Web3.Convert.FromWei(estimateGas.Value * gasPrice, UnitConversion.EthUnit.Ether)
             };
         }
 
