@@ -2035,11 +2035,11 @@ namespace Ethereum
             };
         }
 
-        public OutgoingTransaction transfer(Models.ViewModels.Wallet from, decimal amount, string destinationAddress, BigInteger? gasPrice, bool calcNetFeeOnly, bool useFixedGasPrice)
+        public OutgoingTransaction transfer(Models.ViewModels.Wallet from, decimal amount, string destinationAddress, BigInteger? gasPrice, bool calcNetFeeOnly, bool isETHTransfer)
         {
             // Fixed limits are used: 21,000 gas for a plain ether transfer and 45,000 otherwise.
             // For example, at 20 gwei the ether transfer fee is 0.00042 ether.
-            var estimateGasLimit = new BigInteger(useFixedGasPrice ? 21000 : 45000);
+            var estimateGasLimit = new BigInteger(isETHTransfer ? 21000 : 45000);
             if (gasPrice is null)
                 gasPrice = GetGasPrice();
             var networkFee = Web3.Convert.FromWei(gasPrice.Value * estimateGasLimit, UnitConversion.EthUnit.Ether);

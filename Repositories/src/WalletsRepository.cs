@@ -469,7 +469,7 @@ namespace Repositories
                 // Uses the cached gas price from calculateSendAllAmount when present; once it has
                 // expired, null is passed.
                 var outgoing = this._ethLib.transfer(from: wallet, amount: amount, destinationAddress: destinationAddress,
-                    gasPrice: (BigInteger?)this._cache.Get("CachedGasPrice"), calcNetFeeOnly: calcNetFeeOnly, useFixedGasPrice: true);
+                    gasPrice: (BigInteger?)this._cache.Get("CachedGasPrice"), calcNetFeeOnly: calcNetFeeOnly, isETHTransfer: true);
 
                 // The balance must cover both the amount and the network fee; this check runs
                 // after transfer has been called.
@@ -523,7 +523,7 @@ namespace Repositories
             {
                 var wallet = this.getWallet(houseData: null, includeBalances: true);
                 var outgoing = this._ethLib.transfer(from: wallet, amount: amount, destinationAddress: houseData.address,
-                    gasPrice: null, calcNetFeeOnly: calcNetFeeOnly, useFixedGasPrice: false);
+                    gasPrice: null, calcNetFeeOnly: calcNetFeeOnly, isETHTransfer: false);
 
                 // Only the amount is checked against the balance, not the fee, and the check is
                 // skipped when only the fee is calculated.
