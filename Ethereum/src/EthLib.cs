@@ -221,7 +221,7 @@ namespace Ethereum
                 if (receipt != null && (ulong)receipt.BlockNumber.Value <= getLastBlock())
                 {
                     // The receipt status of 1 means success; any other value is mapped to the
-                    // Error state below.
+                    // failed state below.
                     tx.status = receipt.Status.Value == 1;
                     var block = web3.Eth.Blocks.GetBlockWithTransactionsByNumber.SendRequestAsync(receipt.BlockNumber).Result;
                     tx.timeStamp = (long)block.Timestamp.Value;
@@ -1079,8 +1079,7 @@ namespace Ethereum
 
                     // Numeric outcomes are stored as integers scaled by 10^decimals. For example,
                     // 12345 with 2 decimals gives 123.45. The six slots are always added in order,
-                    // whether or not all are used. This appends to numericOutcome, so that list
-                    // must already exist on a new output.
+                    // whether or not all are used.
                     newEventOutput.numericOutcome.Add((decimal)f.outcome1 / (decimal)Math.Pow(10, newEventOutput.decimals));
                     newEventOutput.numericOutcome.Add((decimal)f.outcome2 / (decimal)Math.Pow(10, newEventOutput.decimals));
                     newEventOutput.numericOutcome.Add((decimal)f.outcome3 / (decimal)Math.Pow(10, newEventOutput.decimals));
@@ -1364,7 +1363,7 @@ namespace Ethereum
                 playerTransactions = bet.transactions.Where(u => u.address == walletAddress).ToList(),
                 playerBetTotalBets = playerBetTotalBetsTask.Result.value
             };
-            // Wager and modification transactions are reduced to distinct forecast and value
+            // placeBet and callBet transactions are reduced to distinct forecast and value
             // pairs. Each pair then gets one on-chain wager lookup.
             var forecastStakes = betStat.playerTransactions.Where(u => u.betEvent == Models.Enums.BetEvent.placeBet || u.betEvent == Models.Enums.BetEvent.callBet).Select(fr => new { fr.forecast, fr.forecastValue }).Distinct().ToList();
 
