@@ -1049,8 +1049,8 @@ namespace Repositories
                 // (10x). It is skipped when fees are 0, which would otherwise divide by zero.
                 if (houseData.totalFeesPercentage > 0 && placeBetInput.payoutRate >= (100 * 10000 / (houseData.totalFeesPercentage * 100)))
                     throw new Exception($"Payout rate should be lower than {100 / houseData.totalFeesPercentage}");
-                BitArray ba = new BitArray(placeBetInput.headToHeadForcast);
-                placeBetInput.forcast = Utils.BitArrayToUint(ba);
+                BitArray forecastBits = new BitArray(placeBetInput.headToHeadForcast);
+                placeBetInput.forcast = Utils.BitArrayToUint(forecastBits);
                 // The creator must leave at least one outcome for the caller to back, so selecting
                 // every outcome is rejected.
                 if (placeBetInput.headToHeadForcast.Count(u => u) >= eventOutput.possibleResults.Count())
@@ -1078,25 +1078,25 @@ namespace Repositories
                 {
                     // The output is read again in this context so the new Bet tracks the same
                     // entities rather than a detached copy.
-                    var eventOutxxxx = db.OracleEventsOutputs.Include(or => or.oracleEvent).Where(u => u.oracleEvent.oracleAddress == eventOutput.oracleEvent.oracleAddress && u.oracleEvent.network == _ethLib.blockchainNetwork.network && u.oracleEvent.remoteId == eventOutput.oracleEvent.remoteId
+                    var storedEventOutput = db.OracleEventsOutputs.Include(or => or.oracleEvent).Where(u => u.oracleEvent.oracleAddress == eventOutput.oracleEvent.oracleAddress && u.oracleEvent.network == _ethLib.blockchainNetwork.network && u.oracleEvent.remoteId == eventOutput.oracleEvent.remoteId
                     && u.remoteId == eventOutput.remoteId).FirstOrDefault();
                     var bet = new Bet
                     {
                         betType = placeBetInput.betType,
-                        closeTime = placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : eventOutxxxx.oracleEvent.closeTimestamp,
+                        closeTime = placeBetInput.closingDateTime.HasValue ? Utils.convertToEpoch(placeBetInput.closingDateTime.Value) : storedEventOutput.oracleEvent.closeTimestamp,
                         createdBy = wallet.address.ToLower(),
-                        eventId = eventOutxxxx.oracleEvent.id,
+                        eventId = storedEventOutput.oracleEvent.id,
                         minimumWager = placeBetInput.minimumWager,
                         maximumWager = placeBetInput.maximumWager,
                         payoutRate = placeBetInput.payoutRate,
                         oracleAddress = eventOutput.oracleEvent.oracleAddress,
-                        freezeTime = eventOutxxxx.oracleEvent.freezeTimestamp,
+                        freezeTime = storedEventOutput.oracleEvent.freezeTimestamp,
                         house = db.Houses.Where(u => u.address == houseData.address && u.network == _ethLib.blockchainNetwork.network).FirstOrDefault(),
                         houseAddress = houseData.address,
                         isCancelled = false,
                         network = _ethLib.blockchainNetwork.network,
-                        output = eventOutxxxx,
-                        remoteEventId = (ulong)eventOutxxxx.oracleEvent.remoteId,
+                        output = storedEventOutput,
+                        remoteEventId = (ulong)storedEventOutput.oracleEvent.remoteId,
                         transactions = new List<BetTransaction>(),
                     };
                     var transaction = new BetTransaction
@@ -1212,10 +1212,10 @@ namespace Repositories
                 // The oracle must exist for this address and network, otherwise
                 // oracle.subcategories throws. An unknown subcategory is stored as subcategoryId
                 // 0.
-                var eventSubcategiry = oracle.subcategories.Where(u => u.remoteId == newOracleEvent.subcategoryId).FirstOrDefault();
+                var eventSubcategory = oracle.subcategories.Where(u => u.remoteId == newOracleEvent.subcategoryId).FirstOrDefault();
                 newOracleEvent.oracle = oracle;
                 newOracleEvent.oracleAddress = oracle.address;
-                newOracleEvent.oracleSubcategory = eventSubcategiry;
+                newOracleEvent.oracleSubcategory = eventSubcategory;
                 newOracleEvent.subcategoryId = newOracleEvent.oracleSubcategory == null ? 0 : newOracleEvent.oracleSubcategory.id;
                 c.OracleEvents.Add(newOracleEvent);
                 c.SaveChanges();
@@ -1237,10 +1237,10 @@ namespace Repositories
                     var newOracleEvent = new OracleEvent { remoteId = (uint)remoteEventId, oracleAddress = oracleAddress, network = _ethLib.blockchainNetwork.network, block = block, blockUpdated = blockUpdated };
                     lib.updateOracleEventsFromBlockchain(newOracleEvent, houseData);
 
-                    var eventSubcategiry = oracle.subcategories.Where(u => u.remoteId == newOracleEvent.subcategoryId).FirstOrDefault();
+                    var eventSubcategory = oracle.subcategories.Where(u => u.remoteId == newOracleEvent.subcategoryId).FirstOrDefault();
                     newOracleEvent.oracle = oracle;
                     newOracleEvent.oracleAddress = oracle.address;
-                    newOracleEvent.oracleSubcategory = eventSubcategiry;
+                    newOracleEvent.oracleSubcategory = eventSubcategory;
                     newOracleEvent.subcategoryId = newOracleEvent.oracleSubcategory == null ? 0 : newOracleEvent.oracleSubcategory.id;
                     c.OracleEvents.Add(newOracleEvent);
                     c.SaveChanges();
@@ -1321,10 +1321,10 @@ namespace Repositories
                                     continue;
                                 var newOracleEvent = new OracleEvent { remoteId = (uint)bet.remoteEventId, oracleAddress = bet.oracleAddress, network = _ethLib.blockchainNetwork.network, block = betTransaction.block, blockUpdated = betTransaction.blockUpdated };
                                 lib.updateOracleEventsFromBlockchain(newOracleEvent, houseData);
-                                var eventSubcategiry = oracle.subcategories.Where(u => u.remoteId == newOracleEvent.subcategoryId).FirstOrDefault();
+                                var eventSubcategory = oracle.subcategories.Where(u => u.remoteId == newOracleEvent.subcategoryId).FirstOrDefault();
                                 newOracleEvent.oracle = oracle;
                                 newOracleEvent.oracleAddress = oracle.address;
-                                newOracleEvent.oracleSubcategory = eventSubcategiry;
+                                newOracleEvent.oracleSubcategory = eventSubcategory;
                                 newOracleEvent.subcategoryId = newOracleEvent.oracleSubcategory == null ? 0 : newOracleEvent.oracleSubcategory.id;
                                 c.OracleEvents.Add(newOracleEvent);
                                 c.SaveChanges();
