@@ -41,7 +41,7 @@ namespace Repositories
         /// </summary>
         /// <param name="houseAddress">House address</param>
         /// <returns><see cref="HouseData"/></returns>
-        HouseData getOlderVersions(string houseAddress)
+        HouseData getOlderVersion(string houseAddress)
         {
             using (var c = new StorageContext())
                 return c.Houses.Include(or => or.oracle).Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network 
@@ -54,7 +54,7 @@ namespace Repositories
         /// </summary>
         /// <param name="houseAddress">House address</param>
         /// <returns><see cref="HouseData"/></returns>
-        HouseData getNewerVersions(string houseAddress)
+        HouseData getNewerVersion(string houseAddress)
         {
             using (var c = new StorageContext())
                 return c.Houses.Include(or => or.oracle).Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network 
@@ -76,18 +76,18 @@ namespace Repositories
             string currentHouseAddress = houseData.address;
             do
             {
-                var oldVersion = getOlderVersions(currentHouseAddress);
+                var oldVersion = getOlderVersion(currentHouseAddress);
                 if (oldVersion == null)
                     break;
                 versions.Add(oldVersion);
                 currentHouseAddress = oldVersion.address;
             } while (true);
             // Newer versions are followed from houseData.newHouseAddress; when that is null or
-            // empty, getNewerVersions finds no row and this loop ends at once.
+            // empty, getNewerVersion finds no row and this loop ends at once.
             currentHouseAddress = houseData.newHouseAddress;
             do
             {
-                var newVersion = getNewerVersions(currentHouseAddress);
+                var newVersion = getNewerVersion(currentHouseAddress);
                 if (newVersion == null)
                     break;
                 versions.Add(newVersion);
@@ -387,8 +387,8 @@ namespace Repositories
                 // ForEachAsync is waited for, so the cleared flags are saved by the SaveChanges
                 // call that follows.
                 c.Houses.Where(u => u.version >= 102 && u.network == _ethLib.blockchainNetwork.network).ForEachAsync(s => s.isSelected = false).Wait();
-                var blocks = c.Blocks.Where(u => u.network == _ethLib.blockchainNetwork.network).FirstOrDefault();
-                if (blocks != null)
+                var lastBlock = c.Blocks.Where(u => u.network == _ethLib.blockchainNetwork.network).FirstOrDefault();
+                if (lastBlock != null)
                 {
                     // Resets the sync cursor to startSyncBlock so the next synchronization starts
                     // over from the beginning.
@@ -396,9 +396,9 @@ namespace Repositories
                     _ethLib.blockchainNetwork.outOfSync = true;
                     _ethLib.blockchainNetwork.syncPercent = 0;
                     _ethLib.blockchainNetwork.syncType = SyncType.resync;
-                    blocks.block = _ethLib.blockchainNetwork.startSyncBlock;
-                    blocks.syncType = SyncType.resync;
-                    c.Blocks.Update(blocks);
+                    lastBlock.block = _ethLib.blockchainNetwork.startSyncBlock;
+                    lastBlock.syncType = SyncType.resync;
+                    c.Blocks.Update(lastBlock);
                 }
                 c.SaveChanges();
                 // The wait comes before the cache eviction, so getSelectedHouse then reloads from
@@ -865,10 +865,10 @@ namespace Repositories
                 throw new Exception("Only pool bet is supported");
             if (bet.playerForecasts.Where(u => u.forecast == increaseWagerInput.forcast).FirstOrDefault() == null)
                 throw new Exception("Haven't placed any bet for this forecast. Use callBet instead");
-            var currentForecast = bet.playerForecasts.Where(u => u.forecast == increaseWagerInput.forcast).FirstOrDefault().forecastWager;
+            var currentForecastWager = bet.playerForecasts.Where(u => u.forecast == increaseWagerInput.forcast).FirstOrDefault().forecastWager;
             // The player's existing stake on this forecast plus the increase must not go over
             // maximumWager; a maximumWager of 0 means no limit.
-            if (bet.bet.maximumWager != 0 && bet.bet.maximumWager < (currentForecast + increaseWagerInput.wager))
+            if (bet.bet.maximumWager != 0 && bet.bet.maximumWager < (currentForecastWager + increaseWagerInput.wager))
                 throw new Exception($"Current forecast amount + raise bet amount exceeds the maximum allowed");
             if ((bet.bet.output.oracleEvent.isCancelled == true || bet.bet.isCancelled))
                 throw new Exception("Event is cancelled");

@@ -334,8 +334,8 @@ namespace Repositories
                 var utcNowTimeStamp = Utils.convertToEpoch(DateTime.UtcNow);
                 var eventSubcategories = db.OracleEvents.Include(i => i.oracleSubcategory).Where(u => u.closeTimestamp >= utcNowTimeStamp && u.oracleAddress == oracle.address).Select(s => s.oracleSubcategory);
                 var betEventSubcategories = db.Bets.Where(u => u.oracleAddress == oracle.address).Select(s => s.output.oracleEvent.oracleSubcategory);
-                var betTransactionEvents = db.BetTransactions.Where(u => u.bet.output.oracleEvent.oracleAddress == oracle.address).Select(u => u.bet.output.oracleEvent.oracleSubcategory);
-                return eventSubcategories.Union(betEventSubcategories).Union(betTransactionEvents).Distinct().ToList();
+                var betTransactionSubcategories = db.BetTransactions.Where(u => u.bet.output.oracleEvent.oracleAddress == oracle.address).Select(u => u.bet.output.oracleEvent.oracleSubcategory);
+                return eventSubcategories.Union(betEventSubcategories).Union(betTransactionSubcategories).Distinct().ToList();
             }
         }
 
@@ -415,25 +415,25 @@ namespace Repositories
         /// </summary>
         private void checkHasBet(List<Models.Bet> bets, OracleEventOutput output, string walletAddress, string houseAddress)
         {
-            var existingBets = new List<BetTransaction>();
+            var existingBetTransactions = new List<BetTransaction>();
             if (bets == null)
             {
                 using (var db = new StorageContext())
                 {
-                    existingBets = db.BetTransactions.Where(u => u.bet.output.id == output.id && !u.bet.isCancelled && u.houseAddress == houseAddress).ToList();
+                    existingBetTransactions = db.BetTransactions.Where(u => u.bet.output.id == output.id && !u.bet.isCancelled && u.houseAddress == houseAddress).ToList();
                 }
             }
             else
             {
-                existingBets = bets.SelectMany(b => (b.transactions)).Where(u => u.bet.output.id == output.id && !u.bet.isCancelled && u.houseAddress == houseAddress).ToList();
+                existingBetTransactions = bets.SelectMany(b => (b.transactions)).Where(u => u.bet.output.id == output.id && !u.bet.isCancelled && u.houseAddress == houseAddress).ToList();
             }
 
             // true requires a BetPosition or BetPositionMigration by walletAddress whose bet
             // timestamp is 0 or equals the event's timestamp. A winnings claim or refund on this
             // output by any address at this house forces false.
-            output.hasBet = existingBets.Any(u => (u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.callBet) && u.address == walletAddress &&
+            output.hasBet = existingBetTransactions.Any(u => (u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.callBet) && u.address == walletAddress &&
                                                         (u.bet == null || u.bet.eventTimeStamp == 0 || u.bet.eventTimeStamp == output.oracleEvent.timeStamp)) &&
-                            existingBets.Any(u => u.betEvent == BetEvent.settleWinnedBet || u.betEvent == BetEvent.settleCancelledBet) == false;
+                            existingBetTransactions.Any(u => u.betEvent == BetEvent.settleWinnedBet || u.betEvent == BetEvent.settleCancelledBet) == false;
         }
 
 

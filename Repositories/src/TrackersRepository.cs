@@ -44,13 +44,13 @@ namespace Repositories
                     // trackers should be saved before their houses are linked.
                     if (trackerHouse.tracker == null || trackerHouse.house == null) continue;
 
-                    var savedTrackerHouses = _db.TrackerHouses
+                    var savedTrackerHouse = _db.TrackerHouses
                         .Where(u => u.trackerAddress == trackerHouse.trackerAddress
                             && u.houseAddress == trackerHouse.houseAddress
                             && u.network == _ethLib.blockchainNetwork.network)
                         .FirstOrDefault();
 
-                    if (savedTrackerHouses == null)
+                    if (savedTrackerHouse == null)
                     {
                         _db.TrackerHouses.Add(trackerHouse);
                         // This increment is provisional; the count is rebuilt from active rows
@@ -59,18 +59,18 @@ namespace Repositories
                         _db.SaveChanges();
                         // The row is read back after saving so the updates below apply to the
                         // tracked stored row, not to the incoming object.
-                        savedTrackerHouses = _db.TrackerHouses
+                        savedTrackerHouse = _db.TrackerHouses
                             .Where(u => u.trackerAddress == trackerHouse.trackerAddress
                                         && u.houseAddress == trackerHouse.houseAddress
                                         && u.network == _ethLib.blockchainNetwork.network)
                             .FirstOrDefault();
                     }
 
-                    savedTrackerHouses.downVotes = trackerHouse.downVotes;
-                    savedTrackerHouses.upVotes = trackerHouse.upVotes;
-                    savedTrackerHouses.isActive = trackerHouse.isActive;
-                    savedTrackerHouses.lastUpdatedTimestamp = trackerHouse.lastUpdatedTimestamp;
-                    savedTrackerHouses.blockUpdated = trackerHouse.blockUpdated;
+                    savedTrackerHouse.downVotes = trackerHouse.downVotes;
+                    savedTrackerHouse.upVotes = trackerHouse.upVotes;
+                    savedTrackerHouse.isActive = trackerHouse.isActive;
+                    savedTrackerHouse.lastUpdatedTimestamp = trackerHouse.lastUpdatedTimestamp;
+                    savedTrackerHouse.blockUpdated = trackerHouse.blockUpdated;
                     _db.SaveChanges();
 
                     // Totals sum only active links, so deactivating a link removes its votes from
