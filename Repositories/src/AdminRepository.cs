@@ -172,11 +172,11 @@ namespace Repositories
                         // addUpcomingEvent: 0 = home, 1 = draw, 2 = away. Any winner value other
                         // than HOME_TEAM or AWAY_TEAM, null included, is treated as a draw.
                         uint winner = 1;
-                        if ((string)match.score.winner == "HOME_TEAM")
+                        if (match.score.winner == "HOME_TEAM")
                         {
                             winner = 0;
                         }
-                        else if ((string)match.score.winner == "AWAY_TEAM")
+                        else if (match.score.winner == "AWAY_TEAM")
                         {
                             winner = 2;
                         }
@@ -318,7 +318,7 @@ namespace Repositories
                 {
                     if (db.OracleSubcategories.Where(u => u.network == _ethLib.blockchainNetwork.network && u.oracle == oracle && u.remoteId == competition.remoteId && u.hidden == competition.hidden).FirstOrDefault() == null)
                     {
-                        setOracleSubcategory(new SetOracleSubcategoryInput { address = oracle.address, country = string.IsNullOrEmpty(competition.country) ? "" : Framework.Constants.Countries.Where(u => u.code.ToLower() == competition.country.ToLower()).FirstOrDefault().code, hidden = competition.hidden, id = (uint)competition.remoteId, oracleCategory = (OracleCategory)competition.oracleCategory, subcategoryName = competition.name }, wallet, oracle);
+                        setOracleSubcategory(new SetOracleSubcategoryInput { address = oracle.address, country = string.IsNullOrEmpty(competition.country) ? "" : Framework.Constants.Countries.Where(u => u.code.ToLower() == competition.country.ToLower()).FirstOrDefault().code, hidden = competition.hidden, id = competition.remoteId, oracleCategory = competition.oracleCategory, subcategoryName = competition.name }, wallet, oracle);
                     }
                 }
             }

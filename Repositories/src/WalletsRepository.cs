@@ -131,7 +131,7 @@ namespace Repositories
                 // new address.
                 using (var context = new StorageContext())
                 {
-                    var currentBlock = context.Blocks.Where(u => u.network == ((EthLib)_ethLib).blockchainNetwork.network)
+                    var currentBlock = context.Blocks.Where(u => u.network == _ethLib.blockchainNetwork.network)
                             .FirstOrDefault();
 
                     // With no stored block row for this network nothing is reset, but the wallet
@@ -390,7 +390,7 @@ namespace Repositories
             // the imported address may already have history on chain.
             using (var context = new StorageContext())
             {
-                var currentBlock = context.Blocks.Where(u => u.network == ((EthLib)_ethLib).blockchainNetwork.network)
+                var currentBlock = context.Blocks.Where(u => u.network == _ethLib.blockchainNetwork.network)
                         .FirstOrDefault();
 
                 if (currentBlock != null)
