@@ -143,14 +143,13 @@ namespace Repositories
                 // This is the balance read from the contract for this wallet on this House
                 // address.
                 var houseBalance = _ethLib.getUserHouseBalance(houseData.address, _ethLib.wallet.address);
-                var res = new UserHouseBalance
+                return new UserHouseBalance
                 {
                     crypto = _ethLib.blockchainNetwork.crypto,
                     houseBalance = houseBalance,
                     houseBalanceInternal = houseData.version < 104 ? houseBalance - pendingBalance : wallet.balance - pendingBalance,
                     pendingBetsBalance = mined + pendingBalance,
                 };
-                return res;
             }
         }
 

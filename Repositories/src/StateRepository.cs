@@ -69,13 +69,11 @@ namespace Repositories
             {
                 // A missing key yields an empty string rather than null, which callers test with
                 // IsNullOrEmpty.
-                var blockState = _db.StateStorage
+                return _db.StateStorage
                     .Where(u => u.key == key)
                     .Select(v => v.value)
                     .AsEnumerable().DefaultIfEmpty("")
                     .FirstOrDefault();
-
-                return blockState;
             }
         }
 
@@ -104,9 +102,7 @@ namespace Repositories
         {
             using (var _db = new StateContext())
             {
-                var stateStorage = _db.StateStorage.ToList();
-
-                return stateStorage;
+                return _db.StateStorage.ToList();
             }
         }
     }

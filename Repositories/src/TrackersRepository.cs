@@ -148,10 +148,8 @@ namespace Repositories
             {
                 // Only live trackers on the current network with version 102 or above are
                 // returned.
-                List<TrackerData> test = _db.Trackers
+                return _db.Trackers
                         .Where(u => u.killed == false && u.network == _ethLib.blockchainNetwork.network && u.version >= 102).ToList();
-                
-                return test;
             }
         }
         
@@ -159,10 +157,8 @@ namespace Repositories
         {
             using (var _db = new StorageContext())
             {
-                TrackerData tracker = _db.Trackers
+                return _db.Trackers
                     .Where(u =>u.killed == false && u.address == address && u.network == _ethLib.blockchainNetwork.network && u.version >= 102).FirstOrDefault();
-                
-                return tracker;
             }
         }
     }
