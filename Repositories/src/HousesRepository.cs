@@ -106,7 +106,7 @@ namespace Repositories
 
         /// <summary>
         /// Returns the player's balance for one House. Only bets this wallet touched count, and a
-        /// bet is excluded once the wallet has Settled, Removed or RefundProcessed it.
+        /// bet is excluded once the wallet has a settleWinnedBet, removeBet or settleCancelledBet on it.
         /// </summary>
         public UserHouseBalance getHouseBalance(HouseData houseData, Wallet wallet)
         {
@@ -132,7 +132,7 @@ namespace Repositories
                 var transactions = bets.Where(u => u.uiBetState != UIBetState.nonpoolbetclosed && u.uiBetState != UIBetState.openpendingraisebet && u.uiBetState != UIBetState.payableplayedwon
                                                     && u.uiBetState != UIBetState.pendingplayedoutcomerefuted && u.uiBetState != UIBetState.pendingsettledcancelbetcancelledfromplayer
                                                     && u.uiBetState != UIBetState.playedwon && u.uiBetState != UIBetState.pendingsettledwon && u.uiBetState != UIBetState.closedeventcancelled).SelectMany(tr => tr.transactions);
-                // Pending amounts are stakes this wallet sent (Created, Called, RaisePending) that
+                // Pending amounts are stakes this wallet sent (placeBet, callBet, increaseWager) that
                 // are not yet mined, so they are subtracted from the spendable balance.
                 var pendingBalance = transactions.Where(u => u.transactionState == TransactionState.pending && u.address == _ethLib.wallet.address 
                                                         && (u.betEvent == BetEvent.callBet || u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.increaseWager)).Select(u => u.amount)
@@ -656,7 +656,7 @@ namespace Repositories
 
             // .Result blocks until the send and local save are done.
             var blockchainTransaction = executeHouseMethod(houseData, "removeBet", wallet, new object[] { bet.bet.remoteId, placedByNickname }, betIdInput.calcNetFeeOnly, TransactionType.removeBet, null).Result;
-            // A Pending Removed transaction is recorded locally; updateBets later marks it Mined
+            // A pending removeBet transaction is recorded locally; updateBets later marks it succeeded
             // when the chain event with the same txid arrives.
             if (!betIdInput.calcNetFeeOnly)
                 updatePendingBets(betIdInput.betId, blockchainTransaction, BetEvent.removeBet, 0, wallet.address.ToLower(), 0, placedByNickname).Wait();
@@ -998,7 +998,7 @@ namespace Repositories
 
 
         /// <summary>
-        /// Validates and sends a new bet, then stores it locally as a Pending Created transaction.
+        /// Validates and sends a new bet, then stores it locally as a pending placeBet transaction.
         /// Pool bets with minimumWager 0 take the wager as their minimum.
         /// </summary>
         public async Task<BlockchainTransaction> placeBet(Wallet wallet, PlaceBetInput placeBetInput, string placedByNickname)
@@ -1258,14 +1258,14 @@ namespace Repositories
             using (var c = new StorageContext())
             {
 
-                // Transactions are applied in BetEvent order, so Created comes before events that
-                // need the bet to exist, assuming the enum declares Created first.
+                // Transactions are applied in BetEvent order, so placeBet comes before events that
+                // need the bet to exist, assuming the enum declares placeBet first.
                 foreach (var betTransaction in betTransactions.OrderBy(u => u.betEvent))
                 {
                     var bet = betTransaction.bet;
                     var existingTx = c.BetTransactions.Where(u => u.network == betTransaction.network && u.txid == betTransaction.txid).FirstOrDefault();
                     // A chain event whose txid matches a locally recorded Pending transaction
-                    // promotes that row to Mined and copies in the chain values. The first block
+                    // promotes that row to succeeded and copies in the chain values. The first block
                     // and timestamp it sees are kept.
                     if (existingTx != null && existingTx.transactionState == TransactionState.pending)
                     {
@@ -1284,7 +1284,7 @@ namespace Repositories
                         existingTx.forecast = betTransaction.forecast;
                         existingTx.betEvent = betTransaction.betEvent;
                         existingTx.forecastValue = existingTx.bet.betType == BetType.poolbet ? existingTx.bet.output.possibleResults[(int)existingTx.forecast] : Utils.ToString(existingTx.forecast, existingTx.bet.output.possibleResults);
-                        // The chain gives the bet its remote id only through the Created event.
+                        // The chain gives the bet its remote id only through the placeBet event.
                         if (betTransaction.betEvent == BetEvent.placeBet)
                             existingTx.bet.remoteId = betTransaction.betIdNotMapped;
                         existingTx.bet.closeTime = bet.closeTime;

@@ -152,7 +152,7 @@ namespace Repositories
                 if (oracle == null) return;
 
                 // The lookup uses the incoming subcategoryId, which still holds the remote id.
-                // Lines 157/163 then overwrite it with the local id, so this must happen first.
+                // The assignments below then overwrite it with the local id, so this must happen first.
                 var subcategory = oracle.subcategories.Where(u => u.remoteId == oracleEvent.subcategoryId).FirstOrDefault();
 
                 var existingEvent = db.
@@ -428,7 +428,7 @@ namespace Repositories
                 existingBetTransactions = bets.SelectMany(b => (b.transactions)).Where(u => u.bet.output.id == output.id && !u.bet.isCancelled && u.houseAddress == houseAddress).ToList();
             }
 
-            // true requires a BetPosition or BetPositionMigration by walletAddress whose bet
+            // true requires a placeBet or callBet by walletAddress whose bet
             // timestamp is 0 or equals the event's timestamp. A winnings claim or refund on this
             // output by any address at this house forces false.
             output.hasBet = existingBetTransactions.Any(u => (u.betEvent == BetEvent.placeBet || u.betEvent == BetEvent.callBet) && u.address == walletAddress &&

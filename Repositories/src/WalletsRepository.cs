@@ -251,7 +251,7 @@ namespace Repositories
                                 // bettingTransaction.bet is filled in before its id is read.
                                 contextStorage.BetTransactions.Include(b => b.bet).Load();
                                 var bet = contextStorage.Bets.Where(u => u.id == bettingTransaction.bet.id).FirstOrDefault();
-                                // A failed challenge transaction means the bet was never created,
+                                // A failed placeBet transaction means the bet was never created,
                                 // so the bet itself is marked deleted as well as the transaction
                                 // being rejected.
                                 bet.isDeleted = true;
@@ -313,7 +313,7 @@ namespace Repositories
                     // not undo the updates already made.
                     contextWallet.SaveChanges();
 
-                    // Only a Rejected state reaches the bet update below.
+                    // Only a failed state reaches the bet update below.
                     if (newTransactionDetails.Item1 != null &&
                         newTransactionDetails.Item1 == TransactionState.failed)
                     {
