@@ -314,11 +314,11 @@ namespace Repositories
         {
             using (var db = new StorageContext())
             {
-                foreach (var competition in Framework.Constants.InternalReservedSubcategories)
+                foreach (var subcategory in Framework.Constants.InternalReservedSubcategories)
                 {
-                    if (db.OracleSubcategories.Where(u => u.network == _ethLib.blockchainNetwork.network && u.oracle == oracle && u.remoteId == competition.remoteId && u.hidden == competition.hidden).FirstOrDefault() == null)
+                    if (db.OracleSubcategories.Where(u => u.network == _ethLib.blockchainNetwork.network && u.oracle == oracle && u.remoteId == subcategory.remoteId && u.hidden == subcategory.hidden).FirstOrDefault() == null)
                     {
-                        setOracleSubcategory(new SetOracleSubcategoryInput { address = oracle.address, country = string.IsNullOrEmpty(competition.country) ? "" : Framework.Constants.Countries.Where(u => u.code.ToLower() == competition.country.ToLower()).FirstOrDefault().code, hidden = competition.hidden, id = competition.remoteId, oracleCategory = competition.oracleCategory, subcategoryName = competition.name }, wallet, oracle);
+                        setOracleSubcategory(new SetOracleSubcategoryInput { address = oracle.address, country = string.IsNullOrEmpty(subcategory.country) ? "" : Framework.Constants.Countries.Where(u => u.code.ToLower() == subcategory.country.ToLower()).FirstOrDefault().code, hidden = subcategory.hidden, id = subcategory.remoteId, oracleCategory = subcategory.oracleCategory, subcategoryName = subcategory.name }, wallet, oracle);
                     }
                 }
             }

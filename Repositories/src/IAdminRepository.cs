@@ -29,7 +29,7 @@ namespace Repositories
 
         string deployHouse(DeployHouseInput deployHouseInput, Wallet wallet);
 
-        string updateTrackerNames(UpdateNamesInput updateTrackerNames, Wallet wallet);
+        string updateTrackerNames(UpdateNamesInput updateNames, Wallet wallet);
 
         string updateOracleNames(UpdateNamesInput updateNames, Wallet wallet);
 
@@ -93,7 +93,7 @@ namespace Repositories
         string cancelBet(CancelBetInput cancelBetInput, Wallet wallet);
 
         /// <summary>
-        /// Freeze event out cone
+        /// Freeze event outcome
         /// </summary>
         /// <param name="freezeEventOutcomeInput"></param>
         /// <param name="wallet"></param>
