@@ -89,7 +89,7 @@ namespace Galdevex
                 oracleTasks.Add(oracleTask);
             }
 
-            _logger.LogInformation((int) LoggingEvents.SyncBlockchain, "Syncing Oracles");
+            _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Oracles");
             await Task.WhenAll(oracleTasks.ToArray());
             net.syncPercent = syncPercent + 4;
             pushNetworkChange(net);
@@ -188,7 +188,7 @@ namespace Galdevex
                 oracleEventsTasks.Add(scanEventsTasks);
             }
 
-            _logger.LogInformation((int) LoggingEvents.SyncBlockchain, "Syncing Events");
+            _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Events");
             await Task.WhenAll(oracleEventsTasks.ToArray());
             net.syncPercent = networkProgress + 11;
             pushNetworkChange(net);
@@ -285,11 +285,11 @@ namespace Galdevex
             // again from the database.
             _cache.Remove($"SelectedHouse_{net.network}");
 
-            _logger.LogWarning((int) LoggingEvents.SyncBlockchain,
+            _logger.LogWarning(LoggingEvents.SyncBlockchain,
                 $"Web Path: {Path.Combine(Directory.GetCurrentDirectory(), "wwwroot")}");
             Utils.OpenBrowsers();
 
-            _logger.LogWarning((int) LoggingEvents.SyncBlockchain, $"Start syncing {net.network} network");
+            _logger.LogWarning(LoggingEvents.SyncBlockchain, $"Start syncing {net.network} network");
             var gasPrice = _stateRepository.getGasPriceMultiplier();
             var supportedContractsHash = _ethLib.getSupportedSmartContractsHash();
             // If the set of supported contracts has changed since its hash was last stored for
@@ -330,7 +330,7 @@ namespace Galdevex
                             else if (resyncDuesupportedContractsHashMismatch)
                             {
                                 net.lastSyncedBlock = net.startSyncBlock;
-                                _logger.LogError((int) LoggingEvents.SyncBlockchain,
+                                _logger.LogError(LoggingEvents.SyncBlockchain,
                                     "Force resync supported smart contracts have changed");
                             }
                             else if (lastSyncedBlock.block == net.startSyncBlock)
@@ -381,7 +381,7 @@ namespace Galdevex
                                     .Select(k => k.timeStamp)
                                     .FirstOrDefault() < DateTime.UtcNow.AddSeconds(-30))
                             {
-                                _logger.LogWarning((int) LoggingEvents.SyncBlockchain,
+                                _logger.LogWarning(LoggingEvents.SyncBlockchain,
                                     $"{net.network} blockchain Gas Price(last {20} Minutes): {_ethLib.GetGasPrice()} Wei");
                             }
 
@@ -407,7 +407,7 @@ namespace Galdevex
                             // client tracks. Nothing is scanned until it catches up.
                             if (toBlock < net.startSyncBlock)
                             {
-                                _logger.LogError((int) LoggingEvents.SyncBlockchain,
+                                _logger.LogError(LoggingEvents.SyncBlockchain,
                                     $"Network wrong state detected. Waiting...");
                                 net.isBlockchainNetworkReachable = true;
                                 net.syncPercent = 100;
@@ -423,7 +423,7 @@ namespace Galdevex
                             // lastSynced 5000 and head 4990 gives lastSyncedBlock 4989.
                             if (toBlock < net.lastSyncedBlock)
                             {
-                                _logger.LogError((int) LoggingEvents.SyncBlockchain,
+                                _logger.LogError(LoggingEvents.SyncBlockchain,
                                     $"Network wrong state detected. Resync last blocks");
                                 net.lastSyncedBlock = toBlock - 1;
                                 net.isBlockchainNetworkReachable = true;
@@ -437,7 +437,7 @@ namespace Galdevex
                             net.outOfSync = true;
                             net.syncPercent = 0;
                             pushNetworkChange(net);
-                            _logger.LogError((int)LoggingEvents.SyncBlockchain, "Exception {Exception}", e.ToString());
+                            _logger.LogError(LoggingEvents.SyncBlockchain, "Exception {Exception}", e.ToString());
                             await Task.Delay(TimeSpan.FromSeconds(10), stoppingToken)
                                 .ContinueWith(tsk => { });
                             continue;
@@ -470,7 +470,7 @@ namespace Galdevex
                             _ethLib.setWallet(_walletsRepository.getWallet(null, false));
                             walletAddress = _ethLib.wallet.address.ToLower();
                             walletAddressAsTopic = walletAddress.toTopic();
-                            _logger.LogCritical((int)LoggingEvents.SyncBlockchain, $"Resync Network {net.network}");
+                            _logger.LogCritical(LoggingEvents.SyncBlockchain, $"Resync Network {net.network}");
                         }
 
                         // More than 5 blocks behind the head is reported to clients as out of
@@ -478,7 +478,7 @@ namespace Galdevex
                         net.outOfSync = toBlock - net.lastSyncedBlock > 5;
                         net.syncPercent = 0;
                         pushNetworkChange(net);
-                        _logger.LogWarning((int) LoggingEvents.SyncBlockchain,
+                        _logger.LogWarning(LoggingEvents.SyncBlockchain,
                             $"{net.network} blockchain sync started. Last synced block: {lastSyncedBlock.block}, Last network block: {toBlock} {net.syncPercent}%");
 
 
@@ -496,7 +496,7 @@ namespace Galdevex
                             // 20000, 10000 blocks per job gives 2. That means three jobs, the last
                             // being 20000-20000.
                             var numberOfTasks = (toBlock - net.lastSyncedBlock) / net.numberOfBlocksPerSyncJob;
-                            _logger.LogInformation((int) LoggingEvents.SyncBlockchain,
+                            _logger.LogInformation(LoggingEvents.SyncBlockchain,
                                 $"{net.network} blockchain sync tasks: {numberOfTasks}");
 
                             var trackerHouses = new List<TrackerHouse>();
@@ -537,7 +537,7 @@ namespace Galdevex
                                         tasks.Add(trackersTask);
                                     }
 
-                                    _logger.LogInformation((int) LoggingEvents.SyncBlockchain, "Syncing Trackers");
+                                    _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Trackers");
                                     await Task.WhenAll(tasks.ToArray());
                                     net.syncPercent = 2;
                                     pushNetworkChange(net);
@@ -619,7 +619,7 @@ namespace Galdevex
                                 if (net.syncType == SyncType.resync)
                                     continue;
 
-                                _logger.LogInformation((int)LoggingEvents.SyncBlockchain, "Syncing Houses");
+                                _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Houses");
                                 await Task.WhenAll(houseTasks.ToArray());
                                 net.syncPercent = 30;
                                 pushNetworkChange(net);
@@ -842,7 +842,7 @@ namespace Galdevex
                                     betTasks.Add(betsTask);
                                 }
 
-                                _logger.LogInformation((int) LoggingEvents.SyncBlockchain, "Syncing Bets");
+                                _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Bets");
                                 await Task.WhenAll(betTasks.ToArray());
                                 net.syncPercent = 45 + syncShift;
                                 pushNetworkChange(net);
@@ -940,7 +940,7 @@ namespace Galdevex
                                     );
                                     if (updateOutputsExceptions.Count > 0)
                                     {
-                                        _logger.LogWarning((int) LoggingEvents.SyncBlockchain,
+                                        _logger.LogWarning(LoggingEvents.SyncBlockchain,
                                             $"Storing Event outputs to db partially  for {updateOutputsExceptions.Count} items. Retrying.... ");
                                         updateOutputsExceptions.ToList()
                                             .ForEach(u =>
@@ -1036,7 +1036,7 @@ namespace Galdevex
                                     scanTransfersOutputsTasks.Add(scanTransfersTask);
                                 }
 
-                                _logger.LogInformation((int) LoggingEvents.SyncBlockchain, "Syncing Transfers");
+                                _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Transfers");
                                 await Task.WhenAll(scanTransfersOutputsTasks.ToArray());
                                 net.syncPercent = 90;
                                 pushNetworkChange(net);
@@ -1085,7 +1085,7 @@ namespace Galdevex
                         }
                         catch (DbUpdateConcurrencyException ex)
                         {
-                            _logger.LogCritical((int) LoggingEvents.SyncBlockchain, $"Resync Network {net.network}");
+                            _logger.LogCritical(LoggingEvents.SyncBlockchain, $"Resync Network {net.network}");
                             await Task.Delay(TimeSpan.FromSeconds(10), stoppingToken)
                                 .ContinueWith(tsk => { });
                         }
@@ -1102,17 +1102,17 @@ namespace Galdevex
                                 net.numberOfBlocksPerSyncJob = net.numberOfBlocksPerSyncJob - 5000;
                             }
 
-                            _logger.LogError((int)LoggingEvents.SyncBlockchain, "Exception {Exception}", ex.ToString());
+                            _logger.LogError(LoggingEvents.SyncBlockchain, "Exception {Exception}", ex.ToString());
                             await Task.Delay(TimeSpan.FromSeconds(1), stoppingToken).ContinueWith(tsk => { });
                         }
 
-                        _logger.LogWarning((int)LoggingEvents.SyncBlockchain, $"{net.network} blockchain sync ended. Last synced block: {toBlock}, Last network block: {toBlock}  {net.syncPercent}%");
+                        _logger.LogWarning(LoggingEvents.SyncBlockchain, $"{net.network} blockchain sync ended. Last synced block: {toBlock}, Last network block: {toBlock}  {net.syncPercent}%");
                         await Task.Delay(TimeSpan.FromSeconds(1), stoppingToken).ContinueWith(tsk => { });
                     }
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogError((int) LoggingEvents.SyncBlockchain, "Exception {Exception}", ex.ToString());
+                    _logger.LogError(LoggingEvents.SyncBlockchain, "Exception {Exception}", ex.ToString());
                     await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken).ContinueWith(tsk => { });
                 }
             }

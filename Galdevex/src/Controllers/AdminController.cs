@@ -51,13 +51,13 @@ namespace Galdevex.Controllers
             {
                 string hashValue = _adminRepository.smartContractHash(isAcceptedSmartContractInput.smartContractAddress);
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Smart contract hash value");
+                _logger.LogInformation(LoggingEvents.Admin, "Smart contract hash value");
 
                 return Ok(hashValue);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Admin, ex.ToString());
+                _logger.LogError(LoggingEvents.Admin, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -79,13 +79,13 @@ namespace Galdevex.Controllers
             {
                 bool res = _adminRepository.isAcceptedSmartContract(isAcceptedSmartContractInput.smartContractAddress);
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Check for smart contract acceptance");
+                _logger.LogInformation(LoggingEvents.Admin, "Check for smart contract acceptance");
 
                 return Ok(res);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Admin, ex.ToString());
+                _logger.LogError(LoggingEvents.Admin, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -110,7 +110,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -132,7 +132,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -154,7 +154,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -176,7 +176,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -198,7 +198,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -220,7 +220,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -242,7 +242,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -266,13 +266,13 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.deployTracker(deployTrackerInput, _walletsRepository.getWallet(null, true));
                           
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Deployed new Tracker contract");
+                _logger.LogInformation(LoggingEvents.Admin, "Deployed new Tracker contract");
 
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Admin, ex.ToString());
+                _logger.LogError(LoggingEvents.Admin, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -295,12 +295,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.updateTrackerNames(updateNames, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Update Tracker's names");
+                _logger.LogInformation(LoggingEvents.Admin, "Update Tracker's names");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.House, ex.ToString());
+                _logger.LogError(LoggingEvents.House, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -323,7 +323,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.House, ex.ToString());
+                _logger.LogError(LoggingEvents.House, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -347,13 +347,13 @@ namespace Galdevex.Controllers
             {
                 string tx = _adminRepository.deployOracle(deployOracleInput, _walletsRepository.getWallet(null, true));              
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Deployed new Oracle contract");
+                _logger.LogInformation(LoggingEvents.Admin, "Deployed new Oracle contract");
 
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Admin, ex.ToString());
+                _logger.LogError(LoggingEvents.Admin, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -376,12 +376,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.updateOracleNames(updateNames, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Update Oracle's names");
+                _logger.LogInformation(LoggingEvents.Admin, "Update Oracle's names");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -403,13 +403,13 @@ namespace Galdevex.Controllers
             {
                 string tx = _adminRepository.addUpcomingEvent(addUpcomingEventInput, _walletsRepository.getWallet(null, true), _housesRepository.getSelectedHouse().oracle);
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Added new Upcoming Event");
+                _logger.LogInformation(LoggingEvents.Admin, "Added new Upcoming Event");
 
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -431,13 +431,13 @@ namespace Galdevex.Controllers
             {
                 string tx = _adminRepository.addUpcomingEventOutput(addUpcomingEventOutputInput, _walletsRepository.getWallet(null, true));
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Added a new output to Upcoming Event");
+                _logger.LogInformation(LoggingEvents.Oracle, "Added a new output to Upcoming Event");
 
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -460,12 +460,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.updateUpcomingEvent(updateUpcomingEventInput, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event updated");
+                _logger.LogInformation(LoggingEvents.Oracle, "Oracle Event updated");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -488,12 +488,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.cancelUpcomingEvent(cancelUpcomingEventInput, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event cancelled");
+                _logger.LogInformation(LoggingEvents.Oracle, "Oracle Event cancelled");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -516,12 +516,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.freezeEventOutcome(freezeEventOutcomeInput, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event freeze time updated");
+                _logger.LogInformation(LoggingEvents.Oracle, "Oracle Event freeze time updated");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -544,12 +544,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.setEventOutcome(setEventOutcomeInput, _walletsRepository.getWallet(null, true), _housesRepository.getSelectedHouse().oracle);
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle Event outcome set");
+                _logger.LogInformation(LoggingEvents.Oracle, "Oracle Event outcome set");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -573,12 +573,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.setOracleSubcategory(setOracleSubcategoryInput, _walletsRepository.getWallet(null, true), _housesRepository.getSelectedHouse().oracle);
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle's subcategory added");
+                _logger.LogInformation(LoggingEvents.Oracle, "Oracle's subcategory added");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -601,12 +601,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.hideSubcategory(hideOracleSubcategoryInput, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Oracle's subcategory is now hidden");
+                _logger.LogInformation(LoggingEvents.Oracle, "Oracle's subcategory is now hidden");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Oracle, ex.ToString());
+                _logger.LogError(LoggingEvents.Oracle, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -641,13 +641,13 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.deployHouse(deployHouseInput, _walletsRepository.getWallet(null, true));
                 
 
-                _logger.LogInformation((int)LoggingEvents.Admin, "Deployed new Oracle contract");
+                _logger.LogInformation(LoggingEvents.Admin, "Deployed new Oracle contract");
 
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.Admin, ex.ToString());
+                _logger.LogError(LoggingEvents.Admin, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -678,7 +678,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -708,12 +708,12 @@ namespace Galdevex.Controllers
                 string tx = _adminRepository.setHouseTimeConstants(updateHouseTimeConstantsInput, _walletsRepository.getWallet(null, true));
 
 
-                _logger.LogInformation((int)LoggingEvents.Oracle, "Update House time constants");
+                _logger.LogInformation(LoggingEvents.Oracle, "Update House time constants");
                 return Ok(tx);
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -744,7 +744,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -775,7 +775,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -806,7 +806,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -837,7 +837,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -868,7 +868,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -899,7 +899,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -932,7 +932,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
@@ -963,7 +963,7 @@ namespace Galdevex.Controllers
             }
             catch (Exception ex)
             {
-                _logger.LogError((int)LoggingEvents.DapBack, ex.ToString());
+                _logger.LogError(LoggingEvents.DapBack, ex.ToString());
 
                 return StatusCode(500);
             }
