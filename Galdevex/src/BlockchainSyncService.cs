@@ -118,7 +118,7 @@ namespace Galdevex
 
             // A subcategory is identified by its oracle address together with its remoteId. The
             // earliest sighting of each pair is kept.
-            var chains = oracleTasks.SelectMany(u => u.Result.subcategories)
+            var subcategories = oracleTasks.SelectMany(u => u.Result.subcategories)
                 .OrderBy(k => k.block)
                 .GroupBy(p => new {p.oracleAddress, p.remoteId }).Select(g => g.First()).ToList();
 
@@ -133,8 +133,8 @@ namespace Galdevex
             // This runs after updateOraclesFromBlockchain so that any obsoleteVersion flag set
             // during that update is seen. Subcategories of obsolete oracles are not refreshed or
             // stored.
-            chains.RemoveAll(u => oracles.Where(o => o.obsoleteVersion).Select(i => i.address).ToList().IndexOf(u.oracleAddress) > -1);
-            Parallel.ForEach(chains, new ParallelOptions { MaxDegreeOfParallelism = net.maxDegreeOfParallelism }, u => { _ethLib.updateOracleSubcategoriesFromBlockchain(u); });
+            subcategories.RemoveAll(u => oracles.Where(o => o.obsoleteVersion).Select(i => i.address).ToList().IndexOf(u.oracleAddress) > -1);
+            Parallel.ForEach(subcategories, new ParallelOptions { MaxDegreeOfParallelism = net.maxDegreeOfParallelism }, u => { _ethLib.updateOracleSubcategoriesFromBlockchain(u); });
 
             net.syncPercent = syncPercent + 12;
             pushNetworkChange(net);
@@ -144,7 +144,7 @@ namespace Galdevex
             net.syncPercent = syncPercent + 14;
             pushNetworkChange(net);
 
-            _oraclesRepository.updateSubcategories(chains);
+            _oraclesRepository.updateSubcategories(subcategories);
 
             net.syncPercent = syncPercent + 16;
             pushNetworkChange(net);
@@ -183,9 +183,9 @@ namespace Galdevex
                 // boundary block, so the same log can come back from two jobs; the GroupBy after
                 // WhenAll removes such duplicates.
                 var tmpTo = Math.Min(toBlock, shift + ((i + 1) * net.numberOfBlocksPerSyncJob));
-                var scanEventsTasks = Task.Run(() => _ethLib.scanEvents(tmpFrom, tmpTo,
+                var scanEventsTask = Task.Run(() => _ethLib.scanEvents(tmpFrom, tmpTo,
                     selectedHouse.oracle.address.ToLower(), existingEventIds));
-                oracleEventsTasks.Add(scanEventsTasks);
+                oracleEventsTasks.Add(scanEventsTask);
             }
 
             _logger.LogInformation(LoggingEvents.SyncBlockchain, "Syncing Events");
@@ -290,12 +290,12 @@ namespace Galdevex
             Utils.OpenBrowsers();
 
             _logger.LogWarning(LoggingEvents.SyncBlockchain, $"Start syncing {net.network} network");
-            var gasPrice = _stateRepository.getGasPriceMultiplier();
+            var gasPriceMultiplier = _stateRepository.getGasPriceMultiplier();
             var supportedContractsHash = _ethLib.getSupportedSmartContractsHash();
             // If the set of supported contracts has changed since its hash was last stored for
             // this network, every existing network is rescanned from startSyncBlock. The new hash
             // is stored only after a pass finishes without an exception.
-            var resyncDuesupportedContractsHashMismatch = supportedContractsHash !=
+            var resyncDueSupportedContractsHashMismatch = supportedContractsHash !=
                                              _stateRepository.getSupportedSmartContractsStoredHash(net.network);
 
             while (!stoppingToken.IsCancellationRequested)
@@ -327,7 +327,7 @@ namespace Galdevex
                                 ctx.SaveChanges();
                                 net.lastSyncedBlock = lastSyncedBlock.block;
                             }
-                            else if (resyncDuesupportedContractsHashMismatch)
+                            else if (resyncDueSupportedContractsHashMismatch)
                             {
                                 net.lastSyncedBlock = net.startSyncBlock;
                                 _logger.LogError(LoggingEvents.SyncBlockchain,
@@ -339,7 +339,7 @@ namespace Galdevex
                                 // compared again. After a completed pass this clears the resync
                                 // flag, because the stored hash then matches.
                                 supportedContractsHash = _ethLib.getSupportedSmartContractsHash();
-                                resyncDuesupportedContractsHashMismatch = supportedContractsHash !=
+                                resyncDueSupportedContractsHashMismatch = supportedContractsHash !=
                                                                           _stateRepository.getSupportedSmartContractsStoredHash(
                                                                               net.network);
                                 net.lastSyncedBlock = lastSyncedBlock.block;
@@ -358,7 +358,7 @@ namespace Galdevex
                             _ethLib.setNetwork(net);
 
                             // Update Gas Price Multiplier
-                            gasPrice = _stateRepository.getGasPriceMultiplier();
+                            gasPriceMultiplier = _stateRepository.getGasPriceMultiplier();
                         }
 
                         // Fetch wallet.
@@ -709,13 +709,13 @@ namespace Galdevex
                                 // external score source is enabled in Constants.
                                 if (!Constants.syncSofascore && !Constants.syncFootballDataOrg)
                                 {
-                                    var hs = _housesRepository.getHousesLastVersion();
+                                    var housesLastVersion = _housesRepository.getHousesLastVersion();
 
-                                    Parallel.ForEach(hs, new ParallelOptions
+                                    Parallel.ForEach(housesLastVersion, new ParallelOptions
                                             {MaxDegreeOfParallelism = net.maxDegreeOfParallelism},
                                         u => { _ethLib.scanHousesLastUpdate(u); });
 
-                                    _housesRepository.updateHousesLastUpdate(hs.Where(u => u.lastUpdateModified)
+                                    _housesRepository.updateHousesLastUpdate(housesLastVersion.Where(u => u.lastUpdateModified)
                                         .ToList());
                                     if (net.syncType == SyncType.resync)
                                         continue;
@@ -897,12 +897,12 @@ namespace Galdevex
                                     pushNetworkChange(net);
 
                                     //Fetch Bets
-                                    var tempBetsList = new ConcurrentBag<Bet>();
-                                    Parallel.ForEach(playerBetsList, new ParallelOptions { MaxDegreeOfParallelism = net.maxDegreeOfParallelism }, u => { tempBetsList.Add(_ethLib.getBetInfo(u.Item1, u.Item2, selectedHouse)); });
+                                    var fetchedBets = new ConcurrentBag<Bet>();
+                                    Parallel.ForEach(playerBetsList, new ParallelOptions { MaxDegreeOfParallelism = net.maxDegreeOfParallelism }, u => { fetchedBets.Add(_ethLib.getBetInfo(u.Item1, u.Item2, selectedHouse)); });
                                     net.syncPercent = 55 + syncShift;
                                     pushNetworkChange(net);
 
-                                    var bets = tempBetsList.ToList();
+                                    var bets = fetchedBets.ToList();
 
                                     var outputIdsFromBets = bets.Select(u => new OutputIds()
                                     {
@@ -1077,10 +1077,10 @@ namespace Galdevex
 
                             // The contract hash is stored only after a full pass, so an
                             // interrupted resync starts over from startSyncBlock.
-                            if (resyncDuesupportedContractsHashMismatch)
+                            if (resyncDueSupportedContractsHashMismatch)
                             {
                                 _stateRepository.setSupportedSmartContractsStoredHash(supportedContractsHash, net.network);
-                                resyncDuesupportedContractsHashMismatch = false;
+                                resyncDueSupportedContractsHashMismatch = false;
                             }
                         }
                         catch (DbUpdateConcurrencyException ex)
