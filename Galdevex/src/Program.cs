@@ -21,7 +21,7 @@ namespace Galdevex
 
             app.HelpOption("-?|-h|--help");
             CommandOption optSyncFootballDataOrg = app.Option("--footballdataorg", "Pull events & results from Football data org", CommandOptionType.NoValue);
-            CommandOption optSynOracleGasPriceLimit = app.Option("--oracleGasPriceLimit", "Sync events when network gas price is below the given value(Value in GWei)", CommandOptionType.SingleValue);
+            CommandOption optSyncOracleGasPriceLimit = app.Option("--oracleGasPriceLimit", "Sync events when network gas price is below the given value(Value in GWei)", CommandOptionType.SingleValue);
             CommandOption optSyncSofascore = app.Option("--sofascore", "Pull events & results from Sofa score", CommandOptionType.NoValue);
             CommandOption optUrls = app.Option("--urls", "Bind to schema://host:port", CommandOptionType.SingleValue);
             CommandOption optHideBrowsers = app.Option("--hideBrowsers", "Don't open home page on default browser", CommandOptionType.NoValue);
@@ -39,9 +39,9 @@ namespace Galdevex
                 {
                     Constants.homePageUrl = optUrls.Value();
                 }
-                if (optSynOracleGasPriceLimit.HasValue())
+                if (optSyncOracleGasPriceLimit.HasValue())
                 {
-                    Constants.syncOracleGasPriceLimit = Convert.ToDecimal(optSynOracleGasPriceLimit.Value(), System.Globalization.CultureInfo.InvariantCulture);
+                    Constants.syncOracleGasPriceLimit = Convert.ToDecimal(optSyncOracleGasPriceLimit.Value(), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (optAppDataPath.HasValue() && RuntimeInformation.IsOSPlatform(OSPlatform.OSX)){
                     Constants.appDataPath = optAppDataPath.Value();
