@@ -444,7 +444,7 @@ namespace Galdevex
                         }
 
                         net.isBlockchainNetworkReachable = true;
-                        // A stored reorg marker restarts the network from startSyncBlock. All bets
+                        // A resync marker restarts the network from startSyncBlock. All bets
                         // and bet transactions are deleted, and cached house and vote entries are
                         // dropped, because the data no longer matches the chain.
                         if (lastSyncedBlock.syncType == SyncType.resync || net.syncType == SyncType.resync)
@@ -489,7 +489,7 @@ namespace Galdevex
                         try
                         {
                             // true when this pass starts from startSyncBlock. It covers a fresh
-                            // network, a reorg reset and a forced resync after a contract hash
+                            // network, a resync reset and a forced resync after a contract hash
                             // mismatch.
                             bool initialSync = net.startSyncBlock == net.lastSyncedBlock;
                             // Same window split as in SyncEvents. Example: lastSynced 0, head
@@ -503,11 +503,11 @@ namespace Galdevex
                             var trackers = new List<TrackerData>();
 
                             // Tracker, house and oracle scanning runs when the stored sync type
-                            // is regular or the pass starts from startSyncBlock (a resync after a
+                            // is normal or the pass starts from startSyncBlock (a resync after a
                             // house or wallet change re-reads the houses and their oracles).
                             if (lastSyncedBlock.syncType == SyncType.normal || initialSync)
                             {
-                                // net.syncType is checked between steps. When it reads reorg, the
+                                // net.syncType is checked between steps. When it reads resync, the
                                 // pass is abandoned before the block is stored, so the range is
                                 // rescanned next pass.
                                 if (net.syncType == SyncType.resync)
@@ -968,7 +968,7 @@ namespace Galdevex
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 59 + syncShift;
                                     pushNetworkChange(net);
-                                    // Store Increase Rate
+                                    // Store Call Bet
                                     _housesRepository.updateBets(
                                         betTransactions.Where(u => u.betEvent == BetEvent.callBet).ToList(),
                                         _ethLib, selectedHouse);
@@ -980,7 +980,7 @@ namespace Galdevex
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 61 + syncShift;
                                     pushNetworkChange(net);
-                                    // Store Provisional Winning
+                                    // Store Refute Bet
                                     _housesRepository.updateBets(
                                         betTransactions.Where(u => u.betEvent == BetEvent.refuteBet).ToList(),
                                         _ethLib, selectedHouse);
@@ -992,7 +992,7 @@ namespace Galdevex
                                         _ethLib, selectedHouse);
                                     net.syncPercent = 63 + syncShift;
                                     pushNetworkChange(net);
-                                    // Store Player Win Claimed
+                                    // Store Settle Cancelled Bet
                                     _housesRepository.updateBets(
                                         betTransactions.Where(u => u.betEvent == BetEvent.settleCancelledBet).ToList(),
                                         _ethLib, selectedHouse);
@@ -1053,8 +1053,8 @@ namespace Galdevex
                                 _walletsRepository.updateBlockchainTransactions(blockchainTransactions);
                             }
 
-                            // The head block is stored only when the stored row is regular or this
-                            // pass cleared a reorg, and only here, at the end of the pass. If
+                            // The head block is stored only when the stored row is normal or this
+                            // pass cleared a resync, and only here, at the end of the pass. If
                             // anything failed earlier, the same range is rescanned.
                             using (var ctx = new StorageContext())
                             {

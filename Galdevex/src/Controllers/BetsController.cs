@@ -321,7 +321,7 @@ namespace Galdevex.Controllers
                 // && binds tighter than ||. Event ids come from filterEvents when none were given
                 // and a date or match text is set, or when any subcategory, category or country is
                 // given. In the second case, any eventIds the caller sent are replaced. Only
-                // isOpenForBet == true narrows events to canUSERbet; null or false use all.
+                // isOpenForBet == true narrows events to Upcoming; null or false use All.
                 if (eventIds.Count == 0 && (fromDate != null || toDate != null || !string.IsNullOrEmpty(matchText)) || subCategories.Count > 0 || countries.Count > 0 || categories.Count > 0)
                     eventIds = _oraclesRepository.filterEvents(new List<ulong>(), matchText, fromDate, toDate, subCategories, categories, countries,
                         house.oracle, isOpenForBet.HasValue && isOpenForBet.Value ? EventsFilter.Upcoming : EventsFilter.All, null, wallet.address.ToLower(),

@@ -205,7 +205,7 @@ namespace Galdevex.Controllers
                 HouseData house = _housesRepository.getSelectedHouse();
                 // The wallet address is passed in lower case. If getWallet(null, false) returns no
                 // wallet or no address, this line throws and the request gets 500. eventsFilter is
-                // ByNoFilter when the caller leaves it out.
+                // All when the caller leaves it out.
                 return Ok(_oraclesRepository.filterEvents(eventIds, matchText, fromDate, toDate,
                                                     subCategories, categories, countries,
                                                     house.oracle, eventsFilter, hasBet,
