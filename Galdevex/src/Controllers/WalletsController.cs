@@ -313,8 +313,8 @@ namespace Galdevex.Controllers
 		{
 			try
 			{
-				string isValid = _walletsRepository.ensureValidAddress(address);
-				return Ok(isValid);
+				string validAddress = _walletsRepository.ensureValidAddress(address);
+				return Ok(validAddress);
 			}
 			catch (Exception e)
 			{
