@@ -310,7 +310,7 @@ namespace Galdevex.Controllers
         [Route("api/[controller]Tracker/addEditTrackerHouse")]
         [ProducesResponseType(typeof(string), 200)]
         [ProducesResponseType(typeof(void), 500)]
-        public IActionResult addEditTrackerHouse([FromBody] UpdateHouseOnTrackerInput updateOracleTimeConstantsInput)
+        public IActionResult addEditTrackerHouse([FromBody] UpdateHouseOnTrackerInput updateHouseOnTrackerInput)
         {
             if (!ModelState.IsValid)
             {
@@ -319,7 +319,7 @@ namespace Galdevex.Controllers
 
             try
             {
-                return Ok(_adminRepository.addEditTrackerHouse(updateOracleTimeConstantsInput, _walletsRepository.getWallet(null, true)));
+                return Ok(_adminRepository.addEditTrackerHouse(updateHouseOnTrackerInput, _walletsRepository.getWallet(null, true)));
             }
             catch (Exception ex)
             {
