@@ -1,8 +1,8 @@
 namespace Models.Enums
 {
     /// <summary>
-    /// Numbering follows declaration order; new types should go before other or at the end to keep
-    /// existing numbers.
+    /// Numbering follows declaration order; new types go at the end to keep the existing numbers
+    /// (other included), which are stored.
     /// </summary>
     public enum TransactionType
     {
