@@ -402,7 +402,7 @@ namespace Repositories
                     {
                         id = (int)p.Key,
                         category = p.Key.ToString(),
-                        displayName = ((Enum)(object)p.Key).GetDisplayName(),
+                        displayName = p.Key.GetDisplayName(),
                         hidden = p.All(a => a.hidden)
                     })
                     .ToList();
